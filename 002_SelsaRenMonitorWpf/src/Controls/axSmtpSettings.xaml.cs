@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SelsaRen.Monitor.Wpf.Controls
+{
+    /// <summary>
+    /// Interaction logic for axSmtpSettings.xaml
+    /// </summary>
+    public partial class axSmtpSettings : UserControl
+    {
+        /// <summary>
+        /// Only initializes the XAML; the control holds a single server text box.
+        /// </summary>
+        public axSmtpSettings()
+        {
+            InitializeComponent();
+        }
+    }
+}

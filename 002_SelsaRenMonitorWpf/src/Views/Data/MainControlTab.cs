@@ -1,0 +1,53 @@
+using System.Windows;
+using SelsaRen.Monitor.Shared.DotNet;
+using SelsaRen.Monitor.Wpf.Views.Data.Enums;
+using System.Linq.Expressions;
+
+namespace SelsaRen.Monitor.Wpf.Views.Data
+{
+   /// <summary>
+   /// A tab of the main control. Only the visibility raises change notification; the header and the
+   /// type are set once and never notify.
+   /// </summary>
+   public class MainControlTab : NotifyPropertyChanged
+   {
+      #region Fields
+
+      private Visibility m_tabVisibility;
+
+      #endregion
+
+      #region Constructors
+
+      public MainControlTab(string tabHeader, MainControlTabType tabType, Visibility visibility)
+      {
+         TabHeader = tabHeader;
+         TabType = tabType;
+         // This assignment goes through the property, so it raises a notification even during
+         // construction.
+         TabVisibility = visibility;
+      }
+
+      #endregion
+
+      #region Properties
+
+      public string TabHeader { get; set; }
+
+      public MainControlTabType TabType { get; set; }
+
+      public Visibility TabVisibility
+      {
+         get { return m_tabVisibility; }
+         set
+         {
+            m_tabVisibility = value;
+            // The notification is raised on every assignment, including when the value does not
+            // change.
+            Notify<Visibility>(() => TabVisibility);
+         }
+      }
+
+      #endregion
+   }
+}
