@@ -1,0 +1,6 @@
+namespace SelsaRen.Monitor.Crd.Api.PocoObjects
+{
+    public class MonitorWaitType
+    {
+    }
+}

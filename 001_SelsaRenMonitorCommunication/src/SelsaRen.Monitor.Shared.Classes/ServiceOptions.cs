@@ -1,0 +1,6 @@
+namespace SelsaRen.Monitor.Shared.Classes
+{
+    public class ServiceOptions
+    {
+    }
+}

@@ -1,0 +1,99 @@
+// Part of the stand-in for the monitoring service: a minimal SignalR 2 server (no SignalR server
+// package is served). The two transports the .NET client falls back to when websockets are off:
+// serverSentEvents (one open stream) and longPolling (one held request after another).
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace SelsaRen.Monitor.ServiceStandIn.SignalR
+{
+    public sealed partial class HubServer
+    {
+        private async Task ServeEventStream(HttpListenerContext context, ClientConnection connection, bool connect)
+        {
+            HttpListenerResponse response = context.Response;
+            response.ContentType = "text/event-stream";
+            response.Headers["Cache-Control"] = "no-cache";
+            response.SendChunked = true;
+            Stream stream = response.OutputStream;
+            long cursor = ParseCursor(context.Request, connection);
+            int generation = connection.BeginRequest();
+            try
+            {
+                await WriteEvent(stream, "initialized").ConfigureAwait(false);
+                if (connect)
+                {
+                    await WriteEvent(stream, "{\"C\":\"" + cursor + "\",\"S\":1,\"M\":[]}").ConfigureAwait(false);
+                }
+                while (connection.IsCurrent(generation))
+                {
+                    long newCursor;
+                    Task wait;
+                    var messages = connection.TakeAfter(cursor, out newCursor, out wait);
+                    if (messages.Count > 0)
+                    {
+                        await WriteEvent(stream, Batch(newCursor, messages)).ConfigureAwait(false);
+                        cursor = newCursor;
+                        continue;
+                    }
+                    if (await Task.WhenAny(wait, Task.Delay(KeepAliveInterval)).ConfigureAwait(false) != wait)
+                    {
+                        await WriteEvent(stream, "{}").ConfigureAwait(false);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // the stream failed: the client is gone
+                DropConnection(connection);
+            }
+            finally
+            {
+                connection.EndRequest();
+                try
+                {
+                    response.Close();
+                }
+                catch (Exception)
+                {
+                    // already closed
+                }
+            }
+        }
+
+        private static async Task WriteEvent(Stream stream, string data)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes("data: " + data + "\n\n");
+            await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+            await stream.FlushAsync().ConfigureAwait(false);
+        }
+
+        private async Task Poll(HttpListenerContext context, ClientConnection connection)
+        {
+            long cursor = ParseCursor(context.Request, connection);
+            int generation = connection.BeginRequest();
+            try
+            {
+                Task timeout = Task.Delay(PollHold);
+                while (true)
+                {
+                    long newCursor;
+                    Task wait;
+                    var messages = connection.TakeAfter(cursor, out newCursor, out wait);
+                    if (messages.Count > 0 || !connection.IsCurrent(generation) || timeout.IsCompleted)
+                    {
+                        WriteJson(context, Batch(newCursor, messages));
+                        return;
+                    }
+                    await Task.WhenAny(wait, timeout).ConfigureAwait(false);
+                }
+            }
+            finally
+            {
+                connection.EndRequest();
+            }
+        }
+    }
+}
