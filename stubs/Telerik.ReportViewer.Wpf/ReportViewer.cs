@@ -26,13 +26,15 @@ namespace Telerik.ReportViewer.Wpf
         static ReportViewer()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ReportViewer), new FrameworkPropertyMetadata(typeof(ReportViewer)));
-            TemplateProperty.OverrideMetadata(typeof(ReportViewer), new FrameworkPropertyMetadata(XamlReader.Parse(
+            var template = (ControlTemplate)XamlReader.Parse(
                 "<ControlTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"" +
                 " xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\" TargetType=\"{x:Type Control}\">" +
                 "<Border Background=\"{TemplateBinding Background}\" BorderBrush=\"{TemplateBinding BorderBrush}\" BorderThickness=\"{TemplateBinding BorderThickness}\">" +
                 "<ScrollViewer x:Name=\"PageScrollViewer\" HorizontalScrollBarVisibility=\"Auto\" VerticalScrollBarVisibility=\"Auto\">" +
                 "<ContentPresenter x:Name=\"PART_Page\" Margin=\"10\" />" +
-                "</ScrollViewer></Border></ControlTemplate>")));
+                "</ScrollViewer></Border></ControlTemplate>");
+            template.Seal();
+            TemplateProperty.OverrideMetadata(typeof(ReportViewer), new FrameworkPropertyMetadata(template));
         }
 
         /// <summary>Raised when the viewer has laid out a new report source.</summary>

@@ -31,6 +31,8 @@ namespace Telerik.Windows.Controls
 
         private readonly ObservableCollection<DataPoint> m_selectedPoints = new ObservableCollection<DataPoint>();
 
+        private readonly List<object> m_logicalChildren = new List<object>();
+
         private CartesianAxis m_horizontalAxis;
 
         private CartesianAxis m_verticalAxis;
@@ -39,19 +41,19 @@ namespace Telerik.Windows.Controls
         {
             m_series.CollectionChanged += Series_CollectionChanged;
             m_behaviors.CollectionChanged += Behaviors_CollectionChanged;
-            m_annotations.CollectionChanged += (s, e) => SyncLogicalChildren(e);
+            m_annotations.CollectionChanged += (s, e) => SyncLogicalChildren();
         }
 
         public CartesianAxis HorizontalAxis
         {
             get { return m_horizontalAxis; }
-            set { ReplaceLogicalChild(m_horizontalAxis, value); m_horizontalAxis = value; }
+            set { m_horizontalAxis = value; SyncLogicalChildren(); }
         }
 
         public CartesianAxis VerticalAxis
         {
             get { return m_verticalAxis; }
-            set { ReplaceLogicalChild(m_verticalAxis, value); m_verticalAxis = value; }
+            set { m_verticalAxis = value; SyncLogicalChildren(); }
         }
 
         public ObservableCollection<CartesianSeries> Series
@@ -88,21 +90,7 @@ namespace Telerik.Windows.Controls
 
         protected override IEnumerator LogicalChildren
         {
-            get
-            {
-                var children = new List<object>();
-                if (m_horizontalAxis != null)
-                {
-                    children.Add(m_horizontalAxis);
-                }
-                if (m_verticalAxis != null)
-                {
-                    children.Add(m_verticalAxis);
-                }
-                children.AddRange(m_series);
-                children.AddRange(m_annotations);
-                return children.GetEnumerator();
-            }
+            get { return m_logicalChildren.ToList().GetEnumerator(); }
         }
 
         protected override void OnRender(DrawingContext drawingContext)
@@ -113,7 +101,7 @@ namespace Telerik.Windows.Controls
 
         private void Series_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            SyncLogicalChildren(e);
+            SyncLogicalChildren();
             if (e.OldItems != null)
             {
                 foreach (CartesianSeries series in e.OldItems)
@@ -146,38 +134,30 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        private void SyncLogicalChildren(NotifyCollectionChangedEventArgs e)
+        /// <summary>Makes the axes, series and annotations (and nothing else) logical children of the chart.</summary>
+        private void SyncLogicalChildren()
         {
-            if (e.OldItems != null)
+            var wanted = new List<object>();
+            if (m_horizontalAxis != null)
             {
-                foreach (object item in e.OldItems)
-                {
-                    RemoveLogicalChild(item);
-                }
+                wanted.Add(m_horizontalAxis);
             }
-            if (e.Action == NotifyCollectionChangedAction.Reset)
+            if (m_verticalAxis != null)
             {
-                // Children of a cleared collection no longer appear among the logical children.
-                return;
+                wanted.Add(m_verticalAxis);
             }
-            if (e.NewItems != null)
-            {
-                foreach (object item in e.NewItems)
-                {
-                    AddLogicalChild(item);
-                }
-            }
-        }
+            wanted.AddRange(m_series);
+            wanted.AddRange(m_annotations);
 
-        private void ReplaceLogicalChild(object oldChild, object newChild)
-        {
-            if (oldChild != null)
+            foreach (object child in m_logicalChildren.Where(c => !wanted.Contains(c)).ToList())
             {
-                RemoveLogicalChild(oldChild);
+                m_logicalChildren.Remove(child);
+                RemoveLogicalChild(child);
             }
-            if (newChild != null)
+            foreach (object child in wanted.Where(c => !m_logicalChildren.Contains(c)))
             {
-                AddLogicalChild(newChild);
+                m_logicalChildren.Add(child);
+                AddLogicalChild(child);
             }
         }
     }

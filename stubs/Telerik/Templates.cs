@@ -18,13 +18,18 @@ namespace Telerik.Windows.Controls
         /// </summary>
         public static ControlTemplate Control(string targetType, string body)
         {
-            return (ControlTemplate)XamlReader.Parse(
+            var template = (ControlTemplate)XamlReader.Parse(
                 "<ControlTemplate" + Namespaces + " TargetType=\"{x:Type " + targetType + "}\">" + body + "</ControlTemplate>");
+            // Sealed, so it can serve as a property's default value for every instance.
+            template.Seal();
+            return template;
         }
 
         public static ItemsPanelTemplate Panel(string body)
         {
-            return (ItemsPanelTemplate)XamlReader.Parse("<ItemsPanelTemplate" + Namespaces + ">" + body + "</ItemsPanelTemplate>");
+            var template = (ItemsPanelTemplate)XamlReader.Parse("<ItemsPanelTemplate" + Namespaces + ">" + body + "</ItemsPanelTemplate>");
+            template.Seal();
+            return template;
         }
 
         /// <summary>

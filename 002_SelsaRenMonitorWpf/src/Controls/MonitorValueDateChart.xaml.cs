@@ -12,7 +12,6 @@ using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.ViewModels;
 using SelsaRen.Monitor.Wpf.ViewModels.Charts;
-using SelsaRen.Monitor.Wpf.ViewModels.Managers;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Telerik.Charting;

@@ -1,9 +1,7 @@
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.Classes;
-using SelsaRen.Monitor.Wpf.Commands;
 using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.Properties;
-using SelsaRen.Monitor.Wpf.Views.OptionsDialog;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -8,7 +8,7 @@ using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
-using Telerik.Windows.Controls.Chart;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using System.Threading;
 using System.Web.Security;
 

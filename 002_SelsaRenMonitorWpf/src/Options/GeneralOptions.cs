@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Media;
-using SelsaRen.Monitor.Shared.Serialization;
-using SelsaRen.Logging;
 using System.IO;
 using System.Xml.Serialization;
 namespace SelsaRen.Monitor.Wpf.Options

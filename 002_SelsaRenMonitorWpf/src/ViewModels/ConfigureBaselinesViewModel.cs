@@ -4,17 +4,13 @@ using SelsaRen.Monitor.Shared.Classes;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using SelsaRen.Monitor.Wpf.Dialogs;
-using SelsaRen.MonitorTables;
 using System;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows;
-using SelsaRen.Monitor.Wpf.Enumerations;
 using SelsaRen.Monitor.Crd.Api;
-using SelsaRen.Monitor.Wpf.GuiHelpers;
 using SelsaRen.Monitor.Wpf.Properties;
-using SelsaRen.Monitor.Shared.Baselines;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Common.Logging;
 

@@ -5,8 +5,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Telerik.Windows.Controls;
 
 using SelsaRen.Monitor.Wpf.Properties;
-using SelsaRen.Monitor.Wpf.Helpers.Unity;
-using SelsaRen.Monitor.Wpf.Models.Enums;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {

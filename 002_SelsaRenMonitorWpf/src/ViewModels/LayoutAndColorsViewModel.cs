@@ -12,7 +12,6 @@ using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.Views;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
-using SelsaRen.Monitor.Wpf.Helpers.Unity;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {

@@ -4,22 +4,13 @@ using System.Linq;
 using System.Windows;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Wpf.Controls.MainTabControl;
-using SelsaRen.Monitor.Wpf.Controls.StatusControl;
-using SelsaRen.Monitor.Wpf.Controls.TopMenu;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.ViewModels.Administration;
-using SelsaRen.Monitor.Wpf.ViewModels.Filters;
 using System.Threading;
-using SelsaRen.Monitor.Crd.Api.PocoObjects.GridRows;
-using SelsaRen.Monitor.Crd.Api.PocoObjects.RawData;
-using SelsaRen.Monitor.Crd.Api.Enums;
 using System.Windows.Data;
 using SelsaRen.Monitor.Wpf.ViewModels.ManageDevices;
 using Microsoft.AspNet.SignalR.Client;
 using GalaSoft.MvvmLight.Command;
-using SelsaRen.Monitor.Wpf.ViewModels.DefaultLayout.Panes.Servers;
-using SelsaRen.Monitor.Wpf.ViewModels.DefaultLayout.Panes.Computers;
 using System.ComponentModel;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels

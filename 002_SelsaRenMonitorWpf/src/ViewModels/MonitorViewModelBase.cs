@@ -189,6 +189,13 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             RaisePropertyChanged(() => AllErrors);
         }
 
+        /// <summary>
+        /// Called by a view once its controls are loaded; a view model with work to do then overrides it.
+        /// </summary>
+        public virtual void ControlInitialize()
+        {
+        }
+
         public static HubConnection GetNewHubConnection()
         {
             HubConnection hubConnection = null;

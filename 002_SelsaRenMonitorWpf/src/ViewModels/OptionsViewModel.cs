@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using SelsaRen.Common.CommonLib;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Wpf.Dialogs;

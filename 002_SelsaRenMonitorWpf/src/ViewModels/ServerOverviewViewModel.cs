@@ -941,7 +941,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 ;// Subscribe to messages for server that we are working with
                 if (Server != null)
                 {
-                    int serverId = Server.Id;
+                    var serverId = Server.Id;
                 }
                 else
                 {

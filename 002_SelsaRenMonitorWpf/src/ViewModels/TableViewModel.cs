@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SelsaRen.Monitor.Crd.Api;
-using SelsaRen.Monitor.Shared.DataStructures;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Helpers;

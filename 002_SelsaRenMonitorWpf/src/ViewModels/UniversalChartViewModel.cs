@@ -27,7 +27,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Http;
 using Telerik.Windows.Controls.Docking;
-using SelsaRen.Monitor.Shared.CommunicationModel;
 using System.Net;
 #endregion
 

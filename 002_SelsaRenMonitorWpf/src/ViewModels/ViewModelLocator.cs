@@ -1,13 +1,14 @@
 using System.Windows;
 
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity.ServiceLocation;
 
 using SelsaRen.Monitor.Shared.DI;
 using SelsaRen.Monitor.Shared;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {
+    using Unity = SelsaRen.Monitor.Shared.DI.Unity;
     /// <summary>
     /// This class contains static references to all the view models in the
     /// application and provides an entry point for the bindings.

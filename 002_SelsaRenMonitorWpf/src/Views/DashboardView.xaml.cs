@@ -6,15 +6,13 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using SelsaRen.Monitor.Wpf.Controls;
-using SelsaRen.Monitor.Wpf.Models.Tools;
 using SelsaRen.Monitor.Wpf.ViewModels;
-using SelsaRen.Monitor.Wpf.ViewModels.Alerts.Data;
 using SelsaRen.Monitor.Wpf.ViewModels.Dashboard.Data;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Navigation;
 using Telerik.Windows.Data;
 using SelsaRen.Monitor.Shared;
 using System.Windows.Threading;
+using Label = System.Windows.Controls.Label;
 
 namespace SelsaRen.Monitor.Wpf.Views
 {

@@ -1,7 +1,4 @@
-using SelsaRen.Monitor.Shared.Collections;
-using SelsaRen.Monitor.Shared.Wait;
 using SelsaRen.Monitor.Wpf.ViewModels;
-using SelsaRen.Monitor.Wpf.ViewModels.Queries;
 using SelsaRen.Monitor.Wpf.Helpers;
 using System.Threading;
 using System.Windows;

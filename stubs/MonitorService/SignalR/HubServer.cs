@@ -338,7 +338,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return text.Append("]}").ToString();
         }
 
-        private void WriteJson(HttpListenerContext context, JToken body)
+        private static void WriteJson(HttpListenerContext context, JToken body)
         {
             WriteJson(context, body.ToString(Formatting.None));
         }

@@ -14,7 +14,6 @@ using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Communication;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Options;
-using SelsaRen.Monitor.Wpf.Resources;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;

@@ -1,27 +1,19 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.Unity;
 using SelsaRen.Monitor.Wpf.Dialogs;
-using SelsaRen.Monitor.Wpf.GuiHelpers;
 using SelsaRen.Monitor.Wpf.Helpers;
 using System.Windows.Controls;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Wpf.Options;
 using System.Windows.Markup;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
-using SelsaRen.Monitor.Wpf.Options.Authorization;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.MonitorTables;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.DotNet;
 using System.Windows;
-using SelsaRen.Monitor.Common;
 using SelsaRen.Common.Logging;
 using Telerik.Windows.Controls.GridView;
-using SelsaRen.Monitor.Wpf.Options.Alerts;
-using Microsoft.Practices.ServiceLocation;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
 {

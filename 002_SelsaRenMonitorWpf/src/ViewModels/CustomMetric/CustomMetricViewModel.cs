@@ -14,7 +14,6 @@ using GalaSoft.MvvmLight.Command;
 using Microsoft.Win32;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared.CRD.Types;
-using SelsaRen.Monitor.Wpf.ViewModels.ConfigurationViewModels;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using GalaSoft.MvvmLight.Messaging;
 

@@ -6,7 +6,6 @@ using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.ViewModels.Charts;
 using SelsaRen.Monitor.Wpf.ViewModels.CustomTab.Data;
-using SelsaRen.Monitor.Wpf.Views.CustomTab;
 using GalaSoft.MvvmLight.Command;
 using System.Collections;
 using GalaSoft.MvvmLight.Ioc;
@@ -14,7 +13,6 @@ using SelsaRen.Monitor.Wpf.Views;
 using System.ComponentModel.DataAnnotations;
 using SelsaRen.Monitor.Shared.Scheduler;
 using System.Windows;
-using SelsaRen.Monitor.Wpf.Views.Modals;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.CustomTab
 {

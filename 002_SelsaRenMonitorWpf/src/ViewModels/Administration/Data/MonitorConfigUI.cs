@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
-using SelsaRen.Monitor.Crd.Shared.Models.Data;
 using SelsaRen.Monitor.Shared.CRD.Types;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Helpers;

@@ -1,6 +1,5 @@
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.DotNet;
-using SelsaRen.Monitor.Shared.Enums;
 using SelsaRen.Monitor.Shared.CRD.Types;
 using System;
 using SelsaRen.Monitor.Crd.Api;
@@ -9,7 +8,6 @@ using System.ComponentModel;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Shared.Scheduler;
 using System.Linq.Expressions;
-using SelsaRen.Monitor.Shared.Serialization;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using System.Collections.Generic;
