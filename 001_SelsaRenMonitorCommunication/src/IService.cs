@@ -789,6 +789,15 @@ namespace SelsaRen.Monitor.Communication
         [OperationContract(IsOneWay = false)]
         MonitorReportCategory GetReportCategory(Guid reportGuid);
 
+        [OperationContract(IsOneWay = false)]
+        void InsertReport(MonitorReport report);
+
+        [OperationContract(IsOneWay = false)]
+        void UpdateReport(MonitorReport report);
+
+        [OperationContract(IsOneWay = false)]
+        void DeleteReport(MonitorReport report);
+
         /// <summary>
         /// Gets all databases for all instances
         /// </summary>

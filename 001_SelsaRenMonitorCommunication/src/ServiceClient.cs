@@ -583,17 +583,17 @@ namespace SelsaRen.Monitor.Communication
 
 		public void InsertReport(MonitorReport report)
 		{
-            new System.Collections.Concurrent.ConcurrentDictionary<Guid, MonitorReport>().InsertInto(report);
+            Channel.InsertReport(report);
         }
 
 		public void DeleteReport(MonitorReport report)
 		{
-			new System.Collections.Concurrent.ConcurrentDictionary<Guid, MonitorReport>().Delete(report);
+			Channel.DeleteReport(report);
 		}
 
 		public void UpdateReport(MonitorReport report)
 		{
-			new System.Collections.Concurrent.ConcurrentDictionary<Guid, MonitorReport>().Update(report);
+			Channel.UpdateReport(report);
 		}
 
 		public IEnumerable<MonitorDatabase> GetAllDatabases()

@@ -97,5 +97,18 @@ namespace SelsaRen.Monitor.Wpf
 			windowParent.ShowInTaskbar = true;
 			windowParent.Title = title;
 		}
+
+        /// <summary>
+        /// Shows the main window after a log in; it is built here only when start-up has not built
+        /// it.
+        /// </summary>
+        public static void ShowMainWindow()
+        {
+            if (MainWindow == null)
+            {
+                MainWindow = new MainWindow();
+            }
+            ((App)Current).ShowInTaskbar(MainWindow, "SelsaRen Monitor");
+        }
     }//end: class
 }

@@ -1,7 +1,10 @@
 // Stands in for the Telerik Reporting WPF viewer; a plain replacement. It shows the document of its
 // report source in a scrolling page area named PageScrollViewer, scaled by ZoomPercent, and raises
-// RenderingEnd once a new source has been laid out. It does not lay out report pages.
+// RenderingEnd once a new source has been laid out. A report document is shown as one page: its title,
+// text lines and tables; it does not lay out report pages.
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -67,7 +70,60 @@ namespace Telerik.ReportViewer.Wpf
         private static object PageContent(ReportSource source)
         {
             var instance = source as InstanceReportSource;
-            return instance != null ? instance.ReportDocument : (object)source;
+            var report = instance != null ? instance.ReportDocument as Report : null;
+            if (report == null)
+            {
+                return instance != null ? instance.ReportDocument : (object)source;
+            }
+
+            var page = new StackPanel();
+            page.Children.Add(new TextBlock { Text = report.DocumentName, FontSize = 20, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 10) });
+            foreach (var item in report.Items)
+            {
+                var text = item as Telerik.Reporting.TextBox;
+                if (text != null)
+                {
+                    page.Children.Add(new TextBlock { Text = text.Value, TextWrapping = TextWrapping.Wrap });
+                    continue;
+                }
+
+                var table = (Table)item;
+                page.Children.Add(new TextBlock { Text = table.Title, FontSize = 14, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 12, 0, 4) });
+                int columns = table.Rows.Select(values => values.Length).Concat(new[] { table.Columns.Count }).Max();
+                if (columns == 0)
+                {
+                    page.Children.Add(new TextBlock { Text = "No data." });
+                    continue;
+                }
+
+                var grid = new Grid();
+                for (int i = 0; i < columns; i++)
+                {
+                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                    AddCell(grid, 0, i, i < table.Columns.Count ? table.Columns[i] : null, true);
+                }
+                for (int row = 0; row < table.Rows.Count; row++)
+                {
+                    for (int i = 0; i < table.Rows[row].Length; i++)
+                    {
+                        AddCell(grid, row + 1, i, Convert.ToString(table.Rows[row][i], CultureInfo.CurrentCulture), false);
+                    }
+                }
+                page.Children.Add(grid);
+            }
+            return new Border { Background = Brushes.White, Padding = new Thickness(20), Child = page };
+        }
+
+        private static void AddCell(Grid grid, int row, int column, string text, bool header)
+        {
+            while (grid.RowDefinitions.Count <= row)
+            {
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            }
+            var cell = new TextBlock { Text = text, Margin = new Thickness(0, 1, 12, 1), FontWeight = header ? FontWeights.Bold : FontWeights.Normal };
+            Grid.SetRow(cell, row);
+            Grid.SetColumn(cell, column);
+            grid.Children.Add(cell);
         }
 
         private static void OnReportSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

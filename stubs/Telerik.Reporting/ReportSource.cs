@@ -1,5 +1,5 @@
 // Stands in for Telerik Reporting; a plain replacement of the report source types: what a report
-// viewer shows or an exporter writes.
+// viewer shows or ReportProcessor renders.
 namespace Telerik.Reporting
 {
     /// <summary>A report made ready for viewing or export.</summary>

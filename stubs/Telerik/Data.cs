@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace Telerik.Windows.Data
 {
@@ -83,7 +84,10 @@ namespace Telerik.Windows.Data
         }
     }
 
-    /// <summary>Lists the members of an enum type, one EnumMemberViewModel each, in order of value.</summary>
+    /// <summary>
+    /// Lists the members of an enum type in order of value, one EnumMemberViewModel per distinct value:
+    /// an alias (a second name of the same value) is left out, the first declared name is listed.
+    /// </summary>
     public static class EnumDataSource
     {
         public static IEnumerable<EnumMemberViewModel> FromType<T>()
@@ -93,7 +97,10 @@ namespace Telerik.Windows.Data
             {
                 throw new ArgumentException(type.FullName + " is not an enum type.");
             }
-            return Enum.GetNames(type).Select(name => new EnumMemberViewModel(name, Enum.Parse(type, name))).ToList();
+            return type.GetFields(BindingFlags.Public | BindingFlags.Static).OrderBy(field => field.MetadataToken)
+                .Select(field => new EnumMemberViewModel(field.Name, field.GetValue(null)))
+                .GroupBy(member => member.Value).Select(group => group.First())
+                .OrderBy(member => member.Value).ToList();
         }
     }
 

@@ -259,6 +259,13 @@ namespace SelsaRen.Monitor.Wpf.Controls
         /// <param name="e"></param>
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The chart and legend are looked up in the visual tree, which a control gets only once it
+            // is loaded; until then UserControl_Loaded builds the series.
+            if (!IsLoaded)
+            {
+                return;
+            }
+
             var dataModel = this.DataContext as ChartViewModel;
             // Axes from the previous data context are dropped first so stale series never get
             // alert lines or range updates.
@@ -291,10 +298,11 @@ namespace SelsaRen.Monitor.Wpf.Controls
 
                         var cartChart = WpfHelpers.FindVisualChild<RadCartesianChart>(this);
                         
-                        //clear original chart series
+                        //clear original chart series and threshold lines
                         if (cartChart != null && cartChart.Series != null)
                         {
                            cartChart.Series.Clear();
+                           cartChart.Annotations.Clear();
                         }
 
                         // cartChart is used here without the null check above, so a chart missing
@@ -582,6 +590,26 @@ namespace SelsaRen.Monitor.Wpf.Controls
         }
 
         /// <summary>
+        /// The title (header) of the chart shown
+        /// </summary>
+        public string ChartTitle
+        {
+            get { return DataContext is ChartViewModel ? (DataContext as ChartViewModel).Header : null; }
+        }
+
+        /// <summary>
+        /// Shows or hides the line series with this legend title, as a click on its legend text does
+        /// </summary>
+        public void ShowOrHideLineSeries(string legendTitle)
+        {
+            var legendItem = chartLegend.ChildrenOfType<TextBlock>().FirstOrDefault(t => t.Text == legendTitle);
+            if (legendItem != null)
+            {
+                TextBlock_MouseLeftButtonDown(legendItem, null);
+            }
+        }
+
+        /// <summary>
         /// TextBlock_MouseLeftButtonDown event handler
         /// </summary>
         /// <param name="sender"></param>
@@ -647,6 +675,8 @@ namespace SelsaRen.Monitor.Wpf.Controls
                     dataModel.SelectedFilter = ApplicationOptions.Instance.LayoutOptions.ChartFilter;
                 }
             }
+
+            UserControl_DataContextChanged(this, new DependencyPropertyChangedEventArgs());
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
     public partial class axSmtpSettings : UserControl
     {
         /// <summary>
-        /// Only initializes the XAML; the control holds a single server text box.
+        /// Only initializes the XAML; its fields are bound to an SmtpSettingsData.
         /// </summary>
         public axSmtpSettings()
         {

@@ -19,7 +19,7 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
     public partial class CustomTabDialog
     {
         /// <summary>
-        /// Starts true, so the first sort click calls SortMeasurementsList with descendingSort
+        /// Starts true, so the first sort click calls SortMeasurementsList with sortAscending
         /// false.
         /// </summary>
         private bool m_listSortedAscending = true;
@@ -146,12 +146,12 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
                 // and descending.
                 if (m_listSortedAscending)
                 {
-                    model.SortMeasurementsList(descendingSort: false);
+                    model.SortMeasurementsList(sortAscending: false);
                     m_listSortedAscending = false;
                 }
                 else
                 {
-                    model.SortMeasurementsList(descendingSort: true);
+                    model.SortMeasurementsList(sortAscending: true);
                     m_listSortedAscending = true;
                 }
             }

@@ -5,7 +5,7 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
     public partial class SelectActionTagDialog : RadWindow
     {
         /// <summary>
-        /// The window's XAML content is an empty grid.
+        /// The XAML sets a SelectActionTagViewModel as DataContext; the caller fills it before ShowDialog.
         /// </summary>
         public SelectActionTagDialog()
         {

@@ -102,6 +102,12 @@ namespace SelsaRen.Monitor.Wpf.Options
         }
 
         /// <summary>
+        /// Contains the general options (service host and port, chart and user settings)
+        /// </summary>
+        [System.Xml.Serialization.XmlElement(ElementName = "GeneralOptions", IsNullable = false)]
+        public GeneralOptions GeneralOptions { get; set; } = new GeneralOptions();
+
+        /// <summary>
         /// Saves this instance into XML
         /// </summary>
         public void Save()

@@ -205,6 +205,33 @@ namespace SelsaRen.Monitor.Wpf.Options
         }
 
         /// <summary>
+        /// Saved chart layout per layout name of the server and database performance views;
+        /// emptied when custom metrics are added or removed
+        /// </summary>
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, string> ServerPerformanceLayout { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, string>();
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, string> DatabasePerformanceLayout { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, string>();
+
+        /// <summary>
+        /// User-defined chart tabs; a hidden tab stays stored and the custom tab dialog offers it
+        /// again
+        /// </summary>
+        public System.Collections.Generic.List<SelsaRen.Monitor.Wpf.ViewModels.CustomTab.Data.CustomTabData> CustomTabs { get; set; } = new System.Collections.Generic.List<SelsaRen.Monitor.Wpf.ViewModels.CustomTab.Data.CustomTabData>();
+        [System.Xml.Serialization.XmlIgnore]
+        public System.Collections.Generic.List<SelsaRen.Monitor.Wpf.ViewModels.CustomTab.Data.CustomTabData> HiddenCustomTabs
+        {
+            get { return CustomTabs.FindAll(tab => tab.IsTabHidden); }
+        }
+
+        /// <summary>
+        /// Whether baselines are shown: per alert chart, per monitor chart pane, per overview chart
+        /// (chart key to shown) and for all charts of a server (server id to shown)
+        /// </summary>
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool> AlertChartBaselines { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool>();
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool> MonitorChartBaselines { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool>();
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool> OverviewChartBaselines { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool>();
+        public SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool> AreAllBaselinesShown { get; set; } = new SelsaRen.Monitor.Wpf.Helpers.SerializableDictionary<string, bool>();
+
+        /// <summary>
         /// Initializes a collor options
         /// </summary>
         public void InitializeColors()

@@ -126,7 +126,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 if (m_alerts.Count == 0)
                 {
-                    // Re-evaluated only when ProcessNewAlerts or ResolveSelectedAlerts raise it.
+                    // Re-evaluated only when GetAllAlerts, ProcessNewAlerts or ResolveSelectedAlerts
+                    // raise it.
                     return Visibility.Collapsed;
                 }
                 return Visibility.Visible;
@@ -304,6 +305,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 }
                 IEnumerable<MonitorAlertView> data = await m_alertHubProxy.Invoke<IEnumerable<MonitorAlertView>>("GetAllAlerts");
                 GroupList(data);
+                // GroupList adds silently, so the view is told once the alerts are grouped.
+                m_alerts.ForceNotifyCollectionChange();
+                RaisePropertyChanged(() => SelectAll);
+                RaisePropertyChanged(() => HaveAlerts);
             }
             catch (Exception ex)
             {
@@ -340,7 +345,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         group = new MonitorAlertGroup(item);
                         group.PropertyChanged += group_PropertyChanged;
                         // No change notification is raised here. The view is refreshed by
-                        // ForceNotifyCollectionChange, which ProcessNewAlerts and
+                        // ForceNotifyCollectionChange, which GetAllAlerts and
                         // ResolveSelectedAlerts call after grouping.
                         m_alerts.AddNoNotify(group);
                     }
@@ -562,7 +567,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 List<MonitorMeasurementConfig> dataSource = new List<MonitorMeasurementConfig>();
 
                 // The values are copied onto every stored config for this measurement.
-                // AlertOperator is copied only in the single-server branch.
+                // AlertOperator and AlertThresholdCounter are copied only in the single-server
+                // branch, which sends a new config in place of the stored one.
                 if (changeSettingsForAllSevers)
                 {
                     IEnumerable<MonitorMeasurementConfig> configsMeasurement = await m_measurementConfigHubProxy.Invoke<IEnumerable<MonitorMeasurementConfig>>("GetAllMonitorMeasurementConfigsForMeasurement", data.MeasurementId);
@@ -596,6 +602,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         Enabled = data.Enabled,
                         AlertEnabled = data.AlertEnabled,
                         AlertOperator = data.AlertOperator,
+                        AlertThresholdCounter = data.AlertThresholdCounter,
                         AlertThresholdValueLow = data.AlertThresholdValueLow,
                         AlertThresholdValueMedium = data.AlertThresholdValueMedium,
                         AlertThresholdValueHigh = data.AlertThresholdValueHigh,

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Shared.Crd;
+using SelsaRen.Monitor.Shared.CRD.Types;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Helpers;
@@ -312,6 +313,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     // Blocks on each server's status in turn. A null status leaves that row
                     // unchanged.
                     var status = ViewModelLocator.Main.UpdateServerStatus(measuredValues, server).Result;
+                    // The service reports availability; the dashboard words it as ONLINE or OFFLINE.
+                    status = status == ServerAvailability.Available.ToString() ? "ONLINE"
+                        : status == ServerAvailability.Unavailable.ToString() ? "OFFLINE" : status;
 
                     if (status != null)
                     {
@@ -804,7 +808,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 m_measuredValueHubProxy.Invoke("JoinMachineGroup");
 
                 // Sent with a null argument right after the machine group join.
-                m_alertHubProxy.Invoke("NewAlerts", null);
+                m_alertHubProxy.Invoke("NewAlerts", (byte[])null);
             }
             catch (Exception e)
             {

@@ -6,6 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Data;
 using SelsaRen.Monitor.Communication;
+using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.ViewModels.Administration.Data;
@@ -50,7 +51,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 Modify(prop.PropertyName, obj as MonitorMeasurmentConfigUI);
             };
 
-            Configurations = metricsViewModel.Configurations;
+            Configurations = metricsViewModel.DeviceOrDatabaseConfigurations;
             
             EmailProfiles = metricsViewModel.EmailProfiles;
             ActionProfiles = metricsViewModel.ActionProfiles;
@@ -616,9 +617,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             var metricsViewModel = (ViewModelLocator.Main.ChildViewModel as ManageServersViewModel)
                                          .ManageServersChildViewModel as MetricsViewModel;
-            // Reassigning the same collection makes the parent view model raise its change
-            // notification and re-read the bindings.
-            metricsViewModel.Configurations = Configurations;
+            // The same collection goes back to the parent view model, which sends its modified
+            // configs when the changes are applied.
+            metricsViewModel.DeviceOrDatabaseConfigurations = Configurations;
 
             var configs = CurrentConfiguration;
             // AddNoNotify appends the template to the fresh copy only, so the override check sees
@@ -654,10 +655,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             }
 
-            //force binding updates
+            // The restored collection goes back to the parent view model.
             var metricsViewModel = (ViewModelLocator.Main.ChildViewModel as ManageServersViewModel)
                                             .ManageServersChildViewModel as MetricsViewModel;
-            metricsViewModel.Configurations = Configurations;
+            metricsViewModel.DeviceOrDatabaseConfigurations = Configurations;
 
             base.Cancel(obj);
             IsBusy = false;

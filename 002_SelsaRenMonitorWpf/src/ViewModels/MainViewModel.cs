@@ -745,6 +745,70 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
 
         /// <summary>
+        /// Adds a user-defined (custom) tab with the given name to the main control tabs
+        /// </summary>
+        public void AddNewCustomTab(string tabName)
+        {
+            MainControlTabs.Add(new MainControlTab(tabName, MainControlTabType.Custom, Visibility.Visible));
+        }
+
+        /// <summary>
+        /// Renames a custom tab; a changed tab that is selected is loaded again
+        /// </summary>
+        public void UpdateCustomTab(string originalTabName, string tabName, bool tabContentChanged)
+        {
+            var tab = MainControlTabs.FirstOrDefault(t => t.TabType == MainControlTabType.Custom && t.TabHeader == originalTabName);
+            if (tab == null)
+            {
+                return;
+            }
+            tab.TabHeader = tabName;
+            RaisePropertyChanged(() => MainControlTabs);
+            if (tabContentChanged && tab == SelectedMainControlTab)
+            {
+                SelectedMainControlTab = tab;
+            }
+        }
+
+        /// <summary>
+        /// The user who logged in; null when nobody did
+        /// </summary>
+        public MonitorUser ActiveUser { get; set; }
+
+        /// <summary>
+        /// True when the user who logged in is an administrator
+        /// </summary>
+        public bool IsAdmin
+        {
+            get { return ActiveUser != null && ActiveUser.Role == SelsaRen.Monitor.Shared.CRD.Types.UserRole.Administrator; }
+        }
+
+        private string m_baselineConfigText;
+        /// <summary>
+        /// The baseline period of a server, as set by SetBaselineConfigText
+        /// </summary>
+        public string BaselineConfigText
+        {
+            get { return m_baselineConfigText; }
+            set
+            {
+                m_baselineConfigText = value;
+                RaisePropertyChanged(() => BaselineConfigText);
+            }
+        }
+
+        /// <summary>
+        /// Reads the server's baseline period from the service into BaselineConfigText
+        /// </summary>
+        public void SetBaselineConfigText(MonitorServer server)
+        {
+            var config = SelsaRen.Monitor.Communication.ClientCommunication.Instance.Invoke.GetBaselineConfigForServer(server.Id);
+            BaselineConfigText = config == null || config.FromDate == null || config.ToDate == null
+                ? Properties.GuiStrings.BaselinesAreNotConfigured
+                : string.Format("{0:g} - {1:g}", config.FromDate.Value, config.ToDate.Value);
+        }
+
+        /// <summary>
         /// Shows activation form
         /// </summary>
         private void ShowActivationForm()

@@ -800,6 +800,19 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
 
         /// <summary>
+        /// Selects the hierarchy item and opens its view; with reload, the view is opened again even
+        /// when the item is already selected.
+        /// </summary>
+        public void SelectHierarchyItem(HierarchyItem item, bool reload)
+        {
+            if (reload)
+            {
+                SelectedHierarchyItem = null;
+            }
+            SelectedHierarchyItem = item;
+        }
+
+        /// <summary>
         /// Gets value if item on hierarchy tree is selected
         /// </summary>
         public HierarchyItem SelectedHierarchyItem
@@ -924,9 +937,15 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// <summary>
         /// Notifies user if the service is connected
         /// </summary>
-        public async void NotifyIfServiceIsConnected()
+        /// <param name="showSuccess">False reports only problems, not that the service was located</param>
+        public async void NotifyIfServiceIsConnected(bool showSuccess = true)
         {
             IsBusy = true;
+            // The older screens reach the service over WCF at the general options' host and port.
+            // Opening the channel may block, so it runs off the UI thread; it yields false when
+            // nothing listens, and their Invoke calls retry the connection.
+            var generalOptions = ApplicationOptions.Instance.GeneralOptions;
+            Task.Run(() => SelsaRen.Monitor.Communication.ClientCommunication.Instance.Initialize(generalOptions.ServiceHostName, generalOptions.ServicePortNumber));
             try
             {
                 var hubConnection = GetNewHubConnection();
@@ -943,7 +962,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 }
                 else
                 {
-                    if (hubResult.ResultCode == HubActionResultCode.Success)
+                    if (hubResult.ResultCode == HubActionResultCode.Success && showSuccess)
                     {
                         DisplayNotificationBar(NotificationType.Info, GuiStrings.ServiceIsSuccessfullyLocated);
                     }
@@ -1018,11 +1037,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         void ApplyChanges()
         {
             // Throws when no child view model is open. A ManageServersViewModel whose child is not
-            // a MetricsViewModel also throws on the cast result.
+            // a MetricsViewModel (another sub-tab was opened after the metrics were edited) applies
+            // nothing; the changes stay pending until applied on the Metrics tab or discarded.
             if (typeof(ManageServersViewModel) == m_childViewModel.GetType())
             {
                 var manageServersViewModel = m_childViewModel as ManageServersViewModel;
-                (manageServersViewModel.ManageServersChildViewModel as MetricsViewModel).ApplyNewConfiguration();
+                (manageServersViewModel.ManageServersChildViewModel as MetricsViewModel)?.ApplyNewConfiguration();
             }
 
             if (typeof(AlertViewModel) == m_childViewModel.GetType())
@@ -1404,6 +1424,22 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 return m_measurementsDictionary[id].Group;
             }
             return MeasurementGroup.SqlServer;
+        }
+
+        /// <summary>
+        /// Returns all supported measurements
+        /// </summary>
+        public static List<MonitorMeasurement> GetMeasurementsList()
+        {
+            return m_measurementsDictionary.Values.ToList();
+        }
+
+        /// <summary>
+        /// Returns the user-defined (custom) measurements
+        /// </summary>
+        public static IEnumerable<MonitorMeasurement> GetCustomMeasurements()
+        {
+            return m_measurementsDictionary.Values.Where(m => m.IsCustom).ToList();
         }
 
         /// <summary>

@@ -341,11 +341,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// <returns>True if there isn't any error in maintenance period data</returns>
         private bool ValidateMaintenancePeriodData()
         {
-            // For weekly schedules at least one day must be chosen. DaysOfWeek.Unknown is the
-            // value that gives WeekDayNotSelectedError.
+            // For weekly schedules at least one day must be chosen. DaysOfWeek.None (no day) is
+            // the value that gives WeekDayNotSelectedError.
             if (m_selectedMaintenancePeriodData.ScheduleType == ScheduleType.Recurring &&
                     m_selectedMaintenancePeriodData.FrequencyType == FrequencyType.Weekdays &&
-                        m_selectedMaintenancePeriodData.WeekDays == DaysOfWeek.Unknown)
+                        m_selectedMaintenancePeriodData.WeekDays == DaysOfWeek.None)
             {
                CustomMessageBox.Show(SelsaRen.Monitor.Wpf.Properties.GuiStrings.WeekDayNotSelectedError, 
                    PredefinedDialogLayout.Error, 

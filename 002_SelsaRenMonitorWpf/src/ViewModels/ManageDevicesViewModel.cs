@@ -34,7 +34,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             InitializeDeviceList();
 
             // Raised while the device load may still be pending; until the list exists the getter
-            // returns null.
+            // returns null. InitializeDeviceList raises it again once the devices are loaded.
             RaisePropertyChanged(() => SelectAll);
         }
 
@@ -58,6 +58,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             m_allDevices.AddRange(devices.Select(p => new MonitorDeviceUI(p)).ToList(), true);
             RaisePropertyChanged(() => CurrentDevicesView);
+            RaisePropertyChanged(() => SelectAll);
         }
 
         public RelayCommand CmdSaveDeviceConfigChanges

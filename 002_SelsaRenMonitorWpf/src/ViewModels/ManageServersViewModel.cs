@@ -47,8 +47,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // on later.
             FillManageServersControlTabs();
 
-            // This is async void, so the constructor returns before the tree is loaded.
-            RefreshConfiguration();
+            // This is async void, so the constructor returns before the tree is loaded. It is started
+            // on the UI thread (the constructor runs on a worker), so the tree items and the
+            // CollectionViews they create belong to the thread that binds them.
+            DispatcherHelper.CheckBeginInvokeOnUI(RefreshConfiguration);
         }
 
         public ThreadSafeObservableCollection<ConfigGroup> Groups { get; set; }
@@ -96,6 +98,21 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
         }
 
+        /// <summary>
+        /// The main tree's item of the server selected in the config tree; for any other selection
+        /// an item whose model is not a server
+        /// </summary>
+        public HierarchyItem SelectedHierarchyItem
+        {
+            get
+            {
+                var server = m_selectedConfigTreeItem as ConfigServer;
+                return ViewModelLocator.Main.MonitoredServers.FirstOrDefault(
+                    i => server != null && i.Model is MonitorServer && (i.Model as MonitorServer).Id == server.Id)
+                    ?? new HierarchyItem(m_selectedConfigTreeItem);
+            }
+        }
+
         public Visibility IsMachineSelected
         {
             get
@@ -136,7 +153,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private void CreateChildViewModelForSelectedConfigItem(ConfigItem oldConfigItem)
         {
-            // The Metrics child keeps its instance and only gets the new item. The other two are
+            // The Metrics child keeps its instance and only gets the new item. The other three are
             // rebuilt only when the Id changes, so reselecting the same item after a refresh keeps
             // their state.
             if (ManageServersChildViewModel is MetricsViewModel)
@@ -159,6 +176,16 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     // When the refresh reselects an item with the same Id, this branch is skipped,
                     // so the refresh does not repeat.
                     RefreshConfiguration();
+                }
+            }
+            else if (ManageServersChildViewModel is ManageDevicesViewModel)
+            {
+                // Devices belong to machines; for any other item SetTabVisibility below leaves
+                // the tab.
+                if (m_selectedConfigTreeItem is ConfigMachine &&
+                    (oldConfigItem == null || oldConfigItem.Id != m_selectedConfigTreeItem.Id))
+                {
+                    ManageServersChildViewModel = new ManageDevicesViewModel(m_selectedConfigTreeItem);
                 }
             }
         }
@@ -410,7 +437,14 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 switch (m_selectedManageServersControlTab.TabType)
                 {
                     case ManageServersControlTabType.Metrics:
-                        return new MetricsViewModel(m_selectedConfigTreeItem, Configurations);
+                        var metricsViewModel = new MetricsViewModel(m_selectedConfigTreeItem, Configurations);
+                        // RefreshConfiguration subscribes only the Metrics child current at that
+                        // time; one made later by a tab change subscribes here.
+                        if (Groups.Count > 0)
+                        {
+                            Groups[0].ConfigItemChanged += metricsViewModel.MetricsViewModel_ConfigItemChanged;
+                        }
+                        return metricsViewModel;
                     case ManageServersControlTabType.MaintenancePeriod:
                         return new MaintenancePeriodViewModel(m_selectedConfigTreeItem);
                     case ManageServersControlTabType.ManageDatabases:

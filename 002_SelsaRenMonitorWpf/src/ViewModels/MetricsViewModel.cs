@@ -6,6 +6,8 @@ using System.Windows.Data;
 using System.ComponentModel.DataAnnotations;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Crd.Api;
+using SelsaRen.Monitor.Crd.Api.PocoObjects;
+using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
@@ -388,6 +390,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 AlertThresholdValueHigh = p.AlertThresholdValueHigh,
                 Enabled = p.Enabled
             }).ToList();
+            // Device and database configs edited in DeviceOrDatabaseMetricDialog go along.
+            configList.AddRange(DeviceOrDatabaseConfigurations.Where(p => p.Modified).Select(p => p.Config));
 
             ExtendedAsyncWorkerHelper.CallAsyncUI(arg => UpdateConfig(configList).Result,
                 (arg) =>
@@ -420,6 +424,66 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             return result;
         }
 
+        #endregion
+
+        #region Device and database metric configs (DeviceOrDatabaseMetricDialog)
+
+        /// <summary>
+        /// Email profiles stored on the service, offered to the device and database metric configs
+        /// </summary>
+        public ThreadSafeObservableCollection<MonitorEmailProfile> EmailProfiles
+        {
+            get { return new ThreadSafeObservableCollection<MonitorEmailProfile>(ClientCommunication.Instance.Invoke.GetAllEmailProfiles()); }
+        }
+
+        /// <summary>
+        /// Alert action profiles stored on the service, offered to the device and database metric configs
+        /// </summary>
+        public ThreadSafeObservableCollection<MonitorAlertActionProfile> ActionProfiles
+        {
+            get { return new ThreadSafeObservableCollection<MonitorAlertActionProfile>(ClientCommunication.Instance.Invoke.GetAllActionProfiles()); }
+        }
+
+        /// <summary>
+        /// The server metric config (template) whose device or database configs
+        /// DeviceOrDatabaseMetricDialog edits, and those configs; set by whoever opens the dialog.
+        /// </summary>
+        public MonitorMeasurmentConfigUI MonitorConfigUI { get; set; }
+
+        public ThreadSafeObservableCollection<MonitorMeasurmentConfigUI> DeviceOrDatabaseConfigurations { get; set; } = new ThreadSafeObservableCollection<MonitorMeasurmentConfigUI>();
+
+        /// <summary>
+        /// Marks every config that differs from the template (null: the config with the Config flag)
+        /// as overridden, and the template when any does; returns the template's mark.
+        /// </summary>
+        public bool IsDeviceOrDatabaseConfigOverriden(IEnumerable<MonitorMeasurmentConfigUI> configs, MonitorMeasurmentConfigUI template)
+        {
+            var list = configs.Where(c => c != null).ToList();
+            template = template ?? list.FirstOrDefault(c => c.Config.Config);
+            if (template == null)
+                return false;
+
+            foreach (var c in list.Where(c => c != template))
+            {
+                c.IsItemOverridden = c.Enabled != template.Enabled || c.Period != template.Period ||
+                    c.AlertEnabled != template.AlertEnabled || c.AlertThresholdCounter != template.AlertThresholdCounter ||
+                    c.AlertThresholdValueLow != template.AlertThresholdValueLow || c.AlertThresholdValueMedium != template.AlertThresholdValueMedium ||
+                    c.AlertThresholdValueHigh != template.AlertThresholdValueHigh || c.AlertUsingBaselines != template.AlertUsingBaselines ||
+                    c.EmailProfileId != template.EmailProfileId || c.ActionProfileId != template.ActionProfileId;
+            }
+            template.IsItemOverridden = list.Any(c => c != template && c.IsItemOverridden);
+            return template.IsItemOverridden;
+        }
+
+        /// <summary>
+        /// Shows the "changes made" bar while there are unsaved changes without errors, hides it otherwise.
+        /// </summary>
+        public void DisplayOrHideNotificationBar()
+        {
+            var modified = (Configurations != null && Configurations.Any(p => p.Modified)) || DeviceOrDatabaseConfigurations.Any(p => p.Modified);
+            var hasErrors = (Configurations != null && Configurations.Any(p => p.HasErrors)) || DeviceOrDatabaseConfigurations.Any(p => p.HasErrors);
+            ViewModelLocator.Main.NotifyIfChangesAreMade(modified && !hasErrors);
+        }
         #endregion
 
         #region Initialization / Cleanup

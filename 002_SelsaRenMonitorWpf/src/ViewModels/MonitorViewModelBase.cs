@@ -196,6 +196,25 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
         }
 
+        /// <summary>
+        /// Runs a WCF service call with the operation timeout raised to timeoutSeconds; a failure is
+        /// logged and returned as the result instead of thrown.
+        /// </summary>
+        public SelsaRen.Monitor.Shared.HubActionResult InvokeLongRunningTaskOnService(Action action, int timeoutSeconds)
+        {
+            try
+            {
+                SelsaRen.Monitor.Communication.ClientCommunication.Instance.InvokeLong(timeoutSeconds);
+                action();
+                return new SelsaRen.Monitor.Shared.HubActionResult(SelsaRen.Monitor.Shared.HubActionResultCode.Success, null);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Long running service call failed: {0}", ex.Message);
+                return new SelsaRen.Monitor.Shared.HubActionResult(SelsaRen.Monitor.Shared.HubActionResultCode.Exception, ex.Message);
+            }
+        }
+
         public static HubConnection GetNewHubConnection()
         {
             HubConnection hubConnection = null;

@@ -76,7 +76,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public string ReportName
         {
             get { return m_reportName; }
-            private set
+            set
             {
                 if (value != m_reportName)
                 {
@@ -93,7 +93,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public bool IsDatabasesTarget
         {
             get { return m_isDatabasesTarget; }
-            private set
+            set
             {
                 if (value != m_isDatabasesTarget)
                 {
@@ -110,7 +110,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public bool IsMachineInstancesTarget
         {
             get { return m_isMachineInstancesTarget; }
-            private set
+            set
             {
                 if (value != m_isMachineInstancesTarget)
                 {
@@ -128,7 +128,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public bool IsMultiMachineInstancesTarget
         {
             get { return m_isMultiMachineInstancesTarget; }
-            private set
+            set
             {
                 if (value != m_isMultiMachineInstancesTarget)
                 {
@@ -145,7 +145,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public bool IsAllInstancesTarget
         {
             get { return m_isAllInstancesTarget; }
-            private set
+            set
             {
                 if (value != m_isAllInstancesTarget)
                 {
@@ -162,7 +162,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public bool IsMachinesTarget
         {
             get { return m_isMachinesTarget; }
-            private set
+            set
             {
                 if (value != m_isMachinesTarget)
                 {

@@ -650,12 +650,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 return;
             }
 
-            // Only Online and Offline change the image; any other status keeps the last image.
-            if (m_serverStatus.Equals(ServerAvailability.Online.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            // Only Available and Unavailable change the image; any other status keeps the last image.
+            if (m_serverStatus.Equals(ServerAvailability.Available.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 ServerStatusImage = @"../Images/Servers/Arrow_Up_Green.png";
             }
-            else if (m_serverStatus.Equals(ServerAvailability.Offline.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            else if (m_serverStatus.Equals(ServerAvailability.Unavailable.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 ServerStatusImage = @"../Images/Servers/Arrow_Down_Red.png";
             }

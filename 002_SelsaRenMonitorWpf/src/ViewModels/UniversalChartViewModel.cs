@@ -502,6 +502,54 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
         }
 
+        /// <summary>
+        /// Set by the chart toolbar before SelectedValue: the interval was changed, and the newest
+        /// data was already on screen
+        /// </summary>
+        public bool IsIntervalChanged { get; set; }
+        public bool CurrentDataAlreadyShown { get; set; }
+
+        /// <summary>
+        /// Reloads the charts from this date; after an interval change they reload even for the
+        /// same minute, and charts that showed the newest data keep following it
+        /// </summary>
+        public DateTimeOffset SelectedValue
+        {
+            set
+            {
+                if (IsIntervalChanged)
+                {
+                    m_selectedDayToShow = DateTimeOffset.MinValue;
+                    IsIntervalChanged = false;
+                }
+                SelectedDayToShow = value;
+                if (CurrentDataAlreadyShown && ChildViewModelsDictionary != null)
+                {
+                    foreach (var chart in ChildViewModelsDictionary.Values.OfType<ChartViewModel>())
+                    {
+                        chart.IsCurrentDataShown = true;
+                    }
+                    CurrentDataAlreadyShown = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A custom tab that lists databases
+        /// </summary>
+        public bool IsCustomViewWithDatabases
+        {
+            get { return SelectedTabType == MainControlTabType.Custom && DatabaseList != null; }
+        }
+
+        /// <summary>
+        /// Applies the interval picked in the chart toolbar to the time span the charts load
+        /// </summary>
+        public void SetGroupingInterval()
+        {
+            ApplicationOptions.Instance.LayoutOptions.ChartValuesLoadedInMinutes = ApplicationOptions.Instance.GeneralOptions.ChartValuesLoadedInMinutes;
+        }
+
         public DateTimeOffset CalendarMinimumValue
         {
             get
@@ -869,7 +917,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     m_cmdFilterCharts = new RelayCommand(
                         () =>
                         {
-                            //"Send message to HistoricalControlViewModel to reload chart data"
+                            // Tells the chart view models (ChartViewModel) to reload their data for the range
                             Messenger.Default.Send(new NotificationMessage(ViewModelLocator.Main.SelectedFilter), "FilterChartData");
                         });
                 }

@@ -252,6 +252,26 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
                             IsCurrentDataShown = true;
                         }
                         LoadData(new DateFilter(date,date.AddMinutes(changeInMinutes)));
+                        // The chart panels' horizontal axis shows the new window, as "max#min".
+                        Messenger.Default.Send(new NotificationMessage(date.AddMinutes(changeInMinutes) + "#" + date), MSG_CHANGE_HORIZ_AXIS);
+                    }
+                });
+
+            // The chart range buttons (24 hours, 7 days, 30 days) send their range in hours; 1 means
+            // none is checked and goes back to the live window the chart starts with. A range is a
+            // fixed window, so pushed values are neither added nor trimmed while it is shown.
+            MessengerInstance.Register<NotificationMessage>(this, MSG_CHART_DATA_FILTERED,
+                msg =>
+                {
+                    int hours;
+                    if (!IsAlertChart && int.TryParse(msg.Notification, out hours))
+                    {
+                        SelectedFilter = hours;
+                        var now = DateTimeOffset.Now;
+                        var minutes = hours == 1 ? ApplicationOptions.Instance.LayoutOptions.ChartValuesLoadedInMinutes : hours * 60;
+                        IsCurrentDataShown = hours == 1;
+                        LoadData(new DateFilter(now.AddMinutes(-minutes), now.AddHours(1)));
+                        Messenger.Default.Send(new NotificationMessage(now.AddHours(1) + "#" + now.AddMinutes(-minutes)), MSG_CHANGE_HORIZ_AXIS);
                     }
                 });
         }
@@ -408,9 +428,16 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
             return newDataAdded;
         }
 
-        private bool SetSeriesDataMaxMinValues(DataSerie serie)
+        /// <param name="recalculate">True drops the stored range first, so it follows the data now
+        /// shown (used for the series whose baselines were just shown or hidden)</param>
+        public bool SetSeriesDataMaxMinValues(DataSerie serie, bool recalculate = false)
         {
             bool newDataAdded = false;
+            Point dropped;
+            if (recalculate)
+            {
+                m_seriesDataMaxMinValues.TryRemove(serie, out dropped);
+            }
             var seriedata = serie.Data;
             if (seriedata == null || (seriedata != null && (seriedata.Count()==0 || seriedata.All(i => i.Value == null))))
             {
@@ -472,6 +499,30 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
                 newDataAdded = true;
             }
             return newDataAdded;
+        }
+
+        /// <summary>
+        /// Series left out while baselines are shown (only the first series shows them)
+        /// </summary>
+        public List<DataSerie> HiddenSeries { get; set; } = new List<DataSerie>();
+
+        public bool IsBaselineShown { get; set; }
+
+        /// <summary>
+        /// Loads the series' baseline values (plain and spline) for the time its data spans
+        /// </summary>
+        public void ShowBaselineValues(DataSerie serie)
+        {
+            try
+            {
+                var filter = new DateFilter(serie.FirstPointDate, serie.LastPointDate);
+                serie.BaselineSerieData = SelsaRen.Monitor.Communication.ClientCommunication.Instance.Invoke.GetBaselineValuesByFilter(serie.Config, filter, null, false).ToList();
+                serie.SplineBaselineSerieData = SelsaRen.Monitor.Communication.ClientCommunication.Instance.Invoke.GetBaselineValuesByFilter(serie.Config, filter, null, true).ToList();
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(ex);
+            }
         }
 
         public void RecalculateYAxisMaxMin(DataSerie serie)

@@ -7,12 +7,20 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
     /// </summary>
     public class ChartViewModelData
     {
-        public ChartViewModelData(string dictkey, string title, Guid[] source, bool hasMultipleInstances = false)
+        /// <summary>
+        /// For reading custom tabs back from the options file
+        /// </summary>
+        public ChartViewModelData()
+        {
+        }
+
+        public ChartViewModelData(string dictkey, string title, Guid[] source, bool hasMultipleInstances = false, bool isGauge = false)
         {
             DictionaryKey = dictkey;
             ChartTitle = title;
             MeasurementGuids = source;
             HasMultipleInstances = hasMultipleInstances;
+            IsGauge = isGauge;
         }
 
         public string DictionaryKey { get; set; }
@@ -23,5 +31,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
         /// Marks charts whose measurements have several instances.
         /// </summary>
         public bool HasMultipleInstances { get; set; }
+
+        /// <summary>
+        /// Marks charts with at least one gauge measurement.
+        /// </summary>
+        public bool IsGauge { get; set; }
     }
 }

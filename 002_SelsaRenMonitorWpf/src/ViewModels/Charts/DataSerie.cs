@@ -38,6 +38,20 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
 
         public LinearAxis YAxis { get; set; }
 
+        /// <summary>
+        /// Baseline values of the series (plain and spline), loaded while baselines are shown
+        /// </summary>
+        public System.Collections.Generic.List<MeasurementBaselineValue> BaselineSerieData { get; set; } = new System.Collections.Generic.List<MeasurementBaselineValue>();
+        public System.Collections.Generic.List<MeasurementBaselineValue> SplineBaselineSerieData { get; set; } = new System.Collections.Generic.List<MeasurementBaselineValue>();
+
+        /// <summary>
+        /// The source (server, database or device) the series' metric is configured for
+        /// </summary>
+        public Guid SourceId
+        {
+            get { return Config.SourceId; }
+        }
+
         public Guid? DeviceId
         {
             get

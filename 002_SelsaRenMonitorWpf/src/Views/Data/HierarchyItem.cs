@@ -22,10 +22,10 @@ namespace SelsaRen.Monitor.Wpf.Views.Data
             // Model may be null, as for the "All servers" root node.
             Model = modelObj;
             Header = headerParam;
-            // When omitted, ChildItems stays null rather than an empty collection. These
-            // auto-properties raise no change notification, so only values set before binding
-            // reach the tree.
-            ChildItems = children;
+            // When omitted, ChildItems starts as an empty collection, so callers can walk any
+            // node's children. These auto-properties raise no change notification, so only values
+            // set before binding reach the tree.
+            ChildItems = children ?? new ThreadSafeObservableCollection<HierarchyItem>();
         }
 
         #endregion

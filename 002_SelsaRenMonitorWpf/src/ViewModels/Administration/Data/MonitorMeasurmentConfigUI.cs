@@ -547,7 +547,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
                           // Assumes the current child view model is the alert view; any other type
                           // makes viewModel null and the call throws.
                           AlertViewModel viewModel =ViewModelLocator.Main.ChildViewModel as AlertViewModel;
-                          viewModel.SaveMeasurementConfigSettings(this, param);
+                          viewModel.SaveMeasurementConfigSettings(new MonitorConfigUI(m_config, m_measurement), param);
                       }));
             }
         }
