@@ -1,0 +1,705 @@
+// Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
+// the WCF IService over the in-memory store. It reaches no SQL Server; operations that would need
+// one answer from the store, with empty results, or with a result saying that none is reachable.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.ServiceModel;
+using SelsaRen.Activation;
+using SelsaRen.Common.Logging;
+using SelsaRen.Monitor.Communication;
+using SelsaRen.Monitor.Crd.Api;
+using SelsaRen.Monitor.Crd.Api.PocoObjects;
+using SelsaRen.Monitor.Shared;
+using SelsaRen.Monitor.Shared.Classes;
+using SelsaRen.Monitor.Shared.DotNet;
+using SelsaRen.Monitor.Shared.Scheduler;
+
+namespace SelsaRen.Monitor.ServiceStandIn
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, MaxItemsInObjectGraph = int.MaxValue)]
+    public class MonitorService : IService
+    {
+        private const string NoSqlServer = "No SQL Server is reachable from the service stand-in.";
+
+        private readonly MonitorStore m_store;
+        private readonly ConcurrentDictionary<string, IClientCallback> m_subscribers = new ConcurrentDictionary<string, IClientCallback>();
+
+        public MonitorService(MonitorStore store)
+        {
+            m_store = store;
+            // Every change of the store is pushed to the subscribed clients, packed as
+            // ClientCommunication unpacks it.
+            m_store.ServerChanged += (s, e) => NotifyClientServerChanged(e.Item, (int)e.Action);
+            m_store.GroupsChanged += (s, e) => NotifyClientGroupChanged(e.Item, (int)e.Action);
+            m_store.AlertsAdded += (s, e) => NotifyClientNewAlerts(e.Value.SerializeCompress());
+            m_store.MeasuredValuesAdded += (s, e) => NotifyClientNewMeasuredValues(e.Value.SerializeCompress());
+            m_store.EmailProfilesChanged += (s, e) => NotifyClientsEmailProfileChanged();
+            m_store.ActionProfilesChanged += (s, e) => NotifyClientsActionProfileChanged();
+            m_store.MaintenancePeriodsUpdated += (s, e) => NotifyClientsAboutUpdatedMaintenancePeriods();
+            m_store.DevicesUpdated += (s, e) => NotifyClientsAboutUpdatedDevices(e.Value);
+        }
+
+        public event EventHandler<EventArgs<string>> ClientSubscribed;
+
+        public event EventHandler<EventArgs<string>> ClientUnscribed;
+
+        #region Subscriptions
+        public void SubscribeOnServer(string id)
+        {
+            m_subscribers[id] = OperationContext.Current.GetCallbackChannel<IClientCallback>();
+            var handler = ClientSubscribed;
+            if (handler != null)
+                handler(this, new EventArgs<string>(id));
+        }
+
+        public void UnscribeOnServer(string id)
+        {
+            IClientCallback callback;
+            if (m_subscribers.TryRemove(id, out callback))
+            {
+                var handler = ClientUnscribed;
+                if (handler != null)
+                    handler(this, new EventArgs<string>(id));
+            }
+        }
+
+        /// <summary>
+        /// Sends to every subscribed client; a client whose channel is gone or throws is dropped.
+        /// </summary>
+        private void Notify(Action<IClientCallback> send)
+        {
+            foreach (var subscriber in m_subscribers.ToArray())
+            {
+                try
+                {
+                    var channel = subscriber.Value as ICommunicationObject;
+                    if (channel != null && channel.State != CommunicationState.Opened)
+                        throw new CommunicationObjectAbortedException("The client's channel is " + channel.State + ".");
+                    send(subscriber.Value);
+                }
+                catch (Exception e)
+                {
+                    Logger.Info("Client {0} dropped: {1}", subscriber.Key, e.Message);
+                    UnscribeOnServer(subscriber.Key);
+                }
+            }
+        }
+
+        public void NotifyClientsAboutStoppingService()
+        {
+            Notify(c => c.NotifyClientsAboutStoppingService());
+        }
+
+        public void NotifyClientsAboutStartingService()
+        {
+            Notify(c => c.NotifyClientsAboutStartingService());
+        }
+
+        public void NotifyClientNewMeasuredValues(byte[] data)
+        {
+            Notify(c => c.NewMeasuredValues(data));
+        }
+
+        public void NotifyClientNewAlerts(byte[] data)
+        {
+            Notify(c => c.NewAlerts(data));
+        }
+
+        public void NotifyClientServerChanged(MonitorServer server, int change)
+        {
+            var data = Tuple.Create(server, change).SerializeCompress();
+            Notify(c => c.ServerChanged(data));
+        }
+
+        public void NotifyClientGroupChanged(IEnumerable<MonitorGroup> groups, int change)
+        {
+            var data = Tuple.Create(groups, change).SerializeCompress();
+            Notify(c => c.GroupChanged(data));
+        }
+
+        public void NotifyClientsAboutUpdatedMaintenancePeriods()
+        {
+            Notify(c => c.UpdatedMaintenancePeriods());
+        }
+
+        public void NotifyClientsEmailProfileChanged()
+        {
+            Notify(c => c.EmailProfileChanged());
+        }
+
+        public void NotifyClientsActionProfileChanged()
+        {
+            Notify(c => c.ActionProfileChanged());
+        }
+
+        public void NotifyClientsAboutUpdatedDevices(MonitorServer server)
+        {
+            Notify(c => c.UpdatedDevices(server));
+        }
+        #endregion
+
+        #region Service
+        public HubActionResult PingService()
+        {
+            return MonitorStore.Success();
+        }
+
+        /// <summary>
+        /// Zips this program's log file (and its rolled-over predecessor).
+        /// </summary>
+        public byte[] GetServerLogFiles()
+        {
+            string folder = string.IsNullOrEmpty(Logger.LogFolder) ? Directory.GetCurrentDirectory() : Logger.LogFolder;
+            string path = Path.Combine(folder, Logger.LogFileName);
+            using (var output = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(output, ZipArchiveMode.Create, true))
+                {
+                    foreach (var file in new[] { path + ".1", path }.Where(File.Exists))
+                    {
+                        using (var source = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (var target = zip.CreateEntry(Path.GetFileName(file)).Open())
+                            source.CopyTo(target);
+                    }
+                }
+                return output.ToArray();
+            }
+        }
+
+        public ServiceOptions GetServiceOptions()
+        {
+            return m_store.GetServiceOptions();
+        }
+
+        public void SetServiceOptionsValues(int amountOfDays, DateTime dateOfLastPurging)
+        {
+            m_store.SetServiceOptionsValues(amountOfDays, dateOfLastPurging);
+        }
+
+        public void PurgeDataFromDatabase(int numberOfDays)
+        {
+            m_store.Purge(numberOfDays);
+        }
+
+        /// <summary>
+        /// Activation data is handed to the licence stand-in, which refuses it; nothing is written.
+        /// </summary>
+        public HubActionResult WriteActivationInformation(string activationData)
+        {
+            var manager = new ActivationManager();
+            manager.Refresh();
+            return manager.IsRunnable ? MonitorStore.Success() : MonitorStore.Failure("The licence was not accepted.");
+        }
+
+        public ActivationInfo GetActivationInfo()
+        {
+            return new ActivationInfo();
+        }
+
+        public string GetServerOSVersion()
+        {
+            return Environment.OSVersion.ToString();
+        }
+
+        public string GeServiceHostName()
+        {
+            return Environment.MachineName;
+        }
+
+        public string[] GetLocalSQLServers()
+        {
+            return new string[0];
+        }
+        #endregion
+
+        #region Servers, groups, databases, machines
+        public HubActionResult AddServer(MonitorServer server, bool addAllApplicableMeasurements)
+        {
+            return m_store.AddServer(server, addAllApplicableMeasurements);
+        }
+
+        public void DeleteServer(Guid serverId)
+        {
+            m_store.DeleteServer(serverId);
+        }
+
+        public HubActionResult ModifyServer(MonitorServer server)
+        {
+            return m_store.ModifyServer(server);
+        }
+
+        public HubActionResult UpdateServer(MonitorServer server)
+        {
+            return m_store.ModifyServer(server);
+        }
+
+        public HubActionResult UpdateServers(IEnumerable<MonitorServer> servers)
+        {
+            foreach (var server in servers ?? Enumerable.Empty<MonitorServer>())
+            {
+                var result = m_store.ModifyServer(server);
+                if (result.ResultCode != HubActionResultCode.Success)
+                    return result;
+            }
+            return MonitorStore.Success();
+        }
+
+        public IEnumerable<MonitorServer> GetAllServers()
+        {
+            return m_store.GetServers();
+        }
+
+        public IEnumerable<MonitorSourceDesc> GetAllObjects()
+        {
+            return m_store.GetAllObjects();
+        }
+
+        /// <summary>
+        /// The last stored value of the measurement on the server; null when none is stored.
+        /// </summary>
+        public string GetServerDetails(MonitorServer server, Guid measurementId)
+        {
+            var value = GetLastMeasuredValueForMeasurement(server.Id, measurementId);
+            return value != null && value.Value.HasValue ? value.Value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
+        }
+
+        public bool IsServerMaintenancePeriodActive(Guid serverId)
+        {
+            return m_store.IsMaintenancePeriodActive(serverId, DateTimeOffset.Now);
+        }
+
+        public IEnumerable<MonitorClusterView> GetClusterInfo(Guid clusterId)
+        {
+            return new List<MonitorClusterView>();
+        }
+
+        public HubActionResult AddGroups(IEnumerable<MonitorGroup> groups)
+        {
+            return m_store.AddGroups(groups);
+        }
+
+        public HubActionResult DeleteGroups(IEnumerable<MonitorGroup> groups)
+        {
+            return m_store.DeleteGroups(groups);
+        }
+
+        public HubActionResult UpdateGroups(IEnumerable<MonitorGroup> groups)
+        {
+            return m_store.UpdateGroups(groups);
+        }
+
+        public IEnumerable<MonitorGroup> GetAllGroups()
+        {
+            return m_store.GetGroups();
+        }
+
+        public HubActionResult UpdateDatabases(Guid serverId, IEnumerable<MonitorDatabase> databases)
+        {
+            return m_store.UpdateDatabases(serverId, databases);
+        }
+
+        public HubActionResult DeleteDatabase(Guid databaseId)
+        {
+            return m_store.DeleteDatabase(databaseId);
+        }
+
+        public IEnumerable<MonitorDatabase> GetAllDatabasesForServer(MonitorServer server)
+        {
+            return m_store.GetDatabases(server.Id);
+        }
+
+        /// <summary>
+        /// Without the SQL Server to ask, the databases known for it are those stored.
+        /// </summary>
+        public IEnumerable<MonitorDatabase> GetExistingDatabasesForServer(MonitorServer server)
+        {
+            return m_store.GetDatabases(server.Id);
+        }
+
+        public IEnumerable<MonitorDatabase> GetAllDatabases()
+        {
+            return m_store.GetDatabases();
+        }
+
+        public IEnumerable<MonitorMachine> GetAllMachines()
+        {
+            return m_store.GetMachines();
+        }
+        #endregion
+
+        #region Alerts
+        public IEnumerable<MonitorAlertView> GetAllAlerts()
+        {
+            return m_store.GetAlertViews();
+        }
+
+        public IEnumerable<MonitorAlertView> GetAllServerAlerts(MonitorServer server)
+        {
+            return m_store.GetAlertViews((v, s) => v.ServerId == server.Id);
+        }
+
+        public IEnumerable<MonitorAlertView> GetAllGroupAlerts(MonitorGroup group)
+        {
+            return m_store.GetAlertViews((v, s) => s != null && s.GroupId == group.Id);
+        }
+
+        public IEnumerable<MonitorAlert> GetAllUncheckedAlerts()
+        {
+            return m_store.GetUncheckedAlerts();
+        }
+
+        public bool DeleteSelectedAlerts(List<MonitorAlertView> alerts)
+        {
+            return m_store.RemoveAlerts(alerts, true);
+        }
+
+        public bool ResolveSelectedAlerts(List<MonitorAlertView> alerts)
+        {
+            return m_store.RemoveAlerts(alerts, false);
+        }
+        #endregion
+
+        #region Email and action profiles
+        public IEnumerable<MonitorSmtpSettings> GetAllSmtpSettings()
+        {
+            return m_store.GetSmtpSettings();
+        }
+
+        public HubActionResult TestSmtpSettings(MonitorSmtpSettings smtpSettings, string toAddress, string ccAddress)
+        {
+            return MonitorStore.Failure("The service stand-in sends no mail.");
+        }
+
+        public HubActionResult UpdateEmailProfilesAndSmtpSettings(IEnumerable<MonitorEmailProfile> updatedEmailProfiles, IEnumerable<Guid> removedEmailProfiles, IEnumerable<MonitorSmtpSettings> updatedSmtpSettings, IEnumerable<Guid> removedSmtpSettings)
+        {
+            return m_store.UpdateEmailProfilesAndSmtpSettings(updatedEmailProfiles, removedEmailProfiles, updatedSmtpSettings, removedSmtpSettings);
+        }
+
+        public IEnumerable<MonitorEmailProfile> GetAllEmailProfiles()
+        {
+            return m_store.GetEmailProfiles();
+        }
+
+        public IEnumerable<MonitorAlertAction> GetAllAlertActions()
+        {
+            return m_store.GetAlertActions();
+        }
+
+        public IEnumerable<MonitorAlertAction> GetAllAlertActionsForProfile(Guid profileId)
+        {
+            return m_store.GetAlertActions(profileId);
+        }
+
+        public HubActionResult TestAlertAction(MonitorAlertAction alertAction, string[] paramValues, Guid? sourceId = null)
+        {
+            return MonitorStore.Failure(NoSqlServer);
+        }
+
+        public IEnumerable<MonitorAlertActionProfile> GetAllActionProfiles()
+        {
+            return m_store.GetActionProfiles();
+        }
+
+        public HubActionResult UpdateActionProfilesAndAlertActions(IEnumerable<MonitorAlertActionProfile> actionProfiles, IEnumerable<Guid> removedActionProfiles, IEnumerable<MonitorAlertAction> alertActions, IEnumerable<Guid> removedAlertActions)
+        {
+            return m_store.UpdateActionProfilesAndAlertActions(actionProfiles, removedActionProfiles, alertActions, removedAlertActions);
+        }
+        #endregion
+
+        #region Maintenance periods
+        public HubActionResult AddMaintenancePeriod(MonitorMaintenancePeriod maintenancePeriod)
+        {
+            return m_store.SaveMaintenancePeriod(maintenancePeriod, false);
+        }
+
+        public HubActionResult DeleteMaintenancePeriod(Guid maintenancePeriodId)
+        {
+            return m_store.DeleteMaintenancePeriod(maintenancePeriodId);
+        }
+
+        public HubActionResult UpdateMaintenancePeriod(MonitorMaintenancePeriod maintenancePeriod)
+        {
+            return m_store.SaveMaintenancePeriod(maintenancePeriod, true);
+        }
+
+        public IEnumerable<MonitorMaintenancePeriod> GetAllMaintenancePeriods()
+        {
+            return m_store.GetMaintenancePeriods();
+        }
+
+        public IEnumerable<MonitorMaintenancePeriod> GetAllMaintenancePeriodsForServer(Guid serverId)
+        {
+            return m_store.GetMaintenancePeriods(serverId);
+        }
+        #endregion
+
+        #region Measurements, configs, devices
+        public MonitorMeasurementConfig GetMonitorMeasurementConfig(Guid sourceId, Guid measurementId)
+        {
+            return m_store.GetConfigs(c => c.SourceId == sourceId && c.MeasurementId == measurementId).FirstOrDefault();
+        }
+
+        public IEnumerable<MonitorMeasurementConfig> GetMonitorMeasurementConfigs(Guid sourceId, IEnumerable<Guid> measurmentsIds)
+        {
+            var ids = new HashSet<Guid>(measurmentsIds ?? Enumerable.Empty<Guid>());
+            return m_store.GetConfigs(c => c.SourceId == sourceId && ids.Contains(c.MeasurementId));
+        }
+
+        public IEnumerable<Guid> GetAllDatabasesFromMeasurementConfigsForServer(Guid serverId)
+        {
+            return m_store.GetConfigs(c => c.ServerId == serverId && c.DatabaseId.HasValue).Select(c => c.DatabaseId.Value).Distinct().ToList();
+        }
+
+        public IEnumerable<MonitorMeasurementConfig> GetAllMonitorMeasurementConfigsForMeasurement(Guid measurementId)
+        {
+            return m_store.GetConfigs(c => c.MeasurementId == measurementId);
+        }
+
+        public IEnumerable<MonitorMeasurementConfig> GetAllMonitorMeasurementConfigs()
+        {
+            return m_store.GetConfigs();
+        }
+
+        /// <summary>
+        /// The configs arrive packed like the library's other byte payloads (SerializeCompress).
+        /// </summary>
+        public HubActionResult UpdateConfiguration(byte[] config)
+        {
+            return m_store.UpdateConfigs(config.DeserializeCompress<List<MonitorMeasurementConfig>>());
+        }
+
+        public HubActionResult RestoreDefaultConfiguration(List<MonitorMeasurementConfig> configs)
+        {
+            return m_store.RestoreDefaultConfigs(configs);
+        }
+
+        public IEnumerable<MonitorDevices> GetAllDevices()
+        {
+            return m_store.GetDevices();
+        }
+
+        /// <summary>
+        /// The stored devices of the machine; new ones cannot be discovered without reaching it.
+        /// </summary>
+        public IEnumerable<MonitorDevices> GetDevicesMachine(Guid machineId, bool addMissing)
+        {
+            return m_store.GetDevices(machineId);
+        }
+
+        public HubActionResult UpdateDevices(Guid machineId, List<MonitorDevices> devices)
+        {
+            return m_store.UpdateDevices(machineId, devices);
+        }
+
+        public IEnumerable<MonitorMeasurement> GetAllSupportedMeasurements()
+        {
+            return m_store.GetMeasurements();
+        }
+
+        public HubActionResult UpdateCustomMeasurements(IEnumerable<MonitorMeasurement> metricsToAdd, IEnumerable<MonitorMeasurement> metricsToRemove, IEnumerable<MonitorMeasurement> metricsToUpdate, List<Guid> sourceId)
+        {
+            return m_store.UpdateCustomMeasurements(metricsToAdd, metricsToRemove, metricsToUpdate, sourceId);
+        }
+
+        public HubActionResult TestQuery(string query, string[] paramValues, Guid? sourceId = null)
+        {
+            return MonitorStore.Failure(NoSqlServer);
+        }
+        #endregion
+
+        #region Measured values
+        public IEnumerable<MonitorMeasuredValue> GetMeasuredValuesByFilter(MonitorMeasurementConfig mmc, DateFilter filter)
+        {
+            return m_store.GetMeasuredValues(new[] { mmc.SourceId }, new[] { mmc.MeasurementId }, filter);
+        }
+
+        public byte[] GetMultipleMeasuredValuesByFilterCompressed(IEnumerable<MonitorMeasurementConfig> mmc, DateFilter filter)
+        {
+            return GetMultipleMeasuredValuesByFilter(mmc, filter).SerializeCompress();
+        }
+
+        public IEnumerable<MonitorMeasuredValue> GetMultipleMeasuredValuesByFilter(IEnumerable<MonitorMeasurementConfig> mmc, DateFilter filter)
+        {
+            return (mmc ?? Enumerable.Empty<MonitorMeasurementConfig>()).SelectMany(c => GetMeasuredValuesByFilter(c, filter)).ToList();
+        }
+
+        public byte[] GetWaitStatsMeasuredValuesByFilterCompressed(Guid sourceId, List<Guid> waitTypeIds, DateFilter filter)
+        {
+            return GetWaitStatsMeasuredValuesByFilter(sourceId, waitTypeIds, filter).SerializeCompress();
+        }
+
+        /// <summary>
+        /// The stored wait statistics of the source (wait types are not told apart in the store).
+        /// </summary>
+        public IEnumerable<MonitorMeasuredValue> GetWaitStatsMeasuredValuesByFilter(Guid sourceId, List<Guid> waitTypeIds, DateFilter filter)
+        {
+            return m_store.GetMeasuredValues(new[] { sourceId }, new[] { MeasurementGuid.SqlWaitStats }, filter);
+        }
+
+        public DateTimeOffset? GetFirstAvailableDate(DateTimeOffset endDate, bool isBack)
+        {
+            return m_store.GetFirstAvailableDate(endDate, isBack);
+        }
+
+        /// <summary>
+        /// The date of the first stored value (of any measurement when measurementId is empty);
+        /// now when nothing is stored.
+        /// </summary>
+        public DateTimeOffset GetFirstMeasuredDateForServer(Guid sourceId, Guid measurementId)
+        {
+            var first = m_store.GetMeasuredValues(new[] { sourceId }, measurementId == Guid.Empty ? null : new[] { measurementId }, null).FirstOrDefault();
+            return first != null ? first.MeasuredAt : DateTimeOffset.Now;
+        }
+
+        /// <summary>
+        /// No queries are measured here, so the first query date is now.
+        /// </summary>
+        public DateTimeOffset GetFirstMeasuredQueryDateForServer(Guid serverId)
+        {
+            return DateTimeOffset.Now;
+        }
+
+        public MonitorMeasuredValue GetLastMeasuredValueForMeasurement(Guid sourceId, Guid measurementId)
+        {
+            return m_store.GetLastMeasuredValues(new[] { sourceId }, new[] { measurementId }).FirstOrDefault();
+        }
+
+        public IEnumerable<MonitorMeasuredValue> GetLastMeasuredValueForMeasurements(IEnumerable<Guid> sourceIds, IEnumerable<Guid> measurementIds)
+        {
+            return m_store.GetLastMeasuredValues(sourceIds, measurementIds);
+        }
+
+        public IEnumerable<MonitorMeasuredValue> GetNewMeasuredValuesGrouped(MonitorMeasurementConfig config, DateTimeOffset startDate, int minuteInterval)
+        {
+            return m_store.GetMeasuredValuesGrouped(config, startDate, minuteInterval);
+        }
+        #endregion
+
+        #region Queries, baselines, wait types (read from the monitored SQL Servers)
+        public IEnumerable<MonitorQueryValue> GetQueryInfo(MonitorServer server, int numberoffdqueries)
+        {
+            return new List<MonitorQueryValue>();
+        }
+
+        public IEnumerable<MonitorQueryWaits> GetQueryWaits(MonitorServer server, int numberoffdqueries, DateTimeOffset date, bool daily, bool grouped)
+        {
+            return new List<MonitorQueryWaits>();
+        }
+
+        public MonitorQueryText GetQueryText(Guid id, int start, int end)
+        {
+            return null;
+        }
+
+        public IEnumerable<MonitorQueryWaitsSingle> GetQuerySingleWaits(Guid queryId, bool grouped)
+        {
+            return new List<MonitorQueryWaitsSingle>();
+        }
+
+        public string GetQueryPlanXML(Guid id)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Notes the range as the server's baseline period; no values are computed here.
+        /// </summary>
+        public void AddBaselineValues(Guid serverId, DateFilter filter)
+        {
+            var config = m_store.GetBaselineConfig(serverId) ?? new MonitorBaselineConfig { Id = serverId };
+            config.FromDate = filter != null ? filter.StartDate : null;
+            config.ToDate = filter != null ? filter.EndDate : null;
+            m_store.UpdateBaselineConfig(config);
+        }
+
+        public IEnumerable<MeasurementBaselineValue> GetBaselineValuesByFilter(MonitorMeasurementConfig config, DateFilter filter, Guid? waitTypeId = null, bool isSpline = false)
+        {
+            return new List<MeasurementBaselineValue>();
+        }
+
+        public MonitorBaselineConfig GetBaselineConfigForServer(Guid serverId)
+        {
+            return m_store.GetBaselineConfig(serverId);
+        }
+
+        public HubActionResult UpdateBaselineConfig(MonitorBaselineConfig baselineConfig)
+        {
+            return m_store.UpdateBaselineConfig(baselineConfig);
+        }
+
+        public IEnumerable<MonitorWaitType> GetAllSupportedWaitTypes(Guid sourceId)
+        {
+            return new List<MonitorWaitType>();
+        }
+
+        public IEnumerable<MonitorWaitType> GetSupportedWaitsOrderedByWaitTime(Guid sourceId, DateFilter filter)
+        {
+            return new List<MonitorWaitType>();
+        }
+
+        public IEnumerable<MonitorWaitType> GetAllWaitTypesWithAlerts(Guid sourceId)
+        {
+            return new List<MonitorWaitType>();
+        }
+
+        /// <summary>
+        /// Report queries run on the service's database, which the stand-in does not have: no rows.
+        /// </summary>
+        public byte[] FetchDataAsDictionaries(string sqlQuery, byte[] sqlParameters, bool addRowNumber)
+        {
+            return new List<Dictionary<string, object>>().Serialize();
+        }
+
+        public byte[] FetchData(string sqlQuery, byte[] sqlParameters, bool addHeaderRow)
+        {
+            return new List<object[]>().Serialize();
+        }
+        #endregion
+
+        #region Users, reports
+        public IEnumerable<MonitorUser> GetAllUsers()
+        {
+            return m_store.GetUsers();
+        }
+
+        public HubActionResult UpdateUsers(IEnumerable<MonitorUser> usersToUpdate, IEnumerable<Guid> usersToRemove)
+        {
+            return m_store.UpdateUsers(usersToUpdate, usersToRemove);
+        }
+
+        public IEnumerable<MonitorReport> GetAllReports()
+        {
+            return m_store.GetReports();
+        }
+
+        public IEnumerable<MonitorReportCategory> GetAllReportCategories()
+        {
+            return m_store.GetReportCategories();
+        }
+
+        public MonitorReportCategory GetReportCategory(Guid reportGuid)
+        {
+            return m_store.GetReportCategory(reportGuid);
+        }
+
+        public void InsertReport(MonitorReport report)
+        {
+            m_store.SaveReport(report, false);
+        }
+
+        public void UpdateReport(MonitorReport report)
+        {
+            m_store.SaveReport(report, true);
+        }
+
+        public void DeleteReport(MonitorReport report)
+        {
+            m_store.DeleteReport(report.Id);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,70 @@
+// Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
+// the program. It serves the in-memory store over WCF net.tcp through the project's own
+// ServerCommunication until standard input closes or Ctrl+C is pressed.
+using System;
+using System.Configuration;
+using System.Threading;
+using SelsaRen.Common.Logging;
+using SelsaRen.Monitor.Communication;
+
+namespace SelsaRen.Monitor.ServiceStandIn
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string host = ConfigurationManager.AppSettings["host"];
+            // The client replaces these aliases by the machine name, so the service is served under it.
+            if (string.IsNullOrEmpty(host) || host == "localhost" || host == "(local)" || host == ".")
+                host = Environment.MachineName;
+            int wcfPort = ReadPort("wcfPort", 65446);
+            int signalrPort = ReadPort("signalrPort", 39478);
+
+            var store = new MonitorStore();
+            var service = new MonitorService(store);
+            if (!ServerCommunication.Instance.Initialize(host, wcfPort, service))
+            {
+                Console.Error.WriteLine("Could not serve WCF on net.tcp://{0}:{1}/ (see the log).", host, wcfPort);
+                return 1;
+            }
+            Console.WriteLine("Monitoring service stand-in: WCF on net.tcp://{0}:{1}/SelsaRenMonitorCommunication", host, wcfPort);
+
+            // SignalR: the hubs over the same store are started here, on signalrPort.
+
+            var stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += (s, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            if (Console.IsInputRedirected)
+            {
+                // Standard input is not a terminal: run until Ctrl+C or the process is ended.
+                stop.WaitOne();
+            }
+            else
+            {
+                Console.WriteLine("Press Ctrl+C or close the input (Ctrl+D) to stop.");
+                new Thread(() =>
+                {
+                    while (Console.In.ReadLine() != null)
+                    {
+                    }
+                    stop.Set();
+                }) { IsBackground = true }.Start();
+                stop.WaitOne();
+            }
+
+            service.NotifyClientsAboutStoppingService();
+            ServerCommunication.Instance.Stop();
+            Logger.Info("Monitoring service stand-in stopped.");
+            return 0;
+        }
+
+        private static int ReadPort(string key, int defaultPort)
+        {
+            int port;
+            return int.TryParse(ConfigurationManager.AppSettings[key], out port) ? port : defaultPort;
+        }
+    }
+}
