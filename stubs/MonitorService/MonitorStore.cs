@@ -64,14 +64,24 @@ namespace SelsaRen.Monitor.ServiceStandIn
 
         public MonitorStore()
         {
-            // One supported measurement per MeasurementGuid constant, named after the constant.
+            // One supported measurement per MeasurementGuid constant, named after the constant. Its
+            // type (what it is measured on) is read off the name: Db... on a database, Sql... and
+            // AlwaysOn... on a server, the rest on the machine's operating system.
             foreach (FieldInfo field in typeof(MeasurementGuid).GetFields(BindingFlags.Public | BindingFlags.Static))
             {
                 if (field.FieldType == typeof(Guid))
                 {
                     var id = (Guid)field.GetValue(null);
-                    m_measurements[id] = new MonitorMeasurement { Id = id, Name = field.Name };
+                    var type = field.Name.StartsWith("Db") ? MeasurementType.Database
+                        : field.Name.StartsWith("Sql") || field.Name.StartsWith("AlwaysOn") ? MeasurementType.Server : MeasurementType.OS;
+                    m_measurements[id] = new MonitorMeasurement { Id = id, Name = field.Name, Type = type };
                 }
+            }
+            // The report categories the console orders its report list by.
+            foreach (var name in new[] { "Summary", "Health", "Statistics" })
+            {
+                var category = new MonitorReportCategory { Id = Guid.NewGuid(), Name = name };
+                m_reportCategories[category.Id] = category;
             }
         }
 
@@ -138,7 +148,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
                 m_servers[server.Id] = server;
                 if (addAllApplicableMeasurements)
                 {
-                    foreach (var measurement in m_measurements.Values.Where(m => !m.IsCustom))
+                    foreach (var measurement in m_measurements.Values.Where(m => !m.IsCustom && m.Type != MeasurementType.Database))
                         AddConfig(measurement, server.Id, server);
                 }
             }
@@ -406,8 +416,9 @@ namespace SelsaRen.Monitor.ServiceStandIn
                 foreach (var view in views ?? Enumerable.Empty<MonitorAlertView>())
                 {
                     m_alerts.RemoveAll(a => a.ServerId == view.ServerId && a.MeasurementId == view.MeasurementId);
+                    // The console sends views with only ServerId, DatabaseId and MeasurementId set.
                     if (deleteViews)
-                        m_alertViews.Remove(view.Id);
+                        RemoveWhere(m_alertViews, v => v.ServerId == view.ServerId && v.MeasurementId == view.MeasurementId);
                 }
             }
             return true;
@@ -454,7 +465,14 @@ namespace SelsaRen.Monitor.ServiceStandIn
         /// Adds a config of the measurement for the source, with the measurement's defaults. Called
         /// under the lock.
         /// </summary>
-        private void AddConfig(MonitorMeasurement measurement, Guid sourceId, MonitorServer server)
+        private MonitorMeasurementConfig AddConfig(MonitorMeasurement measurement, Guid sourceId, MonitorServer server)
+        {
+            var config = NewConfig(measurement, sourceId, server);
+            m_configs[config.Id] = config;
+            return config;
+        }
+
+        private static MonitorMeasurementConfig NewConfig(MonitorMeasurement measurement, Guid sourceId, MonitorServer server)
         {
             var config = new MonitorMeasurementConfig
             {
@@ -463,7 +481,27 @@ namespace SelsaRen.Monitor.ServiceStandIn
                 GroupId = server != null ? server.GroupId : Guid.Empty
             };
             ApplyDefaults(config, measurement);
-            m_configs[config.Id] = config;
+            return config;
+        }
+
+        /// <summary>
+        /// A config of the measurement for the server (or its database, when databaseId is not
+        /// empty) with the measurement's defaults, not stored; null for an unknown server or
+        /// measurement. It stands for a config the server has none of.
+        /// </summary>
+        public MonitorMeasurementConfig NewDefaultConfig(Guid serverId, Guid databaseId, Guid measurementId)
+        {
+            lock (m_sync)
+            {
+                MonitorServer server;
+                MonitorMeasurement measurement;
+                if (!m_servers.TryGetValue(serverId, out server) || !m_measurements.TryGetValue(measurementId, out measurement))
+                    return null;
+                var config = NewConfig(measurement, databaseId != Guid.Empty ? databaseId : serverId, server);
+                if (databaseId != Guid.Empty)
+                    config.DatabaseId = databaseId;
+                return config;
+            }
         }
 
         private static void ApplyDefaults(MonitorMeasurementConfig config, MonitorMeasurement measurement)
@@ -485,17 +523,67 @@ namespace SelsaRen.Monitor.ServiceStandIn
                 return m_configs.Values.Where(c => filter == null || filter(c)).ToList();
         }
 
+        /// <summary>
+        /// Merges the configs into the stored ones of their Id: the values the console edits are
+        /// taken; AlertUsingBaselines and the profiles only from a whole config (one that comes
+        /// with its SourceId), as the console's metric list sends new objects without them. A
+        /// config of an unknown Id is added.
+        /// </summary>
         public HubActionResult UpdateConfigs(IEnumerable<MonitorMeasurementConfig> configs)
         {
             lock (m_sync)
             {
                 foreach (var config in configs ?? Enumerable.Empty<MonitorMeasurementConfig>())
                 {
-                    if (config.Id == Guid.Empty)
-                        config.Id = Guid.NewGuid();
-                    m_configs[config.Id] = config;
+                    MonitorMeasurementConfig stored;
+                    if (config.Id == Guid.Empty || !m_configs.TryGetValue(config.Id, out stored))
+                    {
+                        if (config.Id == Guid.Empty)
+                            config.Id = Guid.NewGuid();
+                        m_configs[config.Id] = config;
+                        continue;
+                    }
+                    stored.Enabled = config.Enabled;
+                    stored.Period = config.Period;
+                    stored.AlertEnabled = config.AlertEnabled;
+                    stored.AlertOperator = config.AlertOperator;
+                    stored.AlertThresholdCounter = config.AlertThresholdCounter;
+                    stored.AlertThresholdValueLow = config.AlertThresholdValueLow;
+                    stored.AlertThresholdValueMedium = config.AlertThresholdValueMedium;
+                    stored.AlertThresholdValueHigh = config.AlertThresholdValueHigh;
+                    if (config.SourceId != Guid.Empty)
+                    {
+                        stored.AlertUsingBaselines = config.AlertUsingBaselines;
+                        stored.AlertActionProfileId = config.AlertActionProfileId;
+                        stored.EmailProfileId = config.EmailProfileId;
+                    }
                 }
             }
+            return Success();
+        }
+
+        /// <summary>
+        /// Starts measuring the added databases of the server (configs of every database
+        /// measurement) and stops measuring the removed ones (their configs go).
+        /// </summary>
+        public HubActionResult UpdateDatabaseConfigs(Guid serverId, IEnumerable<MonitorDatabase> added, IEnumerable<MonitorDatabase> removed)
+        {
+            MonitorServer server;
+            lock (m_sync)
+            {
+                if (!m_servers.TryGetValue(serverId, out server))
+                    return Failure("The server is not registered.");
+                foreach (var database in removed ?? Enumerable.Empty<MonitorDatabase>())
+                    RemoveWhere(m_configs, c => c.DatabaseId == database.Id);
+                foreach (var database in added ?? Enumerable.Empty<MonitorDatabase>())
+                {
+                    if (m_configs.Values.Any(c => c.DatabaseId == database.Id))
+                        continue;
+                    foreach (var measurement in m_measurements.Values.Where(m => m.Type == MeasurementType.Database))
+                        AddConfig(measurement, database.Id, server).DatabaseId = database.Id;
+                }
+            }
+            Raise(ServerChanged, new StoreChangedEventArgs<MonitorServer>(server, ConfigAction.DatabasesChanged));
             return Success();
         }
 

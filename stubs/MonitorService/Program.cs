@@ -1,11 +1,12 @@
 // Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
 // the program. It serves the in-memory store over WCF net.tcp through the project's own
-// ServerCommunication until standard input closes or Ctrl+C is pressed.
+// ServerCommunication and over the SignalR hubs until standard input closes or Ctrl+C is pressed.
 using System;
 using System.Configuration;
 using System.Threading;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Communication;
+using SelsaRen.Monitor.ServiceStandIn.Hubs;
 
 namespace SelsaRen.Monitor.ServiceStandIn
 {
@@ -30,6 +31,17 @@ namespace SelsaRen.Monitor.ServiceStandIn
             Console.WriteLine("Monitoring service stand-in: WCF on net.tcp://{0}:{1}/SelsaRenMonitorCommunication", host, wcfPort);
 
             // SignalR: the hubs over the same store are started here, on signalrPort.
+            try
+            {
+                HubBridge.Start(store, service, "+", signalrPort);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Could not serve SignalR on http://+:{0}/: {1}", signalrPort, e.Message);
+                ServerCommunication.Instance.Stop();
+                return 1;
+            }
+            Console.WriteLine("Monitoring service stand-in: SignalR hubs on http://{0}:{1}/signalr", host, signalrPort);
 
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) =>
@@ -56,6 +68,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
             }
 
             service.NotifyClientsAboutStoppingService();
+            HubBridge.Stop();
             ServerCommunication.Instance.Stop();
             Logger.Info("Monitoring service stand-in stopped.");
             return 0;
