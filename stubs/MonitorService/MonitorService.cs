@@ -688,17 +688,17 @@ namespace SelsaRen.Monitor.ServiceStandIn
 
         public void InsertReport(MonitorReport report)
         {
-            m_store.SaveReport(report, false);
+            m_store.InsertReport(report);
         }
 
         public void UpdateReport(MonitorReport report)
         {
-            m_store.SaveReport(report, true);
+            m_store.UpdateReport(report);
         }
 
         public void DeleteReport(MonitorReport report)
         {
-            m_store.DeleteReport(report.Id);
+            m_store.DeleteReport(report);
         }
         #endregion
     }

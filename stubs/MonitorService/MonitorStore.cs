@@ -2,6 +2,7 @@
 // the in-memory store behind it. It holds what the service would keep in its database, polls
 // nothing, and raises an event after each change so the WCF service and the SignalR hubs can push it.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -55,7 +56,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
         private readonly Dictionary<Guid, MonitorAlertAction> m_alertActions = new Dictionary<Guid, MonitorAlertAction>();
         private readonly Dictionary<Guid, MonitorMaintenancePeriod> m_maintenancePeriods = new Dictionary<Guid, MonitorMaintenancePeriod>();
         private readonly Dictionary<Guid, MonitorUser> m_users = new Dictionary<Guid, MonitorUser>();
-        private readonly Dictionary<Guid, MonitorReport> m_reports = new Dictionary<Guid, MonitorReport>();
+        private readonly ConcurrentDictionary<Guid, MonitorReport> m_reports = new ConcurrentDictionary<Guid, MonitorReport>();
         private readonly Dictionary<Guid, MonitorReportCategory> m_reportCategories = new Dictionary<Guid, MonitorReportCategory>();
         private readonly Dictionary<Guid, MonitorBaselineConfig> m_baselineConfigs = new Dictionary<Guid, MonitorBaselineConfig>();
         private readonly ServiceOptions m_serviceOptions = new ServiceOptions();
@@ -885,8 +886,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
 
         public List<MonitorReport> GetReports()
         {
-            lock (m_sync)
-                return m_reports.Values.ToList();
+            return m_reports.Values.ToList();
         }
 
         public List<MonitorReportCategory> GetReportCategories()
@@ -896,24 +896,23 @@ namespace SelsaRen.Monitor.ServiceStandIn
         }
 
         /// <summary>
-        /// Adds the report (insert) or replaces the stored one of its Id (update).
+        /// Adds the report; a report without an Id gets one.
         /// </summary>
-        public void SaveReport(MonitorReport report, bool mustExist)
+        public void InsertReport(MonitorReport report)
         {
-            lock (m_sync)
-            {
-                if (mustExist && !m_reports.ContainsKey(report.Id))
-                    return;
-                if (report.Id == Guid.Empty)
-                    report.Id = Guid.NewGuid();
-                m_reports[report.Id] = report;
-            }
+            if (report.Id == Guid.Empty)
+                report.Id = Guid.NewGuid();
+            m_reports.InsertInto(report);
         }
 
-        public void DeleteReport(Guid reportId)
+        public void UpdateReport(MonitorReport report)
         {
-            lock (m_sync)
-                m_reports.Remove(reportId);
+            m_reports.Update(report);
+        }
+
+        public void DeleteReport(MonitorReport report)
+        {
+            m_reports.Delete(report);
         }
 
         public MonitorReportCategory GetReportCategory(Guid reportId)
