@@ -24,26 +24,21 @@ namespace SelsaRen.Monitor.Tests.Communication
             Assert.False(server.Connected);
         }
 
+        /// <summary>
+        /// Under Mono a host whose Open failed stays Opening (which Connected counts as connected).
+        /// The port it tried is kept taken for the whole run, so that no later host is given a port
+        /// the failed host may still hold on to.
+        /// </summary>
+        private static readonly TcpListener s_taken = new TcpListener(IPAddress.Loopback, 0);
+
         [Fact]
         public void Initialize_OnUnusableAddress_ReturnsFalse()
         {
-            var taken = new TcpListener(IPAddress.Loopback, 0);
-            taken.Start();
-            try
-            {
-                int port = ((IPEndPoint)taken.LocalEndpoint).Port;
-                var onTakenPort = new ServerCommunication();
-                var onInvalidHost = new ServerCommunication();
+            s_taken.Start();
+            int port = ((IPEndPoint)s_taken.LocalEndpoint).Port;
 
-                // Only the result is checked: under Mono a host whose Open failed stays Opening,
-                // which Connected counts as connected.
-                Assert.False(onTakenPort.Initialize(StandInHost.Host, port, new MonitorService(new MonitorStore())));
-                Assert.False(onInvalidHost.Initialize("no such host", StandInHost.FreePort(), new MonitorService(new MonitorStore())));
-            }
-            finally
-            {
-                taken.Stop();
-            }
+            Assert.False(new ServerCommunication().Initialize(StandInHost.Host, port, new MonitorService(new MonitorStore())));
+            Assert.False(new ServerCommunication().Initialize("no such host", StandInHost.FreePort(), new MonitorService(new MonitorStore())));
         }
     }
 }

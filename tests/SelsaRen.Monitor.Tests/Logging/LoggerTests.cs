@@ -5,15 +5,6 @@ using Xunit;
 
 namespace SelsaRen.Monitor.Tests.Logging
 {
-    /// <summary>
-    /// The log settings are process-wide, so these tests run apart from the others.
-    /// </summary>
-    [CollectionDefinition("Logger", DisableParallelization = true)]
-    public class LoggerCollection
-    {
-    }
-
-    [Collection("Logger")]
     public class LoggerTests : IDisposable
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
