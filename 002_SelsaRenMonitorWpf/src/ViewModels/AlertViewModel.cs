@@ -567,8 +567,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 List<MonitorMeasurementConfig> dataSource = new List<MonitorMeasurementConfig>();
 
                 // The values are copied onto every stored config for this measurement.
-                // AlertOperator and AlertThresholdCounter are copied only in the single-server
-                // branch, which sends a new config in place of the stored one.
                 if (changeSettingsForAllSevers)
                 {
                     IEnumerable<MonitorMeasurementConfig> configsMeasurement = await m_measurementConfigHubProxy.Invoke<IEnumerable<MonitorMeasurementConfig>>("GetAllMonitorMeasurementConfigsForMeasurement", data.MeasurementId);
@@ -580,6 +578,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         {
                             config.Enabled = data.Enabled;
                             config.AlertEnabled = data.AlertEnabled;
+                            config.AlertOperator = data.AlertOperator;
+                            config.AlertThresholdCounter = data.AlertThresholdCounter;
                             config.AlertThresholdValueLow = data.AlertThresholdValueLow;
                             config.AlertThresholdValueMedium = data.AlertThresholdValueMedium;
                             config.AlertThresholdValueHigh = data.AlertThresholdValueHigh;

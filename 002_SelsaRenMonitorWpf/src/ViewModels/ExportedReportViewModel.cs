@@ -54,9 +54,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 string targetFile = saveFileDialog.FileName;
                 try
                 {
-                    // Copy does not overwrite, so an existing target raises IOException, which is
-                    // only logged.
-                    File.Copy(PathName, targetFile);
+                    File.Copy(PathName, targetFile, true);
                 }
                 catch (UnauthorizedAccessException ex)
                 {

@@ -177,9 +177,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     m_cmdRemoveServer = new RelayCommand(() =>
                     {
-                        // The check runs before the cast below, but a selected item whose Model is
-                        // not a MonitorServer would still throw on ServerFullName.
-                        if (SelectedHierarchyItem == null)
+                        // Only a server can be removed: "All servers" and other items hold no MonitorServer.
+                        if (SelectedHierarchyItem == null || !(SelectedHierarchyItem.Model is MonitorServer))
                         {
                             CustomMessageBox.Show(GuiStrings.NoServerIsSelected,
                                 PredefinedDialogLayout.Information, App.MainWindow);
@@ -270,6 +269,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public async void EnableDisableServer()
         {
             IsBusy = true;
+            var server = SelectedHierarchyItem?.Model as MonitorServer;
 
             try
             {
@@ -283,10 +283,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     return;
                 }
 
-                var server = SelectedHierarchyItem.Model as MonitorServer;
                 // m_isServerEnabled already holds the new check box state when the command runs,
                 // and it is written into the shared server object before the call. On failure the
-                // property is flipped back, but server.Enabled keeps the new value.
+                // property and server.Enabled are both flipped back.
                 server.Enabled = m_isServerEnabled;
                 var hubConnection = GetNewHubConnection();
                 var serverHubProxy = hubConnection.CreateHubProxy("ServerHub");
@@ -301,12 +300,17 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     CustomMessageBox.Show(hubResult.Result.ToString(), PredefinedDialogLayout.Error,
                         App.MainWindow);
                     IsServerEnabled = !m_isServerEnabled;
+                    server.Enabled = m_isServerEnabled;
                 }
             }
             catch (Exception ex)
             {
                 CustomMessageBox.Show(ex.Message, PredefinedDialogLayout.Error, App.MainWindow);
                 IsServerEnabled = !m_isServerEnabled;
+                if (server != null)
+                {
+                    server.Enabled = m_isServerEnabled;
+                }
             }
 
             IsBusy = false;
@@ -415,6 +419,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 ServerDatabasesDictionary = new Dictionary<MonitorServer, ThreadSafeObservableCollection<MonitorDatabase>>();
             }
+            // A pushed copy of a server is matched to its key by Id, as the tree does.
+            server = ServerDatabasesDictionary.Keys.FirstOrDefault(s => s.Id == server.Id) ?? server;
 
             // Only databases that appear in this server's measurement configs are kept.
             var result = m_databaseHubProxy.Invoke<IEnumerable<MonitorDatabase>>(
@@ -614,10 +620,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             if (selectedItem != null)
             {
                 MonitoredServers.Remove(selectedItem);
-                // The dictionary key is the pushed object, and the tree compares by Id. Removal
-                // here finds the entry only if MonitorServer equality does not depend on
-                // reference.
-                ServerDatabasesDictionary.Remove(server);
+                // The dictionary is keyed by the tree's server object, not the pushed copy.
+                ServerDatabasesDictionary.Remove(selectedItem.Model as MonitorServer);
 
                 if (MonitoredServers.Count == 0)
                 {
@@ -1142,8 +1146,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
             try
             {
-                // The old connection is replaced without being stopped here. Its proxies and
-                // handlers stop receiving events because the fields now point to the new proxies.
+                // The old connection is stopped first, or its handlers would go on receiving
+                // every push beside the new connection's.
+                if (m_hubConnection != null)
+                {
+                    m_hubConnection.Stop();
+                }
                 m_hubConnection = GetNewHubConnection();
 
                 m_serverHubProxy = m_hubConnection.CreateHubProxy("ServerHub");

@@ -78,6 +78,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 m_instanceName = value;
                 RaisePropertyChanged(() => InstanceName);
+                RaisePropertyChanged(() => IsDefaultInstance);
             }
         }
 

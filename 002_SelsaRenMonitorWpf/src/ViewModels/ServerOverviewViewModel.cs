@@ -908,22 +908,18 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 lowAlerts += alert.LowAlerts;
             }
 
-            // The branches compare against the icon that is already set, so the result depends on
-            // the previous icon. Low is applied only when the current icon is neither High nor
-            // Medium, and Medium only when the current icon is not High. For example, low=2,
-            // medium=1, high=0 with a previous tick gives Shield_Low.
-            if (lowAlerts != 0 && database.DatabaseAlerts != @"..\Images\Alerts\Shield_High.png" 
-                && database.DatabaseAlerts != @"..\Images\Alerts\Shield_Medium.png")
+            // The most severe level present wins, as in the tree and the dashboard.
+            if (highAlerts != 0)
             {
-                database.DatabaseAlerts = @"..\Images\Alerts\Shield_Low.png";
+                database.DatabaseAlerts = @"..\Images\Alerts\Shield_High.png";
             }
-            else if (mediumAlerts != 0 && database.DatabaseAlerts != @"..\Images\Alerts\Shield_High.png")
+            else if (mediumAlerts != 0)
             {
                 database.DatabaseAlerts = @"..\Images\Alerts\Shield_Medium.png";
             }
-            else if (highAlerts != 0)
+            else if (lowAlerts != 0)
             {
-                database.DatabaseAlerts = @"..\Images\Alerts\Shield_High.png";
+                database.DatabaseAlerts = @"..\Images\Alerts\Shield_Low.png";
             }
         }
 
