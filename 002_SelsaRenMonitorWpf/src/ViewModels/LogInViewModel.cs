@@ -174,6 +174,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 //fetch users
                 ViewModelLocator.Main.NotifyIfServiceIsConnected(false);
+                ViewModelLocator.Main.ServiceConnection.Wait();
                 var users = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllUsers();
                 //initialize view
                 Users = new ThreadSafeObservableCollection<MonitorUser>(users);

@@ -324,6 +324,15 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                             var queryAnylizeViewModel = new QueryAnylizeViewModel(server, 
                                 ServerDatabasesDictionary[server]);
                             return queryAnylizeViewModel;
+                        case MainControlTabType.Custom:
+                            // A custom tab shows its saved charts, with the server's databases
+                            // when one of them is a database performance chart.
+                            var customCharts = ApplicationOptions.Instance.LayoutOptions.CustomTabs
+                                .First(tab => tab.TabName == SelectedMainControlTab.TabHeader).TabContent;
+                            var databaseGuids = ChartsData.DbPerfList.SelectMany(c => c.MeasurementGuids);
+                            return new UniversalChartViewModel(server, customCharts,
+                                customCharts.Any(c => c.MeasurementGuids.Intersect(databaseGuids).Any())
+                                    ? ServerDatabasesDictionary[server] : null);
                     }
                 } 
             }
@@ -713,6 +722,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     Visibility.Visible
                     )
                 );
+            // Saved custom tabs that are not hidden follow the fixed tabs.
+            foreach (var customTab in ApplicationOptions.Instance.LayoutOptions.CustomTabs.Where(tab => !tab.IsTabHidden))
+            {
+                AddNewCustomTab(customTab.TabName);
+            }
             // Overview is selected first. The SelectedMainControlTab setter then starts loading a
             // child view model for the current hierarchy item.
             SelectedMainControlTab = MainControlTabs.ElementAt(0);

@@ -939,6 +939,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
 
         /// <summary>
+        /// The WCF connection last started by NotifyIfServiceIsConnected; the log in waits for it
+        /// </summary>
+        public Task<bool> ServiceConnection { get; private set; }
+
+        /// <summary>
         /// Notifies user if the service is connected
         /// </summary>
         /// <param name="showSuccess">False reports only problems, not that the service was located</param>
@@ -949,7 +954,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // Opening the channel may block, so it runs off the UI thread; it yields false when
             // nothing listens, and their Invoke calls retry the connection.
             var generalOptions = ApplicationOptions.Instance.GeneralOptions;
-            Task.Run(() => SelsaRen.Monitor.Communication.ClientCommunication.Instance.Initialize(generalOptions.ServiceHostName, generalOptions.ServicePortNumber));
+            ServiceConnection = Task.Run(() => SelsaRen.Monitor.Communication.ClientCommunication.Instance.Initialize(generalOptions.ServiceHostName, generalOptions.ServicePortNumber));
             try
             {
                 var hubConnection = GetNewHubConnection();

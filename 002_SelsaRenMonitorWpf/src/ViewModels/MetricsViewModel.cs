@@ -446,9 +446,31 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         /// <summary>
         /// The server metric config (template) whose device or database configs
-        /// DeviceOrDatabaseMetricDialog edits, and those configs; set by whoever opens the dialog.
+        /// DeviceOrDatabaseMetricDialog edits, and those configs; set when a metric is chosen.
         /// </summary>
         public MonitorMeasurmentConfigUI MonitorConfigUI { get; set; }
+
+        /// <summary>
+        /// The metric chosen in the list: it becomes MonitorConfigUI, and the other configs of its
+        /// measurement (its devices and databases) DeviceOrDatabaseConfigurations.
+        /// </summary>
+        public MonitorConfigUI SelectedMetric
+        {
+            get { return m_selectedMetric; }
+            set
+            {
+                m_selectedMetric = value;
+                if (value == null)
+                    return;
+                var objects = ClientCommunication.Instance.Invoke.GetAllObjects().ToList();
+                Func<MonitorMeasurementConfig, MonitorMeasurmentConfigUI> wrap = config => new MonitorMeasurmentConfigUI(config,
+                    MainViewModel.GetMeasurementById(config.MeasurementId), null, null, objects.SingleOrDefault(o => o.Id == config.SourceId));
+                MonitorConfigUI = wrap(value);
+                DeviceOrDatabaseConfigurations = new ThreadSafeObservableCollection<MonitorMeasurmentConfigUI>(
+                    Configurations.Where(c => c.MeasurementId == value.MeasurementId && c.SourceId != value.SourceId).Select(wrap));
+            }
+        }
+        private MonitorConfigUI m_selectedMetric;
 
         public ThreadSafeObservableCollection<MonitorMeasurmentConfigUI> DeviceOrDatabaseConfigurations { get; set; } = new ThreadSafeObservableCollection<MonitorMeasurmentConfigUI>();
 

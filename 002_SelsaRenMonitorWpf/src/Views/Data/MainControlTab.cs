@@ -6,14 +6,15 @@ using System.Linq.Expressions;
 namespace SelsaRen.Monitor.Wpf.Views.Data
 {
    /// <summary>
-   /// A tab of the main control. Only the visibility raises change notification; the header and the
-   /// type are set once and never notify.
+   /// A tab of the main control. The header (renamed with a custom tab) and the visibility raise
+   /// change notification; the type is set once.
    /// </summary>
    public class MainControlTab : NotifyPropertyChanged
    {
       #region Fields
 
       private Visibility m_tabVisibility;
+      private string m_tabHeader;
 
       #endregion
 
@@ -32,7 +33,15 @@ namespace SelsaRen.Monitor.Wpf.Views.Data
 
       #region Properties
 
-      public string TabHeader { get; set; }
+      public string TabHeader
+      {
+         get { return m_tabHeader; }
+         set
+         {
+            m_tabHeader = value;
+            Notify<string>(() => TabHeader);
+         }
+      }
 
       public MainControlTabType TabType { get; set; }
 
