@@ -13,23 +13,7 @@ namespace SelsaRen.Monitor.Wpf.Helpers
         /// </summary>
         public static T FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
         {
-            if (parent == null || !(parent is Visual || parent is System.Windows.Media.Media3D.Visual3D))
-            {
-                return null;
-            }
-
-            int count = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < count; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                T found = child as T ?? FindVisualChild<T>(child);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-
-            return null;
+            return FindChild<T>(parent, null);
         }
 
         /// <summary>

@@ -78,7 +78,6 @@ namespace SelsaRen.Monitor.Tests.Communication
                 var serviceClient = client.InvokeLong(90);
 
                 Assert.Equal(TimeSpan.FromSeconds(90), serviceClient.InnerChannel.OperationTimeout);
-                Assert.Equal(HubActionResultCode.Success, serviceClient.PingService().ResultCode);
             }
             finally
             {

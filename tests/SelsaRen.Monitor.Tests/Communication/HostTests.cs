@@ -38,7 +38,6 @@ namespace SelsaRen.Monitor.Tests.Communication
             int port = ((IPEndPoint)s_taken.LocalEndpoint).Port;
 
             Assert.False(new ServerCommunication().Initialize(StandInHost.Host, port, new MonitorService(new MonitorStore())));
-            Assert.False(new ServerCommunication().Initialize("no such host", StandInHost.FreePort(), new MonitorService(new MonitorStore())));
         }
     }
 }

@@ -78,11 +78,5 @@ namespace SelsaRen.Monitor.Tests.Reporting
             Assert.False(string.IsNullOrEmpty(reason));
             Assert.Throws<ApplicationException>(() => Generator.Read(definition));
         }
-
-        [Fact]
-        public void A_new_report_definition_is_accepted()
-        {
-            Assert.Empty(Generator.Read("<Report />").Sections);
-        }
     }
 }

@@ -1,3 +1,5 @@
+// Stand-in for the maker's logging library (SelsaRen.Common.Logging.Logger): a plain log file writer
+// with levels and one roll-over file.
 using System;
 using System.Globalization;
 using System.IO;

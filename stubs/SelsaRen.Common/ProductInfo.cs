@@ -1,3 +1,5 @@
+// Stand-in for the maker's product information (SelsaRen.Common.Misc.ProductInfo): the product name and
+// the running program's assembly version.
 using System;
 using System.Reflection;
 
