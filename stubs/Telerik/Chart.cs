@@ -1,11 +1,13 @@
 // Stands in for Telerik UI for WPF (ChartView); a plain replacement. The chart, its axes, series,
 // behaviours and annotations keep what the code sets on them and keep the chart's legend items in step
-// with its series; they do not draw a chart.
+// with its series. The chart draws its visible series plainly (lines, steps, bars) and its two axis lines,
+// without labels, ticks, animation or zoom.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -95,8 +97,74 @@ namespace Telerik.Windows.Controls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            // An empty but hit-testable surface, so mouse events reach the chart.
-            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
+            // A hit-testable surface, so mouse events reach the chart, and the two axis lines.
+            var area = new Rect(RenderSize);
+            drawingContext.DrawRectangle(Brushes.Transparent, null, area);
+            var axisPen = new Pen(Brushes.Gray, 1);
+            drawingContext.DrawLine(axisPen, area.TopLeft, area.BottomLeft);
+            drawingContext.DrawLine(axisPen, area.BottomLeft, area.BottomRight);
+            drawingContext.PushClip(new RectangleGeometry(area));
+
+            // Each visible series' points (category, value), read from its items through its bindings.
+            Dictionary<CategoricalSeries, List<Point>> points = m_series.OfType<CategoricalSeries>()
+                .Where(s => s.Visibility == Visibility.Visible).ToDictionary(s => s, s => s.GetPoints());
+            Point xRange = GetRange(m_horizontalAxis, points.Values.SelectMany(p => p).Select(p => p.X));
+            foreach (KeyValuePair<CategoricalSeries, List<Point>> series in points)
+            {
+                // Series on one vertical axis share its range, or else that of all their values.
+                CartesianAxis axis = series.Key.VerticalAxis ?? m_verticalAxis;
+                IEnumerable<double> values = points.Where(p => (p.Key.VerticalAxis ?? m_verticalAxis) == axis)
+                    .SelectMany(p => p.Value).Select(p => p.Y);
+                var line = series.Key as LineSeries;
+                Point yRange = GetRange(axis, line != null ? values : values.Concat(new[] { 0d }));
+
+                // Bars stand centred on their categories, the outer ones wholly inside the chart.
+                double barWidth = line != null ? 0 : area.Width / Math.Max(1, series.Value.Count) * 0.8;
+                Func<Point, Point> toScreen = p => new Point(
+                    barWidth / 2 + (p.X - xRange.X) / (xRange.Y - xRange.X) * (area.Width - barWidth),
+                    area.Height - (p.Y - yRange.X) / (yRange.Y - yRange.X) * area.Height);
+                List<Point> screen = series.Value.OrderBy(p => p.X).Select(toScreen).ToList();
+                if (line == null)
+                {
+                    Brush fill = Palette != null && Palette.GlobalEntries.Count > 0
+                        ? Palette.GlobalEntries[m_series.IndexOf(series.Key) % Palette.GlobalEntries.Count].Fill : Brushes.SteelBlue;
+                    double zero = toScreen(new Point(0, 0)).Y;
+                    screen.ForEach(p => drawingContext.DrawRectangle(fill, null,
+                        new Rect(new Point(p.X - barWidth / 2, p.Y), new Point(p.X + barWidth / 2, zero))));
+                    continue;
+                }
+                if (line is StepLineSeries)
+                {
+                    // A step holds each value up to the next category, then rises or falls there.
+                    screen = screen.SelectMany((p, i) => i == 0 ? new[] { p } : new[] { new Point(p.X, screen[i - 1].Y), p }).ToList();
+                }
+                var figure = new PathFigure(screen.FirstOrDefault(), new[] { new PolyLineSegment(screen.Skip(1), true) }, false);
+                drawingContext.DrawGeometry(null, new Pen(line.Stroke ?? Foreground, 1), new PathGeometry(new[] { figure }));
+            }
+            drawingContext.Pop();
+        }
+
+        /// <summary>Draws the chart again, on its own thread whichever thread the change came from.</summary>
+        internal void Redraw()
+        {
+            Dispatcher.BeginInvoke(new Action(InvalidateVisual));
+        }
+
+        /// <summary>
+        /// The range of an axis as (minimum, maximum): each end the axis is given, else that of the values.
+        /// The axis remembers this chart, to have it redrawn when its range changes.
+        /// </summary>
+        private Point GetRange(CartesianAxis axis, IEnumerable<double> values)
+        {
+            List<double> list = values.DefaultIfEmpty(0).ToList();
+            Point given = axis != null ? axis.Range : new Point(double.NaN, double.NaN);
+            if (axis != null)
+            {
+                axis.Chart = this;
+            }
+            double minimum = double.IsNaN(given.X) ? list.Min() : given.X;
+            double maximum = double.IsNaN(given.Y) ? list.Max() : given.Y;
+            return maximum > minimum ? new Point(minimum, maximum) : new Point(minimum - 1, minimum + 1);
         }
 
         private void Series_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -113,6 +181,7 @@ namespace Telerik.Windows.Controls
             {
                 series.Chart = this;
             }
+            Redraw();
 
             m_legendItems.Clear();
             foreach (CartesianSeries series in m_series.Where(s => s.LegendSettings != null))
@@ -183,22 +252,57 @@ namespace Telerik.Windows.Controls.ChartView
         public Brush ElementBrush { get; set; }
 
         public AxisHorizontalLocation HorizontalLocation { get; set; }
+
+        /// <summary>The range given as (minimum, maximum) in the numbers the chart draws with (dates as
+        /// ticks); NaN at an end not given, which the chart then takes from the data.</summary>
+        internal Point Range { get; private set; } = new Point(double.NaN, double.NaN);
+
+        /// <summary>The chart that last drew with this axis.</summary>
+        internal RadCartesianChart Chart { get; set; }
+
+        protected void SetRange(double minimum, double maximum)
+        {
+            Range = new Point(minimum, maximum);
+            Chart?.Redraw();
+        }
     }
 
     public class LinearAxis : CartesianAxis
     {
-        public double Minimum { get; set; }
+        /// <summary>NaN (the default) takes the lowest value from the data.</summary>
+        public double Minimum
+        {
+            get { return Range.X; }
+            set { SetRange(value, Range.Y); }
+        }
 
-        public double Maximum { get; set; }
+        /// <summary>NaN (the default) takes the highest value from the data.</summary>
+        public double Maximum
+        {
+            get { return Range.Y; }
+            set { SetRange(Range.X, value); }
+        }
 
         public double MajorStep { get; set; }
     }
 
     public class DateTimeContinuousAxis : CartesianAxis
     {
-        public DateTime Minimum { get; set; }
+        private DateTime m_minimum;
 
-        public DateTime Maximum { get; set; }
+        private DateTime m_maximum;
+
+        public DateTime Minimum
+        {
+            get { return m_minimum; }
+            set { m_minimum = value; SetRange(value.Ticks, Range.Y); }
+        }
+
+        public DateTime Maximum
+        {
+            get { return m_maximum; }
+            set { m_maximum = value; SetRange(Range.X, value.Ticks); }
+        }
 
         /// <summary>The format string of the axis labels.</summary>
         public string LabelFormat { get; set; }
@@ -227,6 +331,34 @@ namespace Telerik.Windows.Controls.ChartView
         public DataTemplate TrackBallInfoTemplate { get; set; }
 
         public SeriesLegendSettings LegendSettings { get; set; }
+
+        /// <summary>Has the chart redrawn when the items, the items' collection or the visibility change.</summary>
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ItemsSourceProperty)
+            {
+                var oldItems = e.OldValue as INotifyCollectionChanged;
+                var newItems = e.NewValue as INotifyCollectionChanged;
+                if (oldItems != null)
+                {
+                    oldItems.CollectionChanged -= Items_CollectionChanged;
+                }
+                if (newItems != null)
+                {
+                    newItems.CollectionChanged += Items_CollectionChanged;
+                }
+            }
+            if (e.Property == ItemsSourceProperty || e.Property == VisibilityProperty)
+            {
+                Chart?.Redraw();
+            }
+        }
+
+        private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Chart?.Redraw();
+        }
     }
 
     /// <summary>A series whose points each have a category (x) and a value (y).</summary>
@@ -235,6 +367,44 @@ namespace Telerik.Windows.Controls.ChartView
         public DataPointBinding ValueBinding { get; set; }
 
         public DataPointBinding CategoryBinding { get; set; }
+
+        /// <summary>
+        /// The points as (category, value) numbers, read from each item of ItemsSource through CategoryBinding
+        /// and ValueBinding (a CategoricalDataPoint gives its own; with no ValueBinding the item is the value).
+        /// A category that is no date or number is the item's index; an item without a value gives no point.
+        /// </summary>
+        internal List<Point> GetPoints()
+        {
+            var points = new List<Point>();
+            List<object> items = ItemsSource != null ? ItemsSource.Cast<object>().ToList() : new List<object>();
+            for (int index = 0; index < items.Count; index++)
+            {
+                var dataPoint = items[index] as CategoricalDataPoint;
+                object category = dataPoint != null ? dataPoint.Category : CategoryBinding?.GetValue(items[index]);
+                object value = dataPoint != null ? dataPoint.Value : ValueBinding != null ? ValueBinding.GetValue(items[index]) : items[index];
+                double? y = ToNumber(value);
+                if (y.HasValue)
+                {
+                    points.Add(new Point(ToNumber(category) ?? index, y.Value));
+                }
+            }
+            return points;
+        }
+
+        /// <summary>A date as its (local) ticks, a number as itself, anything else null.</summary>
+        private static double? ToNumber(object value)
+        {
+            TypeCode code = value == null ? TypeCode.Empty : Type.GetTypeCode(value.GetType());
+            if (value is DateTimeOffset)
+            {
+                return ((DateTimeOffset)value).LocalDateTime.Ticks;
+            }
+            if (code == TypeCode.DateTime)
+            {
+                return ((DateTime)value).Ticks;
+            }
+            return code >= TypeCode.SByte && code <= TypeCode.Decimal ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : (double?)null;
+        }
     }
 
     public class LineSeries : CategoricalSeries
@@ -253,11 +423,18 @@ namespace Telerik.Windows.Controls.ChartView
     /// <summary>Reads a point's category or value from a data item.</summary>
     public abstract class DataPointBinding
     {
+        /// <summary>The category or value of the item, or null for an item the binding does not read.</summary>
+        internal abstract object GetValue(object item);
     }
 
     public class GenericDataPointBinding<TElement, TResult> : DataPointBinding
     {
         public Func<TElement, TResult> ValueSelector { get; set; }
+
+        internal override object GetValue(object item)
+        {
+            return item is TElement && ValueSelector != null ? (object)ValueSelector((TElement)item) : null;
+        }
     }
 
     public class SeriesLegendSettings
