@@ -175,9 +175,11 @@ namespace SelsaRen.Monitor.ServiceStandIn
             return m_store.GetServiceOptions();
         }
 
+        /// <summary>
+        /// The purge settings are the console's own; the stand-in keeps none.
+        /// </summary>
         public void SetServiceOptionsValues(int amountOfDays, DateTime dateOfLastPurging)
         {
-            m_store.SetServiceOptionsValues(amountOfDays, dateOfLastPurging);
         }
 
         public void PurgeDataFromDatabase(int numberOfDays)

@@ -60,8 +60,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
         private readonly Dictionary<Guid, MonitorReportCategory> m_reportCategories = new Dictionary<Guid, MonitorReportCategory>();
         private readonly Dictionary<Guid, MonitorBaselineConfig> m_baselineConfigs = new Dictionary<Guid, MonitorBaselineConfig>();
         private readonly ServiceOptions m_serviceOptions = new ServiceOptions();
-        private int m_purgeAmountOfDays;
-        private DateTime? m_dateOfLastPurging;
 
         public MonitorStore()
         {
@@ -721,7 +719,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
         }
 
         /// <summary>
-        /// Removes measured values and alerts older than the number of days and notes the purge.
+        /// Removes measured values and alerts older than the number of days.
         /// </summary>
         public void Purge(int numberOfDays)
         {
@@ -730,8 +728,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
             {
                 m_measuredValues.RemoveAll(v => v.MeasuredAt < limit);
                 RemoveWhere(m_alertViews, v => v.ToTime < limit);
-                m_purgeAmountOfDays = numberOfDays;
-                m_dateOfLastPurging = DateTime.Now;
             }
         }
         #endregion
@@ -902,17 +898,18 @@ namespace SelsaRen.Monitor.ServiceStandIn
         {
             if (report.Id == Guid.Empty)
                 report.Id = Guid.NewGuid();
-            m_reports.InsertInto(report);
+            m_reports.TryAdd(report.Id, report);
         }
 
         public void UpdateReport(MonitorReport report)
         {
-            m_reports.Update(report);
+            m_reports[report.Id] = report;
         }
 
         public void DeleteReport(MonitorReport report)
         {
-            m_reports.Delete(report);
+            MonitorReport removed;
+            m_reports.TryRemove(report.Id, out removed);
         }
 
         public MonitorReportCategory GetReportCategory(Guid reportId)
@@ -950,15 +947,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
         {
             lock (m_sync)
                 return m_serviceOptions;
-        }
-
-        public void SetServiceOptionsValues(int amountOfDays, DateTime dateOfLastPurging)
-        {
-            lock (m_sync)
-            {
-                m_purgeAmountOfDays = amountOfDays;
-                m_dateOfLastPurging = dateOfLastPurging;
-            }
         }
         #endregion
 

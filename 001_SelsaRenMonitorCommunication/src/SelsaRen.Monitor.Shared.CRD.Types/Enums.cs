@@ -32,8 +32,7 @@ namespace SelsaRen.Monitor.Shared.CRD.Types
         Thursday = 8,
         Friday = 16,
         Saturday = 32,
-        Sunday = 64,
-        Unknown = 128
+        Sunday = 64
     }
 
     public enum EmailFrequencyType
@@ -111,8 +110,7 @@ namespace SelsaRen.Monitor.Shared.CRD.Types
     {
         Unavailable = 0,
         Available = 1,
-        Offline = 2,
-        Online = 3
+        Offline = 2
     }
 
     public enum UserRole
