@@ -1,6 +1,6 @@
 // Part of the stand-in for the monitoring service: a minimal SignalR 2 server (no SignalR server
-// package is served). The two transports the .NET client falls back to when websockets are off:
-// serverSentEvents (one open stream) and longPolling (one held request after another).
+// package is served). The transport the .NET client takes when websockets are off:
+// serverSentEvents (one open stream).
 using System;
 using System.IO;
 using System.Net;
@@ -68,32 +68,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             byte[] bytes = Encoding.UTF8.GetBytes("data: " + data + "\n\n");
             await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
             await stream.FlushAsync().ConfigureAwait(false);
-        }
-
-        private async Task Poll(HttpListenerContext context, ClientConnection connection)
-        {
-            long cursor = ParseCursor(context.Request, connection);
-            int generation = connection.BeginRequest();
-            try
-            {
-                Task timeout = Task.Delay(PollHold);
-                while (true)
-                {
-                    long newCursor;
-                    Task wait;
-                    var messages = connection.TakeAfter(cursor, out newCursor, out wait);
-                    if (messages.Count > 0 || !connection.IsCurrent(generation) || timeout.IsCompleted)
-                    {
-                        WriteJson(context, Batch(newCursor, messages));
-                        return;
-                    }
-                    await Task.WhenAny(wait, timeout).ConfigureAwait(false);
-                }
-            }
-            finally
-            {
-                connection.EndRequest();
-            }
         }
     }
 }

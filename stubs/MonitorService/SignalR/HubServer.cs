@@ -1,6 +1,6 @@
 // Part of the stand-in for the monitoring service: a minimal SignalR 2 server (no SignalR server
 // package is served). It speaks the protocol of the SignalR 2 .NET client over HttpListener:
-// negotiate, start, send, abort and the serverSentEvents and longPolling transports under /signalr.
+// negotiate, start, send, abort and the serverSentEvents transport under /signalr.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,7 +24,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         private const double DisconnectTimeoutSeconds = 30;
         private const double ConnectionTimeoutSeconds = 110;
         private static readonly TimeSpan KeepAliveInterval = TimeSpan.FromSeconds(10);
-        private static readonly TimeSpan PollHold = TimeSpan.FromSeconds(30);
         private static readonly TimeSpan JanitorInterval = TimeSpan.FromSeconds(10);
 
         private readonly object m_sync = new object();
@@ -175,7 +174,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 }
                 string transport = context.Request.QueryString["transport"];
                 bool eventStream = string.Equals(transport, "serverSentEvents", StringComparison.OrdinalIgnoreCase);
-                bool longPolling = string.Equals(transport, "longPolling", StringComparison.OrdinalIgnoreCase);
                 switch (path.Substring(PathPrefix.Length).ToLowerInvariant())
                 {
                     case "negotiate":
@@ -186,25 +184,15 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                         {
                             await ServeEventStream(context, OpenConnection(context.Request, true), true).ConfigureAwait(false);
                         }
-                        else if (longPolling)
-                        {
-                            ClientConnection connection = OpenConnection(context.Request, true);
-                            WriteJson(context, new JObject { ["C"] = connection.LastId.ToString(), ["S"] = 1, ["M"] = new JArray() });
-                        }
                         else
                         {
                             WriteStatus(context, 400);
                         }
                         break;
                     case "reconnect":
-                    case "poll":
                         if (eventStream)
                         {
                             await ServeEventStream(context, OpenConnection(context.Request, false), false).ConfigureAwait(false);
-                        }
-                        else if (longPolling)
-                        {
-                            await Poll(context, OpenConnection(context.Request, false)).ConfigureAwait(false);
                         }
                         else
                         {
@@ -259,7 +247,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 ["TryWebSockets"] = false,
                 ["ProtocolVersion"] = request.QueryString["clientProtocol"] ?? "1.5",
                 ["TransportConnectTimeout"] = 5.0,
-                ["LongPollDelay"] = 0.0,
             };
         }
 
