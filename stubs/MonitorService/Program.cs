@@ -15,7 +15,10 @@ namespace SelsaRen.Monitor.ServiceStandIn
         public static int Main(string[] args)
         {
             string host = ConfigurationManager.AppSettings["host"];
-            // The client replaces these aliases by the machine name, so the service is served under it.
+            // SignalR is served on the configured host (this machine's other aliases as localhost), which
+            // needs no URL reservation on Windows. The WCF client replaces these aliases by the machine
+            // name, so WCF is served under it.
+            string signalrHost = string.IsNullOrEmpty(host) || host == "(local)" || host == "." ? "localhost" : host;
             if (string.IsNullOrEmpty(host) || host == "localhost" || host == "(local)" || host == ".")
                 host = Environment.MachineName;
             int wcfPort = ReadPort("wcfPort", 65446);
@@ -33,15 +36,15 @@ namespace SelsaRen.Monitor.ServiceStandIn
             // SignalR: the hubs over the same store are started here, on signalrPort.
             try
             {
-                HubBridge.Start(store, service, "+", signalrPort);
+                HubBridge.Start(store, service, signalrHost, signalrPort);
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("Could not serve SignalR on http://+:{0}/: {1}", signalrPort, e.Message);
+                Console.Error.WriteLine("Could not serve SignalR on http://{0}:{1}/: {2}", signalrHost, signalrPort, e.Message);
                 ServerCommunication.Instance.Stop();
                 return 1;
             }
-            Console.WriteLine("Monitoring service stand-in: SignalR hubs on http://{0}:{1}/signalr", host, signalrPort);
+            Console.WriteLine("Monitoring service stand-in: SignalR hubs on http://{0}:{1}/signalr", signalrHost, signalrPort);
 
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) =>

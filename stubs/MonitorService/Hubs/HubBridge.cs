@@ -27,6 +27,8 @@ namespace SelsaRen.Monitor.ServiceStandIn.Hubs
         {
             Store = store;
             Service = service;
+            // A client that comes back from an earlier run of the service learns that it started again.
+            HubServer.Instance.ConnectionReturned += connectionId => HubServer.Instance.Send("ServerHub", null, connectionId, "ServiceStarted", null);
             HubServer.Instance.Start(host, port);
 
             store.ServerChanged += (s, e) =>
@@ -57,8 +59,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.Hubs
                 foreach (var server in values.GroupBy(v => v.ServerId))
                     HubServer.Instance.PushToGroup("MeasuredValueHub", server.Key.ToString(), "newMeasuredValues", server.ToList().SerializeCompress());
             };
-
-            HubServer.Instance.Push("ServerHub", "ServiceStarted");
         }
 
         /// <summary>

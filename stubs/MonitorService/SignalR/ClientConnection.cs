@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 
 namespace SelsaRen.Monitor.ServiceStandIn.SignalR
 {
@@ -14,7 +15,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
 
         private readonly object m_sync = new object();
         private readonly HashSet<string> m_hubs;
-        private readonly HashSet<string> m_groups = new HashSet<string>(StringComparer.Ordinal);
+        private readonly HashSet<string> m_groups;
         private readonly List<KeyValuePair<long, string>> m_pending = new List<KeyValuePair<long, string>>();
         private TaskCompletionSource<bool> m_signal = NewSignal();
         private long m_lastId;
@@ -22,10 +23,15 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         private int m_activeRequests;
         private DateTime m_lastSeen = DateTime.UtcNow;
 
-        public ClientConnection(string connectionId, IEnumerable<string> hubs)
+        /// <summary>
+        /// A connection whose messages are numbered on from lastId, in the given groups.
+        /// </summary>
+        public ClientConnection(string connectionId, IEnumerable<string> hubs, long lastId, IEnumerable<string> groups)
         {
             ConnectionId = connectionId;
             m_hubs = new HashSet<string>(hubs, StringComparer.OrdinalIgnoreCase);
+            m_lastId = lastId;
+            m_groups = new HashSet<string>(groups, StringComparer.Ordinal);
         }
 
         public string ConnectionId { get; private set; }
@@ -48,12 +54,29 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return m_hubs.Contains(hubName);
         }
 
+        /// <summary>The groups as the token the client keeps and sends back when it reconnects.</summary>
+        public string GroupsToken
+        {
+            get
+            {
+                lock (m_sync)
+                {
+                    return JsonConvert.SerializeObject(m_groups);
+                }
+            }
+        }
+
+        /// <summary>Adds the group and wakes the waiting request, which sends the new groups token.</summary>
         public void AddGroup(string groupKey)
         {
+            TaskCompletionSource<bool> signal;
             lock (m_sync)
             {
                 m_groups.Add(groupKey);
+                signal = m_signal;
+                m_signal = NewSignal();
             }
+            signal.TrySetResult(true);
         }
 
         public bool InGroup(string groupKey)

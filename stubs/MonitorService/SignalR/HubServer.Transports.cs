@@ -19,6 +19,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             response.SendChunked = true;
             Stream stream = response.OutputStream;
             long cursor = ParseCursor(context.Request, connection);
+            string groupsToken = null;
             int generation = connection.BeginRequest();
             try
             {
@@ -32,10 +33,12 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                     long newCursor;
                     Task wait;
                     var messages = connection.TakeAfter(cursor, out newCursor, out wait);
-                    if (messages.Count > 0)
+                    string groups = connection.GroupsToken;
+                    if (messages.Count > 0 || groups != groupsToken)
                     {
-                        await WriteEvent(stream, Batch(newCursor, messages)).ConfigureAwait(false);
+                        await WriteEvent(stream, Batch(newCursor, messages, groups)).ConfigureAwait(false);
                         cursor = newCursor;
+                        groupsToken = groups;
                         continue;
                     }
                     if (await Task.WhenAny(wait, Task.Delay(KeepAliveInterval)).ConfigureAwait(false) != wait)

@@ -31,6 +31,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         private readonly Dictionary<string, Type> m_hubTypes;
         private readonly ConcurrentDictionary<string, ClientConnection> m_connections =
             new ConcurrentDictionary<string, ClientConnection>(StringComparer.Ordinal);
+        private readonly string m_run = Guid.NewGuid().ToString();
         private HttpListener m_listener;
         private Timer m_janitor;
 
@@ -86,6 +87,9 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 }
             }
         }
+
+        /// <summary>Raised with the id of a connection that comes back from an earlier run of the server.</summary>
+        public event Action<string> ConnectionReturned;
 
         /// <summary>Raises a client event on every connection that asked for the hub.</summary>
         public void Push(string hub, string method, params object[] args)
@@ -238,8 +242,8 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return new JObject
             {
                 ["Url"] = "/signalr",
-                // The token only has to lead back to the connection, so it is the connection id itself.
-                ["ConnectionToken"] = connectionId,
+                // The token leads back to the connection and names the run of this server that gave it.
+                ["ConnectionToken"] = connectionId + ":" + m_run,
                 ["ConnectionId"] = connectionId,
                 ["KeepAliveTimeout"] = KeepAliveTimeoutSeconds,
                 ["DisconnectTimeout"] = DisconnectTimeoutSeconds,
@@ -251,8 +255,9 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         }
 
         /// <summary>
-        /// The connection of the request's token. A connect always starts it anew; a reconnect or poll
-        /// of a connection this server dropped brings it back (without its groups).
+        /// The connection of the request's token. A connect always starts it anew; a reconnect of a
+        /// connection this server does not hold (dropped, or from an earlier run) brings it back in the
+        /// groups of its groups token, numbering its messages on from the client's message id.
         /// </summary>
         private ClientConnection OpenConnection(HttpListenerRequest request, bool connect)
         {
@@ -275,12 +280,20 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                     hubs.Add(ResolveHubName((string)hub.GetValue("name", StringComparison.OrdinalIgnoreCase)));
                 }
             }
-            var connection = new ClientConnection(token, hubs);
+            long lastId;
+            long.TryParse(request.QueryString["messageId"], out lastId);
+            string groupsToken = request.QueryString["groupsToken"];
+            var connection = new ClientConnection(token, hubs, lastId,
+                groupsToken != null ? JsonConvert.DeserializeObject<string[]>(groupsToken) : new string[0]);
             m_connections.AddOrUpdate(token, connection, (key, old) =>
             {
                 old.Close();
                 return connection;
             });
+            if (!connect && !token.EndsWith(":" + m_run) && ConnectionReturned != null)
+            {
+                ConnectionReturned(token);
+            }
             return connection;
         }
 
@@ -318,9 +331,9 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return long.TryParse(request.QueryString["messageId"], out cursor) ? cursor : connection.LastId;
         }
 
-        private static string Batch(long cursor, IEnumerable<string> messages)
+        private static string Batch(long cursor, IEnumerable<string> messages, string groupsToken)
         {
-            var text = new StringBuilder("{\"C\":\"").Append(cursor).Append("\",\"M\":[");
+            var text = new StringBuilder("{\"C\":\"").Append(cursor).Append("\",\"G\":").Append(JsonConvert.ToString(groupsToken)).Append(",\"M\":[");
             text.Append(string.Join(",", messages));
             return text.Append("]}").ToString();
         }
