@@ -1,6 +1,7 @@
 // Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
 // the in-memory store behind it. It holds what the service would keep in its database, polls
-// nothing, and raises an event after each change so the WCF service and the SignalR hubs can push it.
+// nothing (what the poller would have collected is loaded from a data file or arrives over WCF),
+// and raises an event after each change so the WCF service and the SignalR hubs can push it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -76,12 +77,38 @@ namespace SelsaRen.Monitor.ServiceStandIn
                     m_measurements[id] = new MonitorMeasurement { Id = id, Name = field.Name, Type = type };
                 }
             }
+            // The default user (no password, no hash) the console's login takes as the administrator.
+            var user = new MonitorUser { Id = Guid.NewGuid(), Username = "admin", Password = string.Empty, HashCode = string.Empty, Role = UserRole.Administrator };
+            m_users[user.Id] = user;
             // The report categories the console orders its report list by.
             foreach (var name in new[] { "Summary", "Health", "Statistics" })
             {
                 var category = new MonitorReportCategory { Id = Guid.NewGuid(), Name = name };
                 m_reportCategories[category.Id] = category;
             }
+        }
+
+        /// <summary>Server details and query statistics as the poller collected them; read only.</summary>
+        public PollerData Collected { get; private set; } = new PollerData();
+
+        /// <summary>
+        /// Adds what the poller would have collected, as a service that kept its registrations
+        /// holds it: the servers with their measurements, their databases measured, the machines'
+        /// devices, the measured values and the alerts; keeps the details and query statistics.
+        /// </summary>
+        public void Load(PollerData data)
+        {
+            data.Servers.ForEach(server => AddServer(server, true));
+            foreach (var databases in data.Databases.GroupBy(d => d.ParentId))
+            {
+                UpdateDatabases(databases.Key, databases);
+                UpdateDatabaseConfigs(databases.Key, databases, null);
+            }
+            foreach (var devices in data.Devices.GroupBy(d => d.ParentId))
+                UpdateDevices(devices.Key, devices);
+            AddMeasuredValues(data.MeasuredValues);
+            AddAlerts(data.Alerts);
+            Collected = data;
         }
 
         #region Events

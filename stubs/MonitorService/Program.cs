@@ -3,7 +3,9 @@
 // ServerCommunication and over the SignalR hubs until standard input closes or Ctrl+C is pressed.
 using System;
 using System.Configuration;
+using System.IO;
 using System.Threading;
+using Newtonsoft.Json;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.ServiceStandIn.Hubs;
@@ -25,6 +27,14 @@ namespace SelsaRen.Monitor.ServiceStandIn
             int signalrPort = ReadPort("signalrPort", 39478);
 
             var store = new MonitorStore();
+            // What the poller would have collected: the data file named in App.config, beside this
+            // program unless its path is absolute (none when the name is empty or the file missing).
+            string dataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["dataFile"] ?? string.Empty);
+            if (File.Exists(dataFile))
+            {
+                store.Load(JsonConvert.DeserializeObject<PollerData>(File.ReadAllText(dataFile)));
+                Console.WriteLine("Monitoring service stand-in: data from {0}", dataFile);
+            }
             var service = new MonitorService(store);
             if (!ServerCommunication.Instance.Initialize(host, wcfPort, service))
             {
