@@ -1,6 +1,7 @@
 // Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
 // the WCF IService over the in-memory store. It reaches no SQL Server; operations that would need
-// one answer from the store, with empty results, or with a result saying that none is reachable.
+// one answer from what the poller would have collected (in the store), with empty results, or with
+// a result saying that none is reachable.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -35,8 +36,8 @@ namespace SelsaRen.Monitor.ServiceStandIn
             // ClientCommunication unpacks it.
             m_store.ServerChanged += (s, e) => NotifyClientServerChanged(e.Item, (int)e.Action);
             m_store.GroupsChanged += (s, e) => NotifyClientGroupChanged(e.Item, (int)e.Action);
-            m_store.AlertsAdded += (s, e) => NotifyClientNewAlerts(e.Value.SerializeCompress());
-            m_store.MeasuredValuesAdded += (s, e) => NotifyClientNewMeasuredValues(e.Value.SerializeCompress());
+            m_store.AlertsAdded += (s, e) => Notify(c => c.NewAlerts(e.Value.SerializeCompress()));
+            m_store.MeasuredValuesAdded += (s, e) => Notify(c => c.NewMeasuredValues(e.Value.SerializeCompress()));
             m_store.EmailProfilesChanged += (s, e) => NotifyClientsEmailProfileChanged();
             m_store.ActionProfilesChanged += (s, e) => NotifyClientsActionProfileChanged();
             m_store.MaintenancePeriodsUpdated += (s, e) => NotifyClientsAboutUpdatedMaintenancePeriods();
@@ -99,14 +100,20 @@ namespace SelsaRen.Monitor.ServiceStandIn
             Notify(c => c.NotifyClientsAboutStartingService());
         }
 
+        /// <summary>
+        /// A poller's new values are stored, which pushes them to the WCF and SignalR clients.
+        /// </summary>
         public void NotifyClientNewMeasuredValues(byte[] data)
         {
-            Notify(c => c.NewMeasuredValues(data));
+            m_store.AddMeasuredValues(data.DeserializeCompress<List<MonitorMeasuredValue>>());
         }
 
+        /// <summary>
+        /// A poller's new alerts are stored, which pushes them to the WCF and SignalR clients.
+        /// </summary>
         public void NotifyClientNewAlerts(byte[] data)
         {
-            Notify(c => c.NewAlerts(data));
+            m_store.AddAlerts(data.DeserializeCompress<List<MonitorAlert>>());
         }
 
         public void NotifyClientServerChanged(MonitorServer server, int change)
@@ -261,10 +268,15 @@ namespace SelsaRen.Monitor.ServiceStandIn
         }
 
         /// <summary>
-        /// The last stored value of the measurement on the server; null when none is stored.
+        /// The server's detail of the measurement as the poller collected it, else the last stored
+        /// value of the measurement on the server; null when there is neither.
         /// </summary>
         public string GetServerDetails(MonitorServer server, Guid measurementId)
         {
+            Dictionary<Guid, string> details;
+            string detail;
+            if (m_store.Collected.ServerDetails.TryGetValue(server.Id, out details) && details.TryGetValue(measurementId, out detail))
+                return detail;
             var value = GetLastMeasuredValueForMeasurement(server.Id, measurementId);
             return value != null && value.Value.HasValue ? value.Value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
         }
@@ -558,11 +570,12 @@ namespace SelsaRen.Monitor.ServiceStandIn
         }
 
         /// <summary>
-        /// No queries are measured here, so the first query date is now.
+        /// The date of the server's first measured query wait; now when there is none.
         /// </summary>
         public DateTimeOffset GetFirstMeasuredQueryDateForServer(Guid serverId)
         {
-            return DateTimeOffset.Now;
+            var first = Find(m_store.Collected.QueryWaits, serverId).OrderBy(w => w.MeasuredAt).FirstOrDefault();
+            return first != null ? first.MeasuredAt : DateTimeOffset.Now;
         }
 
         public MonitorMeasuredValue GetLastMeasuredValueForMeasurement(Guid sourceId, Guid measurementId)
@@ -582,29 +595,67 @@ namespace SelsaRen.Monitor.ServiceStandIn
         #endregion
 
         #region Queries, baselines, wait types (read from the monitored SQL Servers)
+        private static List<T> Find<T>(Dictionary<Guid, List<T>> items, Guid id)
+        {
+            List<T> found;
+            return items.TryGetValue(id, out found) ? found : new List<T>();
+        }
+
+        /// <summary>
+        /// The server's queries with the highest average CPU time, at most numberoffdqueries.
+        /// </summary>
         public IEnumerable<MonitorQueryValue> GetQueryInfo(MonitorServer server, int numberoffdqueries)
         {
-            return new List<MonitorQueryValue>();
+            return Find(m_store.Collected.QueryValues, server.Id).OrderByDescending(q => q.AvgCPUTime).Take(numberoffdqueries).ToList();
         }
 
+        /// <summary>
+        /// The server's query waits measured in the day (daily) or the hour from date, one per query
+        /// text when grouped: at most numberoffdqueries, those of the longest wait first.
+        /// </summary>
         public IEnumerable<MonitorQueryWaits> GetQueryWaits(MonitorServer server, int numberoffdqueries, DateTimeOffset date, bool daily, bool grouped)
         {
-            return new List<MonitorQueryWaits>();
+            var end = daily ? date.AddDays(1) : date.AddHours(1);
+            var waits = Find(m_store.Collected.QueryWaits, server.Id).Where(w => w.MeasuredAt >= date && w.MeasuredAt < end);
+            if (grouped)
+                waits = waits.GroupBy(w => w.QueryTextId).Select(g => g.First());
+            return waits.OrderByDescending(w => GetQuerySingleWaits(grouped ? w.QueryTextId : w.Id, grouped).Sum(s => s.WaitTime))
+                .Take(numberoffdqueries).ToList();
         }
 
+        /// <summary>
+        /// The statement of the query text between the offsets, in bytes of its two-byte characters
+        /// as SQL Server counts them (end -1: to the end of the text); null for an unknown text.
+        /// </summary>
         public MonitorQueryText GetQueryText(Guid id, int start, int end)
         {
-            return null;
+            MonitorQueryText text;
+            if (!m_store.Collected.QueryTexts.TryGetValue(id, out text))
+                return null;
+            int from = Math.Min(start / 2, text.SqlText.Length);
+            int length = end < 0 ? text.SqlText.Length : (end - start) / 2 + 1;
+            return new MonitorQueryText { SqlText = text.SqlText.Substring(from, Math.Min(length, text.SqlText.Length - from)) };
         }
 
+        /// <summary>
+        /// The single waits of the query wait, or (grouped) of every wait of the query text.
+        /// </summary>
         public IEnumerable<MonitorQueryWaitsSingle> GetQuerySingleWaits(Guid queryId, bool grouped)
         {
-            return new List<MonitorQueryWaitsSingle>();
+            if (!grouped)
+                return Find(m_store.Collected.QuerySingleWaits, queryId);
+            return m_store.Collected.QueryWaits.Values.SelectMany(w => w).Where(w => w.QueryTextId == queryId)
+                .SelectMany(w => Find(m_store.Collected.QuerySingleWaits, w.Id)).ToList();
         }
 
+        /// <summary>
+        /// The plan of the query wait's text; null when there is none.
+        /// </summary>
         public string GetQueryPlanXML(Guid id)
         {
-            return null;
+            var wait = m_store.Collected.QueryWaits.Values.SelectMany(w => w).FirstOrDefault(w => w.Id == id);
+            string plan;
+            return wait != null && m_store.Collected.QueryPlans.TryGetValue(wait.QueryTextId, out plan) ? plan : null;
         }
 
         /// <summary>
@@ -618,9 +669,20 @@ namespace SelsaRen.Monitor.ServiceStandIn
             m_store.UpdateBaselineConfig(config);
         }
 
+        /// <summary>
+        /// The baseline at the times of the config's values in the range: the mean of its values in
+        /// the server's baseline period (all its values when none is set), for a spline the mean of
+        /// those of the same hour of day. Wait types are not told apart in the store.
+        /// </summary>
         public IEnumerable<MeasurementBaselineValue> GetBaselineValuesByFilter(MonitorMeasurementConfig config, DateFilter filter, Guid? waitTypeId = null, bool isSpline = false)
         {
-            return new List<MeasurementBaselineValue>();
+            var period = m_store.GetBaselineConfig(config.ServerId ?? config.SourceId);
+            var baseline = GetMeasuredValuesByFilter(config, period != null ? new DateFilter { StartDate = period.FromDate, EndDate = period.ToDate } : null).ToList();
+            return GetMeasuredValuesByFilter(config, filter).Select(v => new MeasurementBaselineValue
+            {
+                MeasuredAt = v.MeasuredAt,
+                Value = baseline.Where(b => !isSpline || b.MeasuredAt.Hour == v.MeasuredAt.Hour).Average(b => b.Value)
+            }).ToList();
         }
 
         public MonitorBaselineConfig GetBaselineConfigForServer(Guid serverId)

@@ -22,8 +22,8 @@ namespace SelsaRen.Monitor.ServiceStandIn.Hubs
         }
 
         /// <summary>
-        /// Stores the databases the server has anew (without the SQL Server to ask, those known
-        /// for it), which pushes UpdateDatabases.
+        /// Stores the databases the server has anew (without the SQL Server to ask, those the poller
+        /// collected), which pushes UpdateDatabases.
         /// </summary>
         public HubActionResult UpdateDatabases(Guid serverId)
         {
