@@ -1,6 +1,7 @@
 // Plain stand-in for the monitoring service (a server that polls SQL Servers, not rebuilt here):
 // the in-memory store behind it. It holds what the service would keep in its database, polls
-// nothing, and raises an event after each change so the WCF service and the SignalR hubs can push it.
+// nothing (what the poller would have collected is loaded from a data file or arrives over WCF),
+// and raises an event after each change so the WCF service and the SignalR hubs can push it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -60,8 +61,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
         private readonly Dictionary<Guid, MonitorReportCategory> m_reportCategories = new Dictionary<Guid, MonitorReportCategory>();
         private readonly Dictionary<Guid, MonitorBaselineConfig> m_baselineConfigs = new Dictionary<Guid, MonitorBaselineConfig>();
         private readonly ServiceOptions m_serviceOptions = new ServiceOptions();
-        private int m_purgeAmountOfDays;
-        private DateTime? m_dateOfLastPurging;
 
         public MonitorStore()
         {
@@ -78,12 +77,38 @@ namespace SelsaRen.Monitor.ServiceStandIn
                     m_measurements[id] = new MonitorMeasurement { Id = id, Name = field.Name, Type = type };
                 }
             }
+            // The default user (no password, no hash) the console's login takes as the administrator.
+            var user = new MonitorUser { Id = Guid.NewGuid(), Username = "admin", Password = string.Empty, HashCode = string.Empty, Role = UserRole.Administrator };
+            m_users[user.Id] = user;
             // The report categories the console orders its report list by.
             foreach (var name in new[] { "Summary", "Health", "Statistics" })
             {
                 var category = new MonitorReportCategory { Id = Guid.NewGuid(), Name = name };
                 m_reportCategories[category.Id] = category;
             }
+        }
+
+        /// <summary>Server details and query statistics as the poller collected them; read only.</summary>
+        public PollerData Collected { get; private set; } = new PollerData();
+
+        /// <summary>
+        /// Adds what the poller would have collected, as a service that kept its registrations
+        /// holds it: the servers with their measurements, their databases measured, the machines'
+        /// devices, the measured values and the alerts; keeps the details and query statistics.
+        /// </summary>
+        public void Load(PollerData data)
+        {
+            data.Servers.ForEach(server => AddServer(server, true));
+            foreach (var databases in data.Databases.GroupBy(d => d.ParentId))
+            {
+                UpdateDatabases(databases.Key, databases);
+                UpdateDatabaseConfigs(databases.Key, databases, null);
+            }
+            foreach (var devices in data.Devices.GroupBy(d => d.ParentId))
+                UpdateDevices(devices.Key, devices);
+            AddMeasuredValues(data.MeasuredValues);
+            AddAlerts(data.Alerts);
+            Collected = data;
         }
 
         #region Events
@@ -721,7 +746,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
         }
 
         /// <summary>
-        /// Removes measured values and alerts older than the number of days and notes the purge.
+        /// Removes measured values and alerts older than the number of days.
         /// </summary>
         public void Purge(int numberOfDays)
         {
@@ -730,8 +755,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
             {
                 m_measuredValues.RemoveAll(v => v.MeasuredAt < limit);
                 RemoveWhere(m_alertViews, v => v.ToTime < limit);
-                m_purgeAmountOfDays = numberOfDays;
-                m_dateOfLastPurging = DateTime.Now;
             }
         }
         #endregion
@@ -902,17 +925,18 @@ namespace SelsaRen.Monitor.ServiceStandIn
         {
             if (report.Id == Guid.Empty)
                 report.Id = Guid.NewGuid();
-            m_reports.InsertInto(report);
+            m_reports.TryAdd(report.Id, report);
         }
 
         public void UpdateReport(MonitorReport report)
         {
-            m_reports.Update(report);
+            m_reports[report.Id] = report;
         }
 
         public void DeleteReport(MonitorReport report)
         {
-            m_reports.Delete(report);
+            MonitorReport removed;
+            m_reports.TryRemove(report.Id, out removed);
         }
 
         public MonitorReportCategory GetReportCategory(Guid reportId)
@@ -950,15 +974,6 @@ namespace SelsaRen.Monitor.ServiceStandIn
         {
             lock (m_sync)
                 return m_serviceOptions;
-        }
-
-        public void SetServiceOptionsValues(int amountOfDays, DateTime dateOfLastPurging)
-        {
-            lock (m_sync)
-            {
-                m_purgeAmountOfDays = amountOfDays;
-                m_dateOfLastPurging = dateOfLastPurging;
-            }
         }
         #endregion
 

@@ -3,7 +3,9 @@
 // ServerCommunication and over the SignalR hubs until standard input closes or Ctrl+C is pressed.
 using System;
 using System.Configuration;
+using System.IO;
 using System.Threading;
+using Newtonsoft.Json;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.ServiceStandIn.Hubs;
@@ -15,13 +17,24 @@ namespace SelsaRen.Monitor.ServiceStandIn
         public static int Main(string[] args)
         {
             string host = ConfigurationManager.AppSettings["host"];
-            // The client replaces these aliases by the machine name, so the service is served under it.
+            // SignalR is served on the configured host (this machine's other aliases as localhost), which
+            // needs no URL reservation on Windows. The WCF client replaces these aliases by the machine
+            // name, so WCF is served under it.
+            string signalrHost = string.IsNullOrEmpty(host) || host == "(local)" || host == "." ? "localhost" : host;
             if (string.IsNullOrEmpty(host) || host == "localhost" || host == "(local)" || host == ".")
                 host = Environment.MachineName;
             int wcfPort = ReadPort("wcfPort", 65446);
             int signalrPort = ReadPort("signalrPort", 39478);
 
             var store = new MonitorStore();
+            // What the poller would have collected: the data file named in App.config, beside this
+            // program unless its path is absolute (none when the name is empty or the file missing).
+            string dataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["dataFile"] ?? string.Empty);
+            if (File.Exists(dataFile))
+            {
+                store.Load(JsonConvert.DeserializeObject<PollerData>(File.ReadAllText(dataFile)));
+                Console.WriteLine("Monitoring service stand-in: data from {0}", dataFile);
+            }
             var service = new MonitorService(store);
             if (!ServerCommunication.Instance.Initialize(host, wcfPort, service))
             {
@@ -33,15 +46,15 @@ namespace SelsaRen.Monitor.ServiceStandIn
             // SignalR: the hubs over the same store are started here, on signalrPort.
             try
             {
-                HubBridge.Start(store, service, "+", signalrPort);
+                HubBridge.Start(store, service, signalrHost, signalrPort);
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("Could not serve SignalR on http://+:{0}/: {1}", signalrPort, e.Message);
+                Console.Error.WriteLine("Could not serve SignalR on http://{0}:{1}/: {2}", signalrHost, signalrPort, e.Message);
                 ServerCommunication.Instance.Stop();
                 return 1;
             }
-            Console.WriteLine("Monitoring service stand-in: SignalR hubs on http://{0}:{1}/signalr", host, signalrPort);
+            Console.WriteLine("Monitoring service stand-in: SignalR hubs on http://{0}:{1}/signalr", signalrHost, signalrPort);
 
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) =>

@@ -1,6 +1,6 @@
 // Part of the stand-in for the monitoring service: a minimal SignalR 2 server (no SignalR server
-// package is served). The two transports the .NET client falls back to when websockets are off:
-// serverSentEvents (one open stream) and longPolling (one held request after another).
+// package is served). The transport the .NET client takes when websockets are off:
+// serverSentEvents (one open stream).
 using System;
 using System.IO;
 using System.Net;
@@ -19,6 +19,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             response.SendChunked = true;
             Stream stream = response.OutputStream;
             long cursor = ParseCursor(context.Request, connection);
+            string groupsToken = null;
             int generation = connection.BeginRequest();
             try
             {
@@ -32,10 +33,12 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                     long newCursor;
                     Task wait;
                     var messages = connection.TakeAfter(cursor, out newCursor, out wait);
-                    if (messages.Count > 0)
+                    string groups = connection.GroupsToken;
+                    if (messages.Count > 0 || groups != groupsToken)
                     {
-                        await WriteEvent(stream, Batch(newCursor, messages)).ConfigureAwait(false);
+                        await WriteEvent(stream, Batch(newCursor, messages, groups)).ConfigureAwait(false);
                         cursor = newCursor;
+                        groupsToken = groups;
                         continue;
                     }
                     if (await Task.WhenAny(wait, Task.Delay(KeepAliveInterval)).ConfigureAwait(false) != wait)
@@ -68,32 +71,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             byte[] bytes = Encoding.UTF8.GetBytes("data: " + data + "\n\n");
             await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
             await stream.FlushAsync().ConfigureAwait(false);
-        }
-
-        private async Task Poll(HttpListenerContext context, ClientConnection connection)
-        {
-            long cursor = ParseCursor(context.Request, connection);
-            int generation = connection.BeginRequest();
-            try
-            {
-                Task timeout = Task.Delay(PollHold);
-                while (true)
-                {
-                    long newCursor;
-                    Task wait;
-                    var messages = connection.TakeAfter(cursor, out newCursor, out wait);
-                    if (messages.Count > 0 || !connection.IsCurrent(generation) || timeout.IsCompleted)
-                    {
-                        WriteJson(context, Batch(newCursor, messages));
-                        return;
-                    }
-                    await Task.WhenAny(wait, timeout).ConfigureAwait(false);
-                }
-            }
-            finally
-            {
-                connection.EndRequest();
-            }
         }
     }
 }

@@ -1,6 +1,6 @@
 // Part of the stand-in for the monitoring service: a minimal SignalR 2 server (no SignalR server
 // package is served). It speaks the protocol of the SignalR 2 .NET client over HttpListener:
-// negotiate, start, send, abort and the serverSentEvents and longPolling transports under /signalr.
+// negotiate, start, send, abort and the serverSentEvents transport under /signalr.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,7 +24,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         private const double DisconnectTimeoutSeconds = 30;
         private const double ConnectionTimeoutSeconds = 110;
         private static readonly TimeSpan KeepAliveInterval = TimeSpan.FromSeconds(10);
-        private static readonly TimeSpan PollHold = TimeSpan.FromSeconds(30);
         private static readonly TimeSpan JanitorInterval = TimeSpan.FromSeconds(10);
 
         private readonly object m_sync = new object();
@@ -32,6 +31,7 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
         private readonly Dictionary<string, Type> m_hubTypes;
         private readonly ConcurrentDictionary<string, ClientConnection> m_connections =
             new ConcurrentDictionary<string, ClientConnection>(StringComparer.Ordinal);
+        private readonly string m_run = Guid.NewGuid().ToString();
         private HttpListener m_listener;
         private Timer m_janitor;
 
@@ -87,6 +87,9 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 }
             }
         }
+
+        /// <summary>Raised with the id of a connection that comes back from an earlier run of the server.</summary>
+        public event Action<string> ConnectionReturned;
 
         /// <summary>Raises a client event on every connection that asked for the hub.</summary>
         public void Push(string hub, string method, params object[] args)
@@ -175,7 +178,6 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 }
                 string transport = context.Request.QueryString["transport"];
                 bool eventStream = string.Equals(transport, "serverSentEvents", StringComparison.OrdinalIgnoreCase);
-                bool longPolling = string.Equals(transport, "longPolling", StringComparison.OrdinalIgnoreCase);
                 switch (path.Substring(PathPrefix.Length).ToLowerInvariant())
                 {
                     case "negotiate":
@@ -186,25 +188,15 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                         {
                             await ServeEventStream(context, OpenConnection(context.Request, true), true).ConfigureAwait(false);
                         }
-                        else if (longPolling)
-                        {
-                            ClientConnection connection = OpenConnection(context.Request, true);
-                            WriteJson(context, new JObject { ["C"] = connection.LastId.ToString(), ["S"] = 1, ["M"] = new JArray() });
-                        }
                         else
                         {
                             WriteStatus(context, 400);
                         }
                         break;
                     case "reconnect":
-                    case "poll":
                         if (eventStream)
                         {
                             await ServeEventStream(context, OpenConnection(context.Request, false), false).ConfigureAwait(false);
-                        }
-                        else if (longPolling)
-                        {
-                            await Poll(context, OpenConnection(context.Request, false)).ConfigureAwait(false);
                         }
                         else
                         {
@@ -250,8 +242,8 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return new JObject
             {
                 ["Url"] = "/signalr",
-                // The token only has to lead back to the connection, so it is the connection id itself.
-                ["ConnectionToken"] = connectionId,
+                // The token leads back to the connection and names the run of this server that gave it.
+                ["ConnectionToken"] = connectionId + ":" + m_run,
                 ["ConnectionId"] = connectionId,
                 ["KeepAliveTimeout"] = KeepAliveTimeoutSeconds,
                 ["DisconnectTimeout"] = DisconnectTimeoutSeconds,
@@ -259,13 +251,13 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                 ["TryWebSockets"] = false,
                 ["ProtocolVersion"] = request.QueryString["clientProtocol"] ?? "1.5",
                 ["TransportConnectTimeout"] = 5.0,
-                ["LongPollDelay"] = 0.0,
             };
         }
 
         /// <summary>
-        /// The connection of the request's token. A connect always starts it anew; a reconnect or poll
-        /// of a connection this server dropped brings it back (without its groups).
+        /// The connection of the request's token. A connect always starts it anew; a reconnect of a
+        /// connection this server does not hold (dropped, or from an earlier run) brings it back in the
+        /// groups of its groups token, numbering its messages on from the client's message id.
         /// </summary>
         private ClientConnection OpenConnection(HttpListenerRequest request, bool connect)
         {
@@ -288,12 +280,20 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
                     hubs.Add(ResolveHubName((string)hub.GetValue("name", StringComparison.OrdinalIgnoreCase)));
                 }
             }
-            var connection = new ClientConnection(token, hubs);
+            long lastId;
+            long.TryParse(request.QueryString["messageId"], out lastId);
+            string groupsToken = request.QueryString["groupsToken"];
+            var connection = new ClientConnection(token, hubs, lastId,
+                groupsToken != null ? JsonConvert.DeserializeObject<string[]>(groupsToken) : new string[0]);
             m_connections.AddOrUpdate(token, connection, (key, old) =>
             {
                 old.Close();
                 return connection;
             });
+            if (!connect && !token.EndsWith(":" + m_run) && ConnectionReturned != null)
+            {
+                ConnectionReturned(token);
+            }
             return connection;
         }
 
@@ -331,9 +331,9 @@ namespace SelsaRen.Monitor.ServiceStandIn.SignalR
             return long.TryParse(request.QueryString["messageId"], out cursor) ? cursor : connection.LastId;
         }
 
-        private static string Batch(long cursor, IEnumerable<string> messages)
+        private static string Batch(long cursor, IEnumerable<string> messages, string groupsToken)
         {
-            var text = new StringBuilder("{\"C\":\"").Append(cursor).Append("\",\"M\":[");
+            var text = new StringBuilder("{\"C\":\"").Append(cursor).Append("\",\"G\":").Append(JsonConvert.ToString(groupsToken)).Append(",\"M\":[");
             text.Append(string.Join(",", messages));
             return text.Append("]}").ToString();
         }
