@@ -68,10 +68,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // server reload run concurrently. The refresh creates the shared hubs.
             NotifyIfServiceIsConnected();
             CmdRefreshData.Execute(null);
+            // The options are loaded first, as the tabs restore the saved custom tabs from them.
             // Tabs must exist before a hierarchy selection. EnableDisableSystemTab and HideAllTabs
             // index MainControlTabs.
-            FillMainControlTabs();
             LoadOptionsFile();
+            FillMainControlTabs();
         }
 
         /// <summary>
