@@ -95,9 +95,18 @@ namespace SelsaRen.Monitor.ServiceStandIn
         /// Adds what the poller would have collected, as a service that kept its registrations
         /// holds it: the servers with their measurements, their databases measured, the machines'
         /// devices, the measured values and the alerts; keeps the details and query statistics.
+        /// Its times (measured values, query waits) are all moved by the same amount, so that the newest
+        /// measured value is now, as a poller that ran up to now would have left them.
         /// </summary>
         public void Load(PollerData data)
         {
+            if (data.MeasuredValues.Count > 0)
+            {
+                var shift = DateTimeOffset.Now - data.MeasuredValues.Max(v => v.MeasuredAt);
+                data.MeasuredValues.ForEach(v => v.MeasuredAt += shift);
+                foreach (var wait in data.QueryWaits.Values.SelectMany(w => w))
+                    wait.MeasuredAt += shift;
+            }
             data.Servers.ForEach(server => AddServer(server, true));
             foreach (var databases in data.Databases.GroupBy(d => d.ParentId))
             {
@@ -688,7 +697,7 @@ namespace SelsaRen.Monitor.ServiceStandIn
 
         /// <summary>
         /// Measured values of the sources and measurements (all when null) in the date range,
-        /// oldest first.
+        /// oldest first. A server also has the values measured on its machine's devices.
         /// </summary>
         public List<MonitorMeasuredValue> GetMeasuredValues(IEnumerable<Guid> sourceIds, IEnumerable<Guid> measurementIds, DateFilter filter)
         {
@@ -696,6 +705,11 @@ namespace SelsaRen.Monitor.ServiceStandIn
             var measurements = measurementIds != null ? new HashSet<Guid>(measurementIds) : null;
             lock (m_sync)
             {
+                if (sources != null)
+                {
+                    var machines = m_servers.Values.Where(s => sources.Contains(s.Id)).Select(s => s.ParentId).ToList();
+                    sources.UnionWith(m_devices.Values.Where(d => machines.Contains(d.ParentId)).Select(d => d.Id).ToList());
+                }
                 return m_measuredValues.Where(v =>
                         (sources == null || sources.Contains(SourceOf(v))) &&
                         (measurements == null || measurements.Contains(v.MeasurementId)) &&
