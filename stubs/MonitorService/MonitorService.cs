@@ -611,7 +611,8 @@ namespace SelsaRen.Monitor.ServiceStandIn
 
         /// <summary>
         /// The server's query waits measured in the day (daily) or the hour from date, one per query
-        /// text when grouped: at most numberoffdqueries, those of the longest wait first.
+        /// text when grouped: at most numberoffdqueries, those of the longest wait first, each with its
+        /// wait time, the sum of its single waits.
         /// </summary>
         public IEnumerable<MonitorQueryWaits> GetQueryWaits(MonitorServer server, int numberoffdqueries, DateTimeOffset date, bool daily, bool grouped)
         {
@@ -619,8 +620,13 @@ namespace SelsaRen.Monitor.ServiceStandIn
             var waits = Find(m_store.Collected.QueryWaits, server.Id).Where(w => w.MeasuredAt >= date && w.MeasuredAt < end);
             if (grouped)
                 waits = waits.GroupBy(w => w.QueryTextId).Select(g => g.First());
-            return waits.OrderByDescending(w => GetQuerySingleWaits(grouped ? w.QueryTextId : w.Id, grouped).Sum(s => s.WaitTime))
-                .Take(numberoffdqueries).ToList();
+            return waits.Select(w => new MonitorQueryWaits
+                {
+                    Id = w.Id, LocalId = w.LocalId, QueryTextId = w.QueryTextId, StmOffsetStart = w.StmOffsetStart,
+                    StmOffsetEnd = w.StmOffsetEnd, MeasuredAt = w.MeasuredAt, NormalizedTime = w.NormalizedTime,
+                    WaitTime = GetQuerySingleWaits(grouped ? w.QueryTextId : w.Id, grouped).Sum(s => s.WaitTime)
+                })
+                .OrderByDescending(w => w.WaitTime).Take(numberoffdqueries).ToList();
         }
 
         /// <summary>

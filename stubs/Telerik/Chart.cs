@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -420,11 +421,38 @@ namespace Telerik.Windows.Controls.ChartView
     {
     }
 
-    /// <summary>Reads a point's category or value from a data item.</summary>
+    /// <summary>Reads a point's category or value from a data item; XAML gives it as a property name.</summary>
+    [TypeConverter(typeof(DataPointBindingConverter))]
     public abstract class DataPointBinding
     {
         /// <summary>The category or value of the item, or null for an item the binding does not read.</summary>
         internal abstract object GetValue(object item);
+    }
+
+    /// <summary>Makes a property name given as a string in XAML a PropertyNameDataPointBinding.</summary>
+    public class DataPointBindingConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            return value is string ? new PropertyNameDataPointBinding { PropertyName = (string)value } : base.ConvertFrom(context, culture, value);
+        }
+    }
+
+    /// <summary>Reads the item's property of that name.</summary>
+    public class PropertyNameDataPointBinding : DataPointBinding
+    {
+        public string PropertyName { get; set; }
+
+        internal override object GetValue(object item)
+        {
+            var property = item != null && PropertyName != null ? item.GetType().GetProperty(PropertyName) : null;
+            return property != null ? property.GetValue(item) : null;
+        }
     }
 
     public class GenericDataPointBinding<TElement, TResult> : DataPointBinding

@@ -20,5 +20,10 @@ namespace SelsaRen.Monitor.Crd.Api.PocoObjects
         public DateTimeOffset MeasuredAt { get; set; }
 
         public DateTimeOffset NormalizedTime { get; set; }
+
+        /// <summary>
+        /// The query's total wait time.
+        /// </summary>
+        public long WaitTime { get; set; }
     }
 }
