@@ -308,6 +308,9 @@ namespace SelsaRen.Monitor.Communication
                 catch (Exception e)
                 {
                     Logger.Exception(e);
+                    // A client that could not unsubscribe or close is aborted, so its channel is
+                    // released.
+                    m_serviceClient.Abort();
                     m_serviceClient = null;
                 }
             }
@@ -315,9 +318,11 @@ namespace SelsaRen.Monitor.Communication
 
         public void Restart()
         {
-            // Stop runs first so the old client is unsubscribed and closed before its field is
-            // replaced.
+            // Stop runs first so the old client is unsubscribed under its own id and closed before
+            // its field is replaced. Every reconnect then takes a fresh id, so the new subscription
+            // on the server is registered under a different id from the lost one.
             Stop();
+            m_id = Guid.NewGuid().ToString();
             Start();
         }
 
@@ -339,9 +344,6 @@ namespace SelsaRen.Monitor.Communication
                 {
                     if (!Connected)
                     {
-                        // Every reconnect takes a fresh id, so the new subscription on the server
-                        // is registered under a different id from the lost one.
-                        m_id = Guid.NewGuid().ToString();
                         Restart();
                     }
 
@@ -356,7 +358,6 @@ namespace SelsaRen.Monitor.Communication
             {
                 if (!Connected)
                 {
-                    m_id = Guid.NewGuid().ToString();
                     Restart();
                     // The timeout is in milliseconds as seconds * 1000, so 90 gives 90000 ms. The
                     // int product overflows above 2147483 seconds.

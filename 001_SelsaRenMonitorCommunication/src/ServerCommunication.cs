@@ -55,7 +55,7 @@ namespace SelsaRen.Monitor.Communication
         public bool Initialize(string serverName, int port, IService service)
         {
             // Any failure in Start, such as a bad address or a failing Open, is logged and
-            // returned as false instead of thrown.
+            // returned as false instead of thrown; a host whose Open failed is released by Stop.
             try
             {
                 // The fields are set before Start because Start reads all three.
@@ -68,6 +68,7 @@ namespace SelsaRen.Monitor.Communication
             catch (Exception ex)
             {
                 Logger.Exception(ex);
+                Stop();
                 return false;
             }
         }
@@ -162,7 +163,18 @@ namespace SelsaRen.Monitor.Communication
             // This does nothing when no host was started or Stop already ran.
             if (m_selfHost != null)
             {
-                m_selfHost.Close();
+                // The handlers Start added are removed, so a later Start does not add them twice.
+                m_service.ClientSubscribed -= new EventHandler<EventArgs<string>>(m_service_ClientSubscribed);
+                m_service.ClientUnscribed -= new EventHandler<EventArgs<string>>(m_service_ClientUnscribed);
+                try
+                {
+                    m_selfHost.Close();
+                }
+                catch (CommunicationException)
+                {
+                    // A faulted host cannot be closed, only aborted.
+                    m_selfHost.Abort();
+                }
                 // Clearing the host makes Connected report false.
                 m_selfHost = null;
             }

@@ -39,6 +39,28 @@ namespace SelsaRen.Monitor.Tests.Communication
             }
         }
 
+        [Fact]
+        public void Reports_InsertUpdateDelete_ReachTheService()
+        {
+            var client = m_host.Connect();
+            try
+            {
+                var report = new MonitorReport { Id = Guid.NewGuid(), Name = "Daily" };
+
+                client.Invoke.InsertReport(report);
+                Assert.Contains(client.Invoke.GetAllReports(), r => r.Id == report.Id);
+                report.Name = "Weekly";
+                client.Invoke.UpdateReport(report);
+                Assert.Equal("Weekly", client.Invoke.GetAllReports().Single(r => r.Id == report.Id).Name);
+                client.Invoke.DeleteReport(report);
+                Assert.DoesNotContain(client.Invoke.GetAllReports(), r => r.Id == report.Id);
+            }
+            finally
+            {
+                StandInHost.Drop(client);
+            }
+        }
+
         /// <summary>
         /// Under Mono this takes a minute: the reconnect closes the lost client first, and a duplex
         /// client's Close waits for the binding's whole close timeout, which the library leaves at

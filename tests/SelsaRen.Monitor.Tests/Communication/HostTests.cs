@@ -25,9 +25,8 @@ namespace SelsaRen.Monitor.Tests.Communication
         }
 
         /// <summary>
-        /// Under Mono a host whose Open failed stays Opening (which Connected counts as connected).
-        /// The port it tried is kept taken for the whole run, so that no later host is given a port
-        /// the failed host may still hold on to.
+        /// The port a failed host tried is kept taken for the whole run, so that no later host is
+        /// given a port the failed host may still hold on to under Mono.
         /// </summary>
         private static readonly TcpListener s_taken = new TcpListener(IPAddress.Loopback, 0);
 
