@@ -62,9 +62,6 @@ namespace SelsaRen.Monitor.Wpf.Controls
         {
             InitializeComponent();
 
-            // DataContext is usually still null inside the constructor, so the registrations get a
-            // null token and receive only messages sent without a token.
-            InitializeMessenger(DataContext);
             InitializeVertAxisBrushesPallete();
         }
 
@@ -328,8 +325,12 @@ namespace SelsaRen.Monitor.Wpf.Controls
                             // setup LineSeries for each value in DataSerie instance
                             CreateChartSeries(dataModel, serie, seriesIndex, separateAxisIndex, cartChart, trackBallDataTemplate);
 
-                            // keep index for each data serie, used for coloring line series
-                            separateAxisIndex++;
+                            // keep index for each data serie, used for coloring line series; the
+                            // axis index counts only the series given a separate axis
+                            if (serie.YAxis != null)
+                            {
+                                separateAxisIndex++;
+                            }
                             seriesIndex++;
                         }
                         
@@ -664,6 +665,10 @@ namespace SelsaRen.Monitor.Wpf.Controls
         /// <param name="e"></param>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Registered on each load, as the unload removes the registrations, so a chart loaded
+            // again (e.g. after switching tabs) still gets the axis, colour and time range messages.
+            InitializeMessenger(DataContext);
+
             // Filter value 1 is treated as the default, leaving the view model's own filter in
             // place.
             if(ApplicationOptions.Instance.LayoutOptions.ChartFilter != 1)
@@ -687,7 +692,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // Removes all three message registrations so an unloaded chart is no longer kept alive
-            // by the messenger or updated.
+            // by the messenger or updated; the next load registers them again.
             Messenger.Default.Unregister(this);
         }
     }
