@@ -26,6 +26,10 @@ namespace SelsaRen.Monitor.Wpf.Controls
     {
 		#region Fields
         private bool cleanComboBox;
+        /// <summary>
+        /// Bindings of this control cleared on unload, set again on the next load
+        /// </summary>
+        private Dictionary<DependencyProperty, BindingBase> m_unloadedBindings = new Dictionary<DependencyProperty, BindingBase>();
         #endregion
         #region Constructor
 		/// <summary>
@@ -81,12 +85,33 @@ namespace SelsaRen.Monitor.Wpf.Controls
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // A control loaded again after an unload gets back its names and bindings, so the
+            // next unload finds them.
+            if (FindName("restoreToDefaultsButton") == null)
+            {
+                RegisterName("restoreToDefaultsButton", restoreToDefaultsButton);
+                RegisterName("chartListComboBox", chartListComboBox);
+                RegisterName("databaseListComboBox", databaseListComboBox);
+                RegisterName("chartIntervalPicker", chartIntervalPicker);
+                RegisterName("mostLeftArrow", mostLeftArrow);
+                RegisterName("leftArrow", leftArrow);
+                RegisterName("rightArrow", rightArrow);
+                RegisterName("mostRightArrow", mostRightArrow);
+            }
+            foreach (var binding in m_unloadedBindings)
+            {
+                SetBinding(binding.Key, binding.Value);
+            }
+            m_unloadedBindings.Clear();
+
             if (Parent is Grid)
             {
                 var parentPanel = (Grid)Parent;
                 if (parentPanel.Children.Count >= 2)
                 {
                     var bar = parentPanel.Children[1] as ScrollBar;
+                    // Removed first, so loading the control again does not add the handler twice.
+                    bar.ValueChanged -= bar_ValueChanged;
                     bar.ValueChanged += bar_ValueChanged;
                 }
             }
@@ -136,12 +161,11 @@ namespace SelsaRen.Monitor.Wpf.Controls
                     o => o.SourceId == model.Server.ParentId ||
                          o.SourceId == model.Server.Id || databaseGuids.Contains(o.SourceId));
 
-                // One list is shared across all charts and keeps growing, so a later chart also
-                // receives the alerts collected for earlier charts.
-                List<MonitorAlertView> alertsForMeasurement = new List<MonitorAlertView>();
-
                 foreach (var data in model.ChartDataList)
                 {
+                    // Each chart gets its own list, holding only the alerts of its measurements.
+                    List<MonitorAlertView> alertsForMeasurement = new List<MonitorAlertView>();
+
                     foreach (var measurement in data.MeasurementGuids)
                     {
                         var measurementType = MainViewModel.GetMeasurementTypeById(measurement);
@@ -167,9 +191,9 @@ namespace SelsaRen.Monitor.Wpf.Controls
                                 }
                              }
 
-                            // Charts are searched inside this control, unlike the chart jump
-                            // above, which searches the parent Grid.
-                            var charts = this.ChildrenOfType<MonitorValueDateChart>();
+                            // The charts sit beside this toolbar, so they are searched in its
+                            // parent, as the chart jump above does.
+                            var charts = (Parent ?? this).ChildrenOfType<MonitorValueDateChart>();
                             var chart = charts.Where(g => g.DataContext != null && (g.DataContext as ChartViewModel).Header == data.ChartTitle).FirstOrDefault();
                             if (chart != null)
                                 chart.cntrlAlertPanel.AlertsForMeasurements = alertsForMeasurement;
@@ -184,10 +208,20 @@ namespace SelsaRen.Monitor.Wpf.Controls
 
 		/// <summary>
 		/// Clearing bindings and unregistering the names lets the control be loaded again under the
-		/// same namescope without a duplicate name error.
+		/// same namescope without a duplicate name error. The cleared bindings are kept, and
+		/// UserControl_Loaded sets them and the names again.
 		/// </summary>
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e)
 		{
+			var localValues = GetLocalValueEnumerator();
+			while (localValues.MoveNext())
+			{
+				var binding = BindingOperations.GetBindingBase(this, localValues.Current.Property);
+				if (binding != null)
+				{
+					m_unloadedBindings[localValues.Current.Property] = binding;
+				}
+			}
 			BindingOperations.ClearAllBindings(this);
 			UnregisterName("restoreToDefaultsButton");
 			UnregisterName("chartListComboBox");
