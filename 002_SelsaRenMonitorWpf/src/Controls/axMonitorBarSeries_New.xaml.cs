@@ -99,16 +99,17 @@ namespace SelsaRen.Monitor.Wpf.Controls
 			var dateTimeFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
 			// A pattern with no "M" gives -1, and the Substring call below then throws.
 			var index = dateTimeFormat.IndexOf("M");
-			// monthAndYear keeps the pattern from the month onward, so "dd" appears in it only
-			// when the day follows the month. For example, "yyyy-MM-dd" leaves "MM-dd" and selects
-			// "MM/dd", while "dd.MM.yyyy" leaves "MM.yyyy" and selects "dd/MM".
+			// monthAndYear keeps the pattern from the month onward, so a day token ("d" or "dd")
+			// appears in it only when the day follows the month. For example, "yyyy-MM-dd" leaves
+			// "MM-dd" and "M/d/yyyy" leaves "M/d/yyyy", both selecting "MM/dd", while "dd.MM.yyyy"
+			// leaves "MM.yyyy" and selects "dd/MM".
 			var monthAndYear = dateTimeFormat.Substring(index);
 			
 			// A "tt" designator marks a 12-hour culture, so labels use hh with AM/PM and otherwise
 			// HH. The \n puts the date and the time on separate label lines.
 			if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("tt"))
 			{
-				if(monthAndYear.Contains("dd"))
+				if(monthAndYear.Contains("d"))
 				{
 					if (monthAndYear.Contains("MMM"))
 					{
@@ -134,7 +135,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
 			}
 			else 
 			{
-				if (monthAndYear.Contains("dd"))
+				if (monthAndYear.Contains("d"))
 				{
 					if (monthAndYear.Contains("MMM"))
 					{
