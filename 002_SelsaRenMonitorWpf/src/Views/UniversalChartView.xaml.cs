@@ -45,7 +45,12 @@ namespace SelsaRen.Monitor.Wpf.Views
         /// </summary>
         private void chartView_Loaded(object sender, RoutedEventArgs e)
         {
-            InitializeLayout();
+            // A view loaded again (e.g. after switching tabs) keeps the layout built on its first
+            // load.
+            if (grdChartView.Children.Count == 0)
+            {
+                InitializeLayout();
+            }
         }
 
         /// <summary>
@@ -578,18 +583,19 @@ namespace SelsaRen.Monitor.Wpf.Views
                         calendar.SelectedTime = temp.TimeOfDay;
                     }
 
-                    // Set visibility of arrows correctly
-                    if (((calendar.SelectedDate <= new DateTime(chartViewModel.CalendarMinimumValue.Year, chartViewModel.CalendarMinimumValue.Month,
-                         chartViewModel.CalendarMinimumValue.Day) &&
-                         (calendar.SelectedTime <= new TimeSpan(chartViewModel.CalendarMinimumValue.Hour,
-                         chartViewModel.CalendarMinimumValue.Minute, chartViewModel.CalendarMinimumValue.Second)))))
+                    // Set visibility of arrows correctly: none to the left at the start of the data,
+                    // none to the right in the latest window
+                    var latestStart = DateTime.Now.AddMinutes(-ApplicationOptions.Instance.LayoutOptions.ChartValuesLoadedInMinutes);
+                    if (calendar.SelectedValue <= new DateTime(chartViewModel.CalendarMinimumValue.Year, chartViewModel.CalendarMinimumValue.Month,
+                         chartViewModel.CalendarMinimumValue.Day, chartViewModel.CalendarMinimumValue.Hour,
+                         chartViewModel.CalendarMinimumValue.Minute, chartViewModel.CalendarMinimumValue.Second))
                     {
                         chartViewModel.LeftArrowsVisibility = Visibility.Hidden;
                     }
-                    else if (calendar.SelectedDate > DateTime.Now || (calendar.SelectedDate == DateTime.Now &&
-                       calendar.SelectedTime >= new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, 0)))
+                    else if (calendar.SelectedDate > latestStart.Date || (calendar.SelectedDate == latestStart.Date &&
+                       calendar.SelectedTime >= new TimeSpan(latestStart.Hour, latestStart.Minute, 0)))
                     {
-                        chartViewModel.RightArrowsVisibility = Visibility.Visible;
+                        chartViewModel.RightArrowsVisibility = Visibility.Hidden;
                     }
 
                     // Set selected time span in viewmodel
