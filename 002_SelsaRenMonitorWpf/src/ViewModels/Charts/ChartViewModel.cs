@@ -445,10 +445,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
             }
 
             var config = serie.Config;
-            // A null value maps to double.MinValue for min and double.MaxValue for max, so any
-            // null forces the range to the extremes.
-            var min = seriedata.Min(mmv => mmv.Value == null ? double.MinValue : mmv.Value.Value);
-            var max = seriedata.Max(mmv => mmv.Value == null ? double.MaxValue : mmv.Value.Value);
+            // Points without a value are skipped; at least one point has a value here.
+            var min = seriedata.Min(mmv => mmv.Value).Value;
+            var max = seriedata.Max(mmv => mmv.Value).Value;
 
             if (!m_seriesDataMaxMinValues.ContainsKey(serie))
             {
@@ -530,7 +529,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
             if (m_seriesDataMaxMinValues.ContainsKey(serie) && m_chartsHeight.HasValue)
             {
                 var minmax = m_seriesDataMaxMinValues[serie];
-                // Pads the lower bound by 1% of the data span, never below zero.
+                // Pads the lower bound by 1% of the data span, never below zero for a series
+                // without negative values.
                 var p = 0.01; //1 % of the distance between them
                 // Reserves 60 pixels per series for headers, or 30 when there are more than two.
                 // With 400 pixels and two series, 120 are reserved.
@@ -540,8 +540,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
                     seriesOffset = Series.Count*30;
                 }
 
-                // A flat series is drawn from 90% to 200% of its value; a flat zero keeps its
-                // previous range.
+                // A flat series is drawn from 90% to 200% of its value (from 200% to 90% when it
+                // is negative); a flat zero keeps its previous range.
                 if (minmax.X == minmax.Y)
                 {
                     var y = minmax.Y;
@@ -552,8 +552,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
 
                     VerticalAxisMaxMin[serie] = new Point
                     {
-                        X = (0.9)*y,
-                        Y = 2*y
+                        X = Math.Min((0.9)*y, 2*y),
+                        Y = Math.Max((0.9)*y, 2*y)
                     };
 
                 }
@@ -561,7 +561,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
                 {
                     var dist = (minmax.Y - minmax.X);
 
-                    double min = (minmax.X - dist*p) < 0 ? 0 : minmax.X - dist*p;
+                    double min = (minmax.X - dist*p) < 0 && minmax.X >= 0 ? 0 : minmax.X - dist*p;
                      // Stretches the top so the data fits into the height left after the reserve.
                      // For example min 0, max 100, height 400, offset 120 gives 400*100/280 ≈
                      // 142.9.
