@@ -610,21 +610,28 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private void InitializeDevices()
         {
-            // This blocks on the hub, and it is not inside a try block, so a failed call or a null
-            // proxy throws out of the constructor.
-            var devicesMachine = m_measurementConfigHubProxy.Invoke<IEnumerable<MonitorDevices>>("GetDevicesMachine", Server.MachineId).Result;
-
-            if (devicesMachine != null)
+            try
             {
-                foreach (MonitorDevices machineDevice in devicesMachine)
-                {
-                    if (machineDevice.Enabled)
-                    {
-                        MachineDevices.Add(machineDevice);
-                    }
-                }
+                // This blocks on the hub. A failed call or a null proxy is logged, and the panel
+                // is built without machine devices.
+                var devicesMachine = m_measurementConfigHubProxy.Invoke<IEnumerable<MonitorDevices>>("GetDevicesMachine", Server.MachineId).Result;
 
-                RaisePropertyChanged(() => MachineDevices);
+                if (devicesMachine != null)
+                {
+                    foreach (MonitorDevices machineDevice in devicesMachine)
+                    {
+                        if (machineDevice.Enabled)
+                        {
+                            MachineDevices.Add(machineDevice);
+                        }
+                    }
+
+                    RaisePropertyChanged(() => MachineDevices);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Error retrieving machine devices: {0}", ex.Message);
             }
         }
 
@@ -990,7 +997,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
             catch (Exception ex)
             {
-                Logger.Error("Problem when trying to initialize communication hubs inside the SystemDiskViewModel.", ex.Message);
+                Logger.Error("Problem when trying to initialize communication hubs inside the SystemDiskViewModel: {0}", ex.Message);
             }
         }
 
