@@ -102,8 +102,11 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
         private void searchTextBox_GotFocus(object sender, RoutedEventArgs e)
         {
             // Clearing the placeholder raises TextChanged with empty text, which rebinds the full
-            // list.
-            searchTextBox.Text = String.Empty;
+            // list; a typed search stays.
+            if (searchTextBox.Text == GuiStrings.SearchTextBoxText)
+            {
+                searchTextBox.Text = String.Empty;
+            }
             searchTextBox.FontStyle = FontStyles.Normal;
         }
 

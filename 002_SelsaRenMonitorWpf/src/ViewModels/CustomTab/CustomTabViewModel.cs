@@ -620,10 +620,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomTab
                     customTab.TabName = TabName;
                 }
 
-                // This compares list references, and ChartsList here is always a freshly built
-                // local list, so the branch is always taken and tabContentChanged is always true
-                // in edit mode.
-                if (oldChartsList != ChartsList)
+                // The content counts as changed when a chart title or a chart's measurements differ
+                // from the stored ones.
+                if (oldChartsList.Count() != ChartsList.Count() ||
+                    !oldChartsList.OrderBy(o => o.ChartTitle).Zip(ChartsList.OrderBy(o => o.ChartTitle),
+                        (o, n) => o.ChartTitle == n.ChartTitle && o.MeasurementGuids.SequenceEqual(n.MeasurementGuids)).All(same => same))
                 {
                     tabContentChanged = true;
 
