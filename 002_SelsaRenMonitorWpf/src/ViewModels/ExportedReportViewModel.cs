@@ -29,8 +29,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             var extension = Path.GetExtension(pathName);
             // Format is the extension without its dot, upper-cased, e.g. ".pdf" becomes "PDF". A
-            // path with no extension gives an empty string, and Substring(1) then throws.
-            Format = extension != null ? extension.Substring(1).ToUpper() : null;
+            // path with no extension has no format.
+            Format = !string.IsNullOrEmpty(extension) ? extension.Substring(1).ToUpper() : null;
 
             OpenCommand = new RelayCommand(Open);
             SaveCommand = new RelayCommand(Save);
