@@ -399,14 +399,23 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 EditedReport.FilterOptions |= (int)ReportInfo.FilteringOptions.MachinesReport;
 
             //  Insert or update depending if this is new report
-            Task.Run(() =>
+            try
             {
-                // Insert for a report created here, update for an existing one.
-                if (IsNewReport)
-                    BaseCommunication<ClientCommunication>.Instance.Invoke.InsertReport(EditedReport);
-                else
-                    BaseCommunication<ClientCommunication>.Instance.Invoke.UpdateReport(EditedReport);
-            });
+                Task.Run(() =>
+                {
+                    // Insert for a report created here, update for an existing one.
+                    if (IsNewReport)
+                        BaseCommunication<ClientCommunication>.Instance.Invoke.InsertReport(EditedReport);
+                    else
+                        BaseCommunication<ClientCommunication>.Instance.Invoke.UpdateReport(EditedReport);
+                }).Wait();
+            }
+            catch (AggregateException ex)
+            {
+                // A failed call leaves the report unsaved.
+                Logger.Exception(ex);
+                return false;
+            }
 
             return true;
         }

@@ -286,9 +286,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     {
                         if (ViewModelLocator.Main.SelectedHierarchyItem == null)
                         {
-                            // With no hierarchy item selected, the first server item is used.
-                            // First throws when that collection is empty.
-                            ViewModelLocator.Main.SelectedHierarchyItem = ViewModelLocator.Main.AllServerHierarchyItem.First();
+                            // With no hierarchy item selected, the first server item is used;
+                            // with no server items there is none, and no chart opens.
+                            ViewModelLocator.Main.SelectedHierarchyItem = ViewModelLocator.Main.AllServerHierarchyItem?.FirstOrDefault();
                         }
 
                         ViewModelLocator.Main.SelectHierarchyItem(ViewModelLocator.Main.SelectedHierarchyItem, true);
@@ -315,6 +315,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     m_selectedStartTime = value;
                     RaisePropertyChanged(() => SelectedStartTime);
+
+                    PreviewerReportSource = null;
                 }
             }
         }
@@ -335,6 +337,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     m_selectedEndTime = value;
                     RaisePropertyChanged(() => SelectedEndTime);
+
+                    PreviewerReportSource = null;
                 }
             }
         }
@@ -668,11 +672,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     {
                         ErrorMessage = null;
 
-                        // Generation errors other than ApplicationException are not caught here,
-                        // and they escape the async command.
                         PreviewerReportSource = await GenerateReportAsync(SelectedReport, GetReportParameters());
                     }
-                    catch (ApplicationException ex)
+                    catch (Exception ex)
                     {
                         ErrorMessage = ex.AllNestedMessages();
                     }
@@ -874,8 +876,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             base.InitializeData();
 
             // The four loads start together and are not awaited here. IsDataInitialized is set
-            // only once the report list has loaded, so machines, instances or databases may still
-            // be loading after the view counts as initialized.
+            // only once the report list load has ended, so machines, instances or databases may
+            // still be loading after the view counts as initialized.
             LoadReportsAsync().GetAwaiter().OnCompleted(() =>
             {
                 IsDataInitialized = true;
@@ -901,13 +903,24 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             IsBusy = true;
 
-            await Task.Run(() =>
+            try
             {
-                reports = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllReports().ToArray();
-                categories = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllReportCategories().ToArray();
-            });
-            
-            IsBusy = false;
+                await Task.Run(() =>
+                {
+                    reports = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllReports().ToArray();
+                    categories = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllReportCategories().ToArray();
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed call leaves the list empty and shows why.
+                ErrorMessage = ex.AllNestedMessages();
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
 
             var reportCategories = new List<ReportCategoryViewModel>();
 
@@ -935,10 +948,18 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 MonitorServer[] instances = null;
 
-                await Task.Run(() =>
+                try
                 {
-                    instances = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllServers().ToArray();
-                });
+                    await Task.Run(() =>
+                    {
+                        instances = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllServers().ToArray();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A failed call leaves the list empty and shows why.
+                    ErrorMessage = ex.AllNestedMessages();
+                }
 
                 m_allInstances = instances;
                 // Instances can arrive after a report was selected, so the cached relevant list is
@@ -953,10 +974,18 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 MonitorDatabase[] allDatabases = null;
 
-                await Task.Run(() =>
+                try
                 {
-                    allDatabases = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllDatabases().ToArray();
-                });
+                    await Task.Run(() =>
+                    {
+                        allDatabases = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllDatabases().ToArray();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A failed call leaves the list empty and shows why.
+                    ErrorMessage = ex.AllNestedMessages();
+                }
 
                 m_allDatabases = allDatabases;
                 // Same reason as for instances: databases may arrive after the report selection,
@@ -971,10 +1000,18 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 MonitorMachine[] allMachines = null;
 
-                await Task.Run(()=>
+                try
                 {
-                    allMachines = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllMachines().ToArray();
-                });
+                    await Task.Run(()=>
+                    {
+                        allMachines = BaseCommunication<ClientCommunication>.Instance.Invoke.GetAllMachines().ToArray();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A failed call leaves the list empty and shows why.
+                    ErrorMessage = ex.AllNestedMessages();
+                }
 
                 AllMachines = allMachines;
                 // The default machine is chosen only once machines are known. When no report is
@@ -1223,12 +1260,19 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         void DeleteReport(MonitorReport report)
         {
-            // The server delete is started without being awaited, so the report is removed from
-            // the list at once, and a server failure is not reported here.
-            Task.Run(() =>
+            // The report leaves the list only once the server has deleted it; a failure is shown.
+            try
             {
-                BaseCommunication<ClientCommunication>.Instance.Invoke.DeleteReport(report);
-            });
+                Task.Run(() =>
+                {
+                    BaseCommunication<ClientCommunication>.Instance.Invoke.DeleteReport(report);
+                }).Wait();
+            }
+            catch (AggregateException ex)
+            {
+                ErrorMessage = ex.AllNestedMessages();
+                return;
+            }
 
             var cat = GetCategory(report.CategoryId);
             cat.Reports.Remove(report);
@@ -1375,7 +1419,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         {
                             source = await GenerateReportAsync(report, parameters);
                         }
-                        catch (ApplicationException ex)
+                        catch (Exception ex)
                         {
                             ErrorMessage = ex.AllNestedMessages();
                         }
@@ -1392,28 +1436,28 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         }
 
                         // The file name is the report name plus the lower-case format. For
-                        // example, report "Summary" exported as PDF becomes "Summary.pdf".
+                        // example, report "Summary" exported as PDF becomes "Summary.pdf";
+                        // characters not allowed in a file name become "_".
                         // Exporting the same report and format again writes to the same path.
-                        var exportedFile = Path.Combine(exportDir, string.Format("{0}.{1}", report.Name, format.ToLower()));
+                        var fileName = string.Join("_", report.Name.Split(Path.GetInvalidFileNameChars()));
+                        var exportedFile = Path.Combine(exportDir, string.Format("{0}.{1}", fileName, format.ToLower()));
 
                         // Wait some delay to show progress and "In progress" message
                         await Task.Delay(350);
 
                         try
                         {
-                            // Only ApplicationException is caught, so the done panel still shows
-                            // after such a failure, next to ErrorMessage. Other exceptions pass to
-                            // the finally block and then out of the async command.
                             Generator.ExportReport(source, format, exportedFile);
                         }
-                        catch (ApplicationException ex)
+                        catch (Exception ex)
                         {
                             ErrorMessage = ex.AllNestedMessages();
                         }
 
                         // to refresh info in grid
                         ExportedReports = null;
-                        IsDonePanelVisible = true;
+                        // The done panel shows only when the export did not fail.
+                        IsDonePanelVisible = ErrorMessage == null;
                     }
                 }
                 finally
@@ -1429,9 +1473,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             var dir = GetExportedReportsDir();
 
             // This lists every file in the documents folder, not only exports. The folder is
-            // created only by an export, so reading this before any export throws when the folder
-            // is absent.
-            var paths = Directory.GetFiles(dir);
+            // created only by an export, so before any export there may be none, and no files.
+            var paths = Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
 
             var exportedReports = paths.Select(pathName =>
                 new ExportedReportViewModel(Path.GetFileName(pathName), pathName, File.GetLastWriteTime(pathName), this));
