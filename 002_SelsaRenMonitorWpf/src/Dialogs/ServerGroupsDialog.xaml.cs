@@ -18,16 +18,20 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
     {
         /// <summary>
         /// Set just before a drag starts from a tree item; Drop moves items only while it is true
-        /// and then clears it.
+        /// and then clears it, and the end of the drag clears it too.
         /// </summary>
         private bool shouldDrop;
+
+        static ServerGroupsDialog()
+        {
+            // Class handlers apply to every RadTreeViewItem in the application, not only to this
+            // dialog's tree.
+            EventManager.RegisterClassHandler(typeof(RadTreeViewItem), Mouse.MouseDownEvent, new MouseButtonEventHandler(OnTreeViewItemMouseDown));
+        }
 
         public ServerGroupsDialog()
         {
             InitializeComponent();
-            // Class handlers apply to every RadTreeViewItem in the application, not only to this
-            // dialog's tree.
-            EventManager.RegisterClassHandler(typeof(RadTreeViewItem), Mouse.MouseDownEvent, new MouseButtonEventHandler(OnTreeViewItemMouseDown));
         }
 
         /// <summary>
@@ -131,6 +135,8 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
                     // DoDragDrop blocks until the drop finishes or is canceled, so Drop runs
                     // before the lines below.
                     DragDrop.DoDragDrop(sourceTreeViewItem, hierarchyTreeView.SelectedItems, DragDropEffects.Move);
+                    // A drag canceled without a drop allows no later drop either.
+                    shouldDrop = false;
 
                     //Forbid dropping on all groups in hierarchy
                     foreach (HierarchyItem item1 in hierarchyTreeView.Items)
@@ -210,7 +216,9 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
             foreach (HierarchyItem item in innerHierarchy)
             {
                 RadTreeViewItem rtvi = hierarchyTreeView.ContainerFromItemRecursive(item);
-                rtvi.AllowDrop = true;
+                // Items under a collapsed group may have no container yet.
+                if (rtvi != null)
+                    rtvi.AllowDrop = true;
 
                 if (item.ChildItems.Count != 0)
                 {
@@ -230,7 +238,8 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
             foreach (HierarchyItem item in hierarchy)
             {
                 RadTreeViewItem rtvi = hierarchyTreeView.ContainerFromItemRecursive(item);
-                rtvi.AllowDrop = false;
+                if (rtvi != null)
+                    rtvi.AllowDrop = false;
                 if (item.ChildItems.Count != 0)
                 {
                     ForbidDroppingOnChildren(item.ChildItems);

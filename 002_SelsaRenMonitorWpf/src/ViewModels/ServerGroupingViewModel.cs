@@ -418,9 +418,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // iterate until all items have been searched
             if (hierarchy.Count != 0)
             {
-                // A match returns at once; otherwise every child list is searched. The result
-                // travels through the FoundGroup field rather than a local, so a match found in
-                // one subtree is carried out through the remaining loop iterations.
+                // A match returns at once, whether in this list or in a child list; with no
+                // match anywhere the result is null.
                 foreach (var item in hierarchy)
                 {
                     if (item.Model is MonitorGroup && (item.Model as MonitorGroup).Id == id)
@@ -430,10 +429,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     }
                     // recursively call the function passing all items inside the current group as a parameter..
                     FoundGroup = FindGroupById(item.ChildItems, id);
+                    if (FoundGroup != null)
+                        return FoundGroup;
                 }
-                return FoundGroup;
+                return null;
             }
-            return FoundGroup;
+            return null;
         }
 
         /// <summary>
@@ -474,6 +475,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// <param name="shouldRemove">If set to true removes the HierarchyItem from it's Parent</param>
         public void AddItemToHierarchyItem(HierarchyItem itemToAddTo, HierarchyItem itemToAdd, bool shouldRemove = true)
         {
+            // A group is never moved into itself or into one of its own descendants.
+            if (itemToAddTo == itemToAdd || FindGroupById(itemToAdd.ChildItems, (itemToAddTo.Model as MonitorGroup).Id) != null)
+                return;
+
             // Try to remove the Hierarchy Item from its previous parent
             if (shouldRemove)
             {
@@ -495,6 +500,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 if (groupFound != null)
                     // remove the HierarchyItem
                     groupFound.ChildItems.Remove(itemToAdd);
+                // otherwise it sits at the root
+                else
+                    Hierarchy.Remove(itemToAdd);
             }
 
             // then add the hierarchyItem to the parent specified in the argument list
@@ -563,6 +571,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             if (itemFound != null)
                 // delete the group item
                 itemFound.ChildItems.Remove(item);
+            // a group with no parent sits at the root
+            else
+                Hierarchy.Remove(item);
             // aldso delete if from the groupslist so that it does not appear int the context menu
             GroupsList.Remove(groupToRemove);
             RaisePropertyChanged(() => GroupsList);
