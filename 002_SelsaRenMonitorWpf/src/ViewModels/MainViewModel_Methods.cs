@@ -221,11 +221,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public async void RemoveServer()
         {
             IsBusy = true;
+            HubConnection hubConnection = null;
             try
             {
                 // A separate short-lived connection is used here instead of the shared
-                // m_hubConnection.
-                var hubConnection = GetNewHubConnection();
+                // m_hubConnection; it is stopped once the call is done.
+                hubConnection = GetNewHubConnection();
                 var serverHubProxy = hubConnection.CreateHubProxy("ServerHub");
                 // This raises the per-host HTTP connection limit of ServicePointManager, which
                 // defaults to 2 for client applications, so that SignalR's long-running requests
@@ -259,6 +260,13 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             {
                 CustomMessageBox.Show(ex.Message, PredefinedDialogLayout.Error, App.MainWindow);
             }
+            finally
+            {
+                if (hubConnection != null)
+                {
+                    hubConnection.Stop();
+                }
+            }
             // This line also runs after a caught exception. It is not reached only if an exception
             // escapes, for example from the message box.
             IsBusy = false;
@@ -271,6 +279,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
             IsBusy = true;
             var server = SelectedHierarchyItem?.Model as MonitorServer;
+            HubConnection hubConnection = null;
 
             try
             {
@@ -288,7 +297,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 // and it is written into the shared server object before the call. On failure the
                 // property and server.Enabled are both flipped back.
                 server.Enabled = m_isServerEnabled;
-                var hubConnection = GetNewHubConnection();
+                hubConnection = GetNewHubConnection();
                 var serverHubProxy = hubConnection.CreateHubProxy("ServerHub");
                 ServicePointManager.DefaultConnectionLimit = 30;
                 await hubConnection.Start();
@@ -311,6 +320,13 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 if (server != null)
                 {
                     server.Enabled = m_isServerEnabled;
+                }
+            }
+            finally
+            {
+                if (hubConnection != null)
+                {
+                    hubConnection.Stop();
                 }
             }
 
@@ -593,23 +609,30 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// </summary>
         public async void UpdateMonitorAlerts()
         {
-            IEnumerable<MonitorAlertView> alerts =
-                await m_alertHubProxy.Invoke<IEnumerable<MonitorAlertView>>("GetAllAlerts");
-            Alerts = new ThreadSafeObservableCollection<MonitorAlertView>();
-            foreach (MonitorAlertView alert in alerts)
+            try
             {
-                Alerts.Add(alert);
-            }
-
-            foreach (var server in MonitoredServers)
-            {
-                var serverHierarchyItem = server as ServerHierarchyItem;
-                if (serverHierarchyItem != null)
+                IEnumerable<MonitorAlertView> alerts =
+                    await m_alertHubProxy.Invoke<IEnumerable<MonitorAlertView>>("GetAllAlerts");
+                Alerts = new ThreadSafeObservableCollection<MonitorAlertView>();
+                foreach (MonitorAlertView alert in alerts)
                 {
-                    // Each server's alert image is refreshed only after the full alert list has
-                    // been replaced.
-                    serverHierarchyItem.UpdateAlertImage();
+                    Alerts.Add(alert);
                 }
+
+                foreach (var server in MonitoredServers)
+                {
+                    var serverHierarchyItem = server as ServerHierarchyItem;
+                    if (serverHierarchyItem != null)
+                    {
+                        // Each server's alert image is refreshed only after the full alert list has
+                        // been replaced.
+                        serverHierarchyItem.UpdateAlertImage();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Error("Error while trying to update the alerts: {0}", e.Message);
             }
         }
 
@@ -956,9 +979,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // nothing listens, and their Invoke calls retry the connection.
             var generalOptions = ApplicationOptions.Instance.GeneralOptions;
             ServiceConnection = Task.Run(() => SelsaRen.Monitor.Communication.ClientCommunication.Instance.Initialize(generalOptions.ServiceHostName, generalOptions.ServicePortNumber));
+            HubConnection hubConnection = null;
             try
             {
-                var hubConnection = GetNewHubConnection();
+                hubConnection = GetNewHubConnection();
                 var serverHubProxy = hubConnection.CreateHubProxy("ServerHub");
                 ServicePointManager.DefaultConnectionLimit = 30;
                 await hubConnection.Start();
@@ -984,6 +1008,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
             finally
             {
+                if (hubConnection != null)
+                {
+                    hubConnection.Stop();
+                }
                 IsBusy = false;
             }
         }

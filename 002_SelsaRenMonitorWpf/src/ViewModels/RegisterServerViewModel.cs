@@ -322,6 +322,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public override async void OK(object obj)
         {
             IsBusy = true;
+            HubConnection monitorConnection = null;
 
             try
             {
@@ -348,8 +349,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     ntAuthenticationType = true;
                 }
 
-                // A new hub connection is opened for each OK click.
-                var monitorConnection = MonitorViewModelBase.GetNewHubConnection();
+                // A new hub connection is opened for each OK click and stopped once the call is
+                // done.
+                monitorConnection = MonitorViewModelBase.GetNewHubConnection();
                 var hubServers = monitorConnection.CreateHubProxy("ServerHub");
 
                 // Raises the process-wide limit on concurrent HTTP connections per endpoint before
@@ -385,6 +387,13 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             catch (Exception ex)
             {
                 CustomMessageBox.Show(ex.Message, PredefinedDialogLayout.Error, App.MainWindow);
+            }
+            finally
+            {
+                if (monitorConnection != null)
+                {
+                    monitorConnection.Stop();
+                }
             }
 
             // Also reached after an exception, so the busy state always clears.
