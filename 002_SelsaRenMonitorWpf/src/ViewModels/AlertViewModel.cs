@@ -398,6 +398,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// <param name="dbId">Selected database id</param>
         public void ViewMeasurementConfigSettings(Guid serverId, Guid measurementId, Guid? dbId)
         {
+            // Cleared when the chart that the caller loads next is done or has failed.
             IsBusy = true;
             Guid monitoredObjectId = Guid.Empty;
 
@@ -438,67 +439,77 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             // from that thread.
             Task.Run(() =>
             {
-                Guid monitoredObjectId = Guid.Empty;
-
-                if (dbId != null)
+                try
                 {
-                    monitoredObjectId = new Guid(dbId.ToString());
-                }
+                    Guid monitoredObjectId = Guid.Empty;
 
-                // A single point in time is widened to two hours. For example, 10:00–10:00 becomes
-                // 09:00–11:00.
-                if (fromTime == toTime)
-                {
-                    fromTime = fromTime.AddHours(-1);
-                    toTime = toTime.AddHours(1);
-                }
-
-                TimeSpan diff = toTime - fromTime;
-
-                // A range shorter than one hour is extended backwards. For example, 10:00–10:30
-                // becomes 09:00–10:30.
-                if (diff.TotalHours < 1)
-                {
-                    fromTime = fromTime.AddHours(-1);
-                }
-
-                MonitorMeasurement measurement = MainViewModel.GetMeasurementById(measurementId);
-
-                ChartDataSourceConfig dataSource;
-                // Per-device measurements chart every enabled device of one type on the server's
-                // machine. The monitored object is then Guid.Empty.
-                if (measurement.Settings == MeasurementSettings.DetailsPerRuntime)
-                {
-                    MonitorDeviceType type;
-                    IEnumerable<HierarchyItem> query = ViewModelLocator.Main.MonitoredServers;
-                    // Finds the server among the monitored servers by Id to get its MachineId.
-                    MonitorServer server = query.SingleOrDefault(i => i.Model is MonitorServer && ((MonitorServer)i.Model).Id == serverId).Model as MonitorServer;
-                    InitializeDevices(server.MachineId);
-                    if (measurement.Id == MeasurementGuid.PcNetworkInterfaceBytesTotalPerSec) //Network
+                    if (dbId != null)
                     {
-                        type = MonitorDeviceType.NetworkAdapter;
+                        monitoredObjectId = new Guid(dbId.ToString());
                     }
-                    else if (measurement.Group == MeasurementGroup.Disk) //Disk
-                    {
-                        type = MonitorDeviceType.LogicalDisk;
-                    }
-                    else //CPU
-                    {
-                        type = MonitorDeviceType.CPU;
-                    }
-                    dataSource = new ChartDataSourceConfig(serverId, Guid.Empty, measurement.Id,
-                        m_machineDevices.Where(o => o.DeviceType == type).ToList(), true, true, false, null);
-                }
-                else
-                {
-                    dataSource = new ChartDataSourceConfig(serverId, monitoredObjectId,
-                    measurementId, null, true, false, false, null);
-                }
 
-                SelectedChartData = new ChartViewModel(MainViewModel.GetMeasurementCaptionById(measurementId),
-                    new[] { dataSource }, new DateFilter(fromTime, toTime));
-                IsServerAlertSelected = Visibility.Visible;
-                IsBusy = false;
+                    // A single point in time is widened to two hours. For example, 10:00–10:00 becomes
+                    // 09:00–11:00.
+                    if (fromTime == toTime)
+                    {
+                        fromTime = fromTime.AddHours(-1);
+                        toTime = toTime.AddHours(1);
+                    }
+
+                    TimeSpan diff = toTime - fromTime;
+
+                    // A range shorter than one hour is extended backwards. For example, 10:00–10:30
+                    // becomes 09:00–10:30.
+                    if (diff.TotalHours < 1)
+                    {
+                        fromTime = fromTime.AddHours(-1);
+                    }
+
+                    MonitorMeasurement measurement = MainViewModel.GetMeasurementById(measurementId);
+
+                    ChartDataSourceConfig dataSource;
+                    // Per-device measurements chart every enabled device of one type on the server's
+                    // machine. The monitored object is then Guid.Empty.
+                    if (measurement.Settings == MeasurementSettings.DetailsPerRuntime)
+                    {
+                        MonitorDeviceType type;
+                        IEnumerable<HierarchyItem> query = ViewModelLocator.Main.MonitoredServers;
+                        // Finds the server among the monitored servers by Id to get its MachineId.
+                        MonitorServer server = query.SingleOrDefault(i => i.Model is MonitorServer && ((MonitorServer)i.Model).Id == serverId).Model as MonitorServer;
+                        InitializeDevices(server.MachineId);
+                        if (measurement.Id == MeasurementGuid.PcNetworkInterfaceBytesTotalPerSec) //Network
+                        {
+                            type = MonitorDeviceType.NetworkAdapter;
+                        }
+                        else if (measurement.Group == MeasurementGroup.Disk) //Disk
+                        {
+                            type = MonitorDeviceType.LogicalDisk;
+                        }
+                        else //CPU
+                        {
+                            type = MonitorDeviceType.CPU;
+                        }
+                        dataSource = new ChartDataSourceConfig(serverId, Guid.Empty, measurement.Id,
+                            m_machineDevices.Where(o => o.DeviceType == type).ToList(), true, true, false, null);
+                    }
+                    else
+                    {
+                        dataSource = new ChartDataSourceConfig(serverId, monitoredObjectId,
+                        measurementId, null, true, false, false, null);
+                    }
+
+                    SelectedChartData = new ChartViewModel(MainViewModel.GetMeasurementCaptionById(measurementId),
+                        new[] { dataSource }, new DateFilter(fromTime, toTime));
+                    IsServerAlertSelected = Visibility.Visible;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Problem loading the chart for the selected alert: {0}", ex.Message);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             });
         }
 
