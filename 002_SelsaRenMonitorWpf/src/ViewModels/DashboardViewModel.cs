@@ -454,8 +454,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// </summary>
         public void FillServersTable()
         {
-            // The keys are copied first. Rows are only ever added, never removed, and a server
-            // that already has a row keeps its old name and database count.
+            // Rows of servers no longer in the dictionary (deleted) are removed. The keys are
+            // copied first. A server that already has a row keeps its old name and database count.
+            DashboardData.RemoveRange(DashboardData.Where(i => !ServerDatabasesDictionary.Keys.Any(s => s.Id == i.ServerId)), true);
             foreach (MonitorServer server in ServerDatabasesDictionary.Keys.ToList())
             {
                 // A null database collection for a server is shown as 0 databases.
