@@ -277,7 +277,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         MonitorViewModelBase GetChildViewModel(HierarchyItem value)
         {
             // Returns null when nothing is selected, when a tab has no matching case, or when the
-            // Overview tab is chosen for a server with no entry in ServerDatabasesDictionary.
+            // Overview, DatabasePerformance or QueryAnalyze tab is chosen for a server with no entry
+            // in ServerDatabasesDictionary.
             if (value != null)
             {
                 //all servers selected
@@ -296,10 +297,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     switch (SelectedMainControlTab.TabType)
                     {
                         case MainControlTabType.Overview:
-                            // Only Overview checks for the key; the DatabasePerformance and
-                            // QueryAnalyze cases index the dictionary directly and throw
-                            // KeyNotFoundException for a server whose databases have not been
-                            // loaded yet.
+                            // A server whose databases have not been loaded yet has no key;
+                            // Overview, DatabasePerformance and QueryAnalyze then return no view
+                            // model.
                             if (ServerDatabasesDictionary.ContainsKey(server))
                             {
                                 var serverOverviewViewModel = new ServerOverviewViewModel(server, 
@@ -317,22 +317,31 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                             var serverPerfViewModel = new UniversalChartViewModel(server, ChartsData.ServerPerfList, null); 
                             return serverPerfViewModel;
                         case MainControlTabType.DatabasePerformance:
+                            if (!ServerDatabasesDictionary.ContainsKey(server))
+                            {
+                                break;
+                            }
                             var dbPerfViewModel = new UniversalChartViewModel(server, ChartsData.DbPerfList,
                                 ServerDatabasesDictionary[server]);
                             return dbPerfViewModel;
                         case MainControlTabType.QueryAnalyze:
+                            if (!ServerDatabasesDictionary.ContainsKey(server))
+                            {
+                                break;
+                            }
                             var queryAnylizeViewModel = new QueryAnylizeViewModel(server, 
                                 ServerDatabasesDictionary[server]);
                             return queryAnylizeViewModel;
                         case MainControlTabType.Custom:
                             // A custom tab shows its saved charts, with the server's databases
-                            // when one of them is a database performance chart.
+                            // when one of them is a database performance chart and they are
+                            // loaded.
                             var customCharts = ApplicationOptions.Instance.LayoutOptions.CustomTabs
                                 .First(tab => tab.TabName == SelectedMainControlTab.TabHeader).TabContent;
                             var databaseGuids = ChartsData.DbPerfList.SelectMany(c => c.MeasurementGuids);
                             return new UniversalChartViewModel(server, customCharts,
                                 customCharts.Any(c => c.MeasurementGuids.Intersect(databaseGuids).Any())
-                                    ? ServerDatabasesDictionary[server] : null);
+                                    && ServerDatabasesDictionary.ContainsKey(server) ? ServerDatabasesDictionary[server] : null);
                     }
                 } 
             }
