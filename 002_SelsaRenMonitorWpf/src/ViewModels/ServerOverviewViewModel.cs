@@ -308,7 +308,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             set
             {
                 //Delete redundant characters
-                m_serverVersion = value.TrimEnd(new[] { '\r', '\n' }).TrimStart(new[] { '\r', '\n' });
+                m_serverVersion = value?.TrimEnd(new[] { '\r', '\n' }).TrimStart(new[] { '\r', '\n' });
                 RaisePropertyChanged(() => ServerVersion);
             }
         }
@@ -325,7 +325,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             set
             {
                 //Delete redundant characters
-                m_osVersion = value.TrimEnd(new[] { '\r', '\n' });
+                m_osVersion = value?.TrimEnd(new[] { '\r', '\n' });
                 RaisePropertyChanged(() => OSVersion);
             }
         }
