@@ -49,12 +49,12 @@ namespace SelsaRen.Monitor.Wpf.Controls
         {
             get
             {
-                return ((BitmapFrame)GetValue(ImageProperty)).Decoder.ToString();
+                return GetValue(ImageProperty) as string;
             }
 
             set
             {
-                SetValue(ImageProperty, new BitmapImage(new System.Uri(value, System.UriKind.Relative)));
+                SetValue(ImageProperty, value);
             }
         }
 
@@ -236,8 +236,9 @@ namespace SelsaRen.Monitor.Wpf.Controls
                 }
                 else
                 {
-                    // Parse all tree servers
+                    // Parse all tree servers, afresh on each click
                     // Assume that first item from tree is default group
+                    m_serversList.Clear();
                     ExtractServersList(((mainWindow.trVwServers.Items[0] as GroupHierarchyItem).ChildItems));
 
                     // Set selected item to be the server where alert is 
