@@ -76,15 +76,14 @@ namespace SelsaRen.Monitor.Wpf.Controls
             {
                 sqlparser.SqlText.Text = query;
 
-                // On any parser failure the exception is logged and the raw query is returned.
-                // Loading that plain text as RTF then depends on how TextRange handles non-RTF
-                // input.
+                // On any parser failure the exception is logged and the raw query is returned
+                // as plain RTF, line by line, so that the load below still shows it.
                 return sqlparser.ToRTF(TOutputFmt.ofRTFText);
             }
             catch (Exception ex)
             {
                 Logger.Exception(ex);
-                return query;
+                return @"{\rtf1 " + GetRtfUnicodeEscapedString(query).Replace("\n", @"\par ") + "}";
             }
         }
 
