@@ -60,8 +60,8 @@ namespace SelsaRen.Monitor.Wpf
 			Logger.Info("Starting monitor console SelsaRen Monitor {0}", ProductInfo.Version.ToString());
             #region StartUp code
 
-            // Any startup failure is logged and swallowed, so the app can keep running with no
-            // visible window.
+            // Any startup failure is logged; with no main window built, the app shuts down, as
+            // nothing else would end it.
             try
             {
                 #region RadControls default theme
@@ -79,6 +79,10 @@ namespace SelsaRen.Monitor.Wpf
             catch (Exception exception)
             {
                 Logger.Exception(exception);
+                if (MainWindow == null)
+                {
+                    Shutdown();
+                }
             }
 
             #endregion

@@ -310,8 +310,9 @@ namespace SelsaRen.Monitor.Wpf.Views
         private void timer_Tick(object sender, EventArgs e)
         {
             dashboardGridView.SelectedItems.Clear();
-            // Stopping the timer right after its first tick makes it a one-shot, two-second delay.
-            timer.Stop();
+            // Stopping the ticking timer right after its first tick makes it a one-shot, two-second
+            // delay.
+            ((DispatcherTimer)sender).Stop();
         }  
 	}
 }
