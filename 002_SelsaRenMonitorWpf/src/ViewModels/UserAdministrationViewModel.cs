@@ -133,8 +133,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 		/// </summary>
 		private UserData PopulateUserData(MonitorUser user)
 		{
-			var password = user.Password == string.Empty ? 
-				string.Empty : user.Password.DecryptPassword();
+			// The stored (encrypted) password is kept as it is; no plain text is shown.
+			var password = user.Password;
 
 			var data = new UserData
 			{
@@ -142,6 +142,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 				Username = user.Username,
 				Password = password,
 				PasswordCheck = password,
+				StoredPassword = password,
 				ParentUser = user.ParentUser,
 				SelectedUserRole = user.Role,
 				Modified = false
@@ -159,7 +160,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 				Id = Guid.NewGuid(),
 				Username = string.Empty,
 				Password = string.Empty,
-				ParentUser = ActiveUser.Username,
+				ParentUser = ViewModelLocator.Main.ActiveUser.Username,
 				SelectedUserRole = UserRole.Simple,
 				Modified = true,
 				IsNew = true
@@ -178,7 +179,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 			if (removedUser == null) return;
 
 			if (removedUser.SelectedUserRole == UserRole.Administrator && 
-				removedUser.ParentUser != ActiveUser.Username)
+				removedUser.ParentUser != ViewModelLocator.Main.ActiveUser.Username)
 			{
 				CustomMessageBox.Show(string.Format(
 					GuiStrings.AdministratorCannotBeDeleted + ". " + GuiStrings.ValidationFailedForUser, removedUser.Username),
@@ -210,7 +211,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 			{
 				Id = data.Id,
 				Username = data.Username,
-				Password = data.Password.EncryptPassword(),
+				// Only a password the user typed is encrypted; an unchanged one is already stored encrypted.
+				Password = data.Password == data.StoredPassword ? data.Password : data.Password.EncryptPassword(),
 				ParentUser = data.ParentUser,
 				Role = data.SelectedUserRole
 			};
@@ -264,7 +266,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 		public bool UpdateUsers()
 		{
 			// Validate
-			if (Users.Count() != 1 && !ValidateUser(ActiveUser))
+			if (Users.Count() != 1 && ActiveUser != null && !ValidateUser(ActiveUser))
 				return false;
 
 			if (Users.Count(i => i.SelectedUserRole == UserRole.Administrator) == 0)

@@ -74,6 +74,16 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
 
         /// <summary>
+        /// Gets/sets the password as stored (encrypted) when the user was loaded; null for a new user.
+        /// </summary>
+        public string StoredPassword
+        {
+            // Like ParentUser, assigning it does not mark the account as modified.
+            get;
+            set;
+        }
+
+        /// <summary>
         /// Gets/sets the parent user of this user.
         /// </summary>
         public string ParentUser
