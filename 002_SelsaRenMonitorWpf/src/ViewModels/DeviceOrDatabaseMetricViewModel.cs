@@ -643,9 +643,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             foreach (var config in modifiedConfigurations)
             {
                 // Matches on Config.Id against the snapshot taken when the dialog opened. If the
-                // snapshot failed or the id is absent, previousConfig is null and a null entry is
-                // added to Configurations.
-                var previousConfig = m_previousConfigurations.SingleOrDefault(i => i.Config.Id == config.Config.Id);
+                // snapshot failed or the id is absent, there is nothing to restore and the config
+                // stays as it is.
+                var previousConfig = m_previousConfigurations?.SingleOrDefault(i => i.Config.Id == config.Config.Id);
+                if (previousConfig == null)
+                    continue;
 
                 // Replaces the edited object with its clone instead of copying values back.
                 // Bindings then see a remove and an add, and the clone carries none of the
