@@ -308,14 +308,15 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                     group.Add(configUi);
                 }
 
-                // Only the first group raises changes to this view model and the Metrics child. If
-                // the configuration list is empty, this index throws and the catch below logs it.
-                Groups[0].ConfigItemChanged += ManageServersViewModel_ConfigItemChanged;
+                // Every group raises changes to this view model and the Metrics child.
+                foreach (var group in Groups)
+                    group.ConfigItemChanged += ManageServersViewModel_ConfigItemChanged;
 
                 if (ManageServersChildViewModel is MetricsViewModel)
                 {
                     var metricsViewModel = ManageServersChildViewModel as MetricsViewModel;
-                    Groups[0].ConfigItemChanged += metricsViewModel.MetricsViewModel_ConfigItemChanged;
+                    foreach (var group in Groups)
+                        group.ConfigItemChanged += metricsViewModel.MetricsViewModel_ConfigItemChanged;
                 }
 
                 Groups.ForceNotifyCollectionChange();
@@ -327,15 +328,15 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 }
                 else
                 {
-                    // The old selection is found again by Id, searching only the first group. If
-                    // it is gone, its parent's Id is used instead. If that also fails, the null
-                    // result makes the setter fall back to Groups[0].
-                    var item = Groups[0].Flatten(Groups[0]).FirstOrDefault(p => p.Id == lastSelectedObject.Id);
+                    // The old selection is found again by Id, searching every group. If it is gone,
+                    // its parent's Id is used instead. If that also fails, or it was a group, the
+                    // null result makes the setter fall back to Groups[0].
+                    var item = Groups.SelectMany(g => g.Flatten(g)).FirstOrDefault(p => p.Id == lastSelectedObject.Id);
 
                     if (item == null)
                     {
-                        SelectedConfigTreeItem = Groups[0].Flatten(Groups[0]).FirstOrDefault(
-                            p => p.Id == lastSelectedObject.Parent.Id);                        
+                        SelectedConfigTreeItem = Groups.SelectMany(g => g.Flatten(g)).FirstOrDefault(
+                            p => lastSelectedObject.Parent != null && p.Id == lastSelectedObject.Parent.Id);                        
                     }
                     else
                     {
@@ -440,9 +441,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         var metricsViewModel = new MetricsViewModel(m_selectedConfigTreeItem, Configurations);
                         // RefreshConfiguration subscribes only the Metrics child current at that
                         // time; one made later by a tab change subscribes here.
-                        if (Groups.Count > 0)
+                        foreach (var group in Groups)
                         {
-                            Groups[0].ConfigItemChanged += metricsViewModel.MetricsViewModel_ConfigItemChanged;
+                            group.ConfigItemChanged += metricsViewModel.MetricsViewModel_ConfigItemChanged;
                         }
                         return metricsViewModel;
                     case ManageServersControlTabType.MaintenancePeriod:
