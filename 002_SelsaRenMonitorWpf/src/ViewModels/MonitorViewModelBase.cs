@@ -106,13 +106,16 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         private object _lock = new object();
         public Task ValidateAsync()
         {
-            return Task.Run(() => Validate());
+            // Validate fills the bound AllErrors and raises ErrorsChanged, so it is queued on the UI
+            // thread; without one it runs on a worker.
+            var dispatcher = GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher;
+            return dispatcher == null ? Task.Run(() => Validate()) : dispatcher.InvokeAsync(Validate).Task;
         }
 
         public void Validate()
         {
-            // The lock keeps ValidateAsync on a worker thread from overlapping a synchronous
-            // Validate. Each of them clears and adds to the same error map.
+            // The lock keeps a Validate on a worker thread from overlapping one on another thread.
+            // Each of them clears and adds to the same error map.
             lock (_lock)
             {
                 var validationContext = new ValidationContext(this, null, null);
