@@ -47,9 +47,9 @@ namespace SelsaRen.Monitor.Wpf.Options
         {
             // When a file exists, the list is left null so the deserializer creates it from the
             // file contents instead of adding the saved colours after the palette. Without a file,
-            // the list is the palette object itself, not a copy.
+            // the list is a copy of the palette, so edits leave the palette as it is.
             if (!System.IO.File.Exists(ApplicationOptions.OptionsFilePath + ApplicationOptions.OptionsFileName))
-                m_chartMetricColorList = m_ColorList;
+                m_chartMetricColorList = new System.Collections.Generic.List<System.Windows.Media.Color>(m_ColorList);
         }
 
         /// <summary>
@@ -240,7 +240,6 @@ namespace SelsaRen.Monitor.Wpf.Options
             // entries. Any extra entries beyond that are left unchanged.
             for (int i = 0; i < m_ColorList.Count; i++)
             {
-                // When the list is the palette object itself, this copies each entry onto itself.
                 m_chartMetricColorList[i] = m_ColorList[i];
             }
         }

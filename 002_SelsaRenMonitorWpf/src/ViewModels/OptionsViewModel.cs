@@ -243,11 +243,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         
                     var thresholdColor = ApplicationOptions.Instance.LayoutOptions.ChartThresholdColor;
                     var metricChartColors = ApplicationOptions.Instance.LayoutOptions.ChartMetricColorList;
-                    // This query is lazy; it runs when Except below enumerates it.
+                    // This query is lazy; it runs when SequenceEqual below enumerates it.
                     var metricLineColors = layoutAndColorsModel.MetricLineColorList.Select(i => i.ChartMetricColor);
-                    // Except compares as sets. A change is detected only when a stored colour no
-                    // longer appears in the page list, or when the threshold colour differs.
-                    if (thresholdColor != layoutAndColorsModel.ChartThresholdColor || metricChartColors.Except(metricLineColors).Count() != 0)
+                    // SequenceEqual compares count and order, so an added, removed, changed or
+                    // reordered colour is a change, as is a different threshold colour.
+                    if (thresholdColor != layoutAndColorsModel.ChartThresholdColor || !metricChartColors.SequenceEqual(metricLineColors))
                     {
                         ApplicationOptions.Instance.LayoutOptions.ChartThresholdColor = layoutAndColorsModel.ChartThresholdColor;
         
