@@ -71,6 +71,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 // AlertPeriod from the new item's children.
                 m_selectedConfigTreeItem = value;
                 RaisePropertyChanged(() => Configs);
+                RaisePropertyChanged(() => CurrentConfigurationsView);
                 RaisePropertyChanged(() => SelectAll);
                 RaisePropertyChanged(() => SelectAllAlertEnabled);
                 this.SetPeriodValue();
@@ -396,6 +397,14 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             ExtendedAsyncWorkerHelper.CallAsyncUI(arg => UpdateConfig(configList).Result,
                 (arg) =>
                 {
+                    // A failed update keeps the changes in the screen and says why.
+                    if (arg.ResultCode != HubActionResultCode.Success)
+                    {
+                        ViewModelLocator.Main.DisplayNotificationBar(Controls.NotificationType.ConfirmError,
+                            GuiStrings.ChangesCouldNotBeAppliedDueToTheFollowingErrors + "\n " + arg.Result);
+                        IsBusy = false;
+                        return;
+                    }
                     ((ViewModelLocator.Main.ChildViewModel as ManageServersViewModel) as ManageServersViewModel).RefreshConfiguration();
                     IsBusy = false;
                 });
