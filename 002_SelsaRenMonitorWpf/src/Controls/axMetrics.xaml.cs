@@ -74,14 +74,14 @@ namespace SelsaRen.Monitor.Wpf.Controls
             MetricsDemo m2 = new MetricsDemo(false, "Processor queue length", "System", "CPU and Networking", "-", true, "Description goes here");
             MetricsDemo m3 = new MetricsDemo(false, "Network bytes total per second", "System", "CPU and Networking", "bytes/s", false, "Description goes here");
 
-            MetricsDemo m4 = new MetricsDemo(false, "Average disk bytes per read", "System", "Paging", "bytes/read", true, "Description goes here");
-            MetricsDemo m5 = new MetricsDemo(false, "Average disk bytes per write", "System", "Paging", "bytes/write", true, "Description goes here");
-            MetricsDemo m6 = new MetricsDemo(false, "Average disk queue length", "System", "Paging", "-", true, "Description goes here");
-            MetricsDemo m7 = new MetricsDemo(false, "Current disk queue length", "System", "Paging", "-", false, "Description goes here");
-            MetricsDemo m8 = new MetricsDemo(true, "Average disk seconds per read", "System", "Paging", "s", true, "Description goes here");
-            MetricsDemo m9 = new MetricsDemo(true, "Average disk seconds per write", "System", "Paging", "s", false, "Description goes here");
-            MetricsDemo m10 = new MetricsDemo(true, "Disk read bytes per second", "System", "Paging", "reads/s", false, "Description goes here");
-            MetricsDemo m11 = new MetricsDemo(true, "Disk write bytes per second", "System", "Paging", "writes/s", true, "Description goes here");
+            MetricsDemo m4 = new MetricsDemo(false, "Average disk bytes per read", "System", "Disk", "bytes/read", true, "Description goes here");
+            MetricsDemo m5 = new MetricsDemo(false, "Average disk bytes per write", "System", "Disk", "bytes/write", true, "Description goes here");
+            MetricsDemo m6 = new MetricsDemo(false, "Average disk queue length", "System", "Disk", "-", true, "Description goes here");
+            MetricsDemo m7 = new MetricsDemo(false, "Current disk queue length", "System", "Disk", "-", false, "Description goes here");
+            MetricsDemo m8 = new MetricsDemo(true, "Average disk seconds per read", "System", "Disk", "s", true, "Description goes here");
+            MetricsDemo m9 = new MetricsDemo(true, "Average disk seconds per write", "System", "Disk", "s", false, "Description goes here");
+            MetricsDemo m10 = new MetricsDemo(true, "Disk read bytes per second", "System", "Disk", "reads/s", false, "Description goes here");
+            MetricsDemo m11 = new MetricsDemo(true, "Disk write bytes per second", "System", "Disk", "writes/s", true, "Description goes here");
 
             MetricsDemo m12 = new MetricsDemo(true, "Available megabytes of memory", "System", "Memory", "MB", false, "Description goes here");
 
