@@ -21,7 +21,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
 
         [Required]
-        [Range(0, 65534)]
+        [Range(0, 65535)]
         public int Port 
         {
             get { return m_port; }

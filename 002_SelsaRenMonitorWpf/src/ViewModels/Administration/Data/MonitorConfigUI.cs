@@ -80,7 +80,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
 				Tag = measurement.Tag;
                 UnitOfMeasurement = measurement.UnitOfMeasurement;
                 IsSimple = measurement.IsSimple;
-			    // Only this constructor fills IsNotWholeNumber; the other leaves it false.
 			    IsNotWholeNumber = !measurement.IsWholeNumber;
 			}
 
@@ -126,6 +125,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
                 Tag = measurement.Tag;
                 UnitOfMeasurement = measurement.UnitOfMeasurement;
                 IsSimple = measurement.IsSimple;
+                IsNotWholeNumber = !measurement.IsWholeNumber;
             }
 
             if (allobjects != null)
@@ -222,6 +222,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
                 m_period = value;
                 Modified = true;
                 Notify(() => Period);
+                Notify(() => SaveEnabled);
             }
         }
 
