@@ -114,8 +114,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 if (m_selectedAlertActionData != null)
                 {
-                    // Each time an action is selected, edits to it mark the owning profile as
-                    // modified, so the profile is included in the next save.
+                    // Once an action has been selected, edits to it mark the owning profile as
+                    // modified, so the profile is included in the next save. The handler is
+                    // removed first, so selecting the action again does not add it twice.
+                    m_selectedAlertActionData.AlertActionDataChanged -= new AlertActionData.AlertActionDataChangedDelegate(m_selectedAlertActionData_AlertActionDataChanged);
                     m_selectedAlertActionData.AlertActionDataChanged += new AlertActionData.AlertActionDataChangedDelegate(m_selectedAlertActionData_AlertActionDataChanged);
                 }
 
@@ -266,6 +268,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 clonedAction.Id =  Guid.NewGuid();
                 clonedAction.ActionText =  action.ActionText;
                 clonedAction.ActionType =  action.ActionType;
+                clonedAction.OrderNumber =  action.OrderNumber;
                 clonedAction.Enabled =  action.Enabled;
                 // Copied actions point at the new profile, not the source one.
                 clonedAction.ProfileId =  newActionProfileId;
