@@ -437,9 +437,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
             if (m_smtpProviders.IsNullOrEmpty())
             {
-                // This writes the field directly, so no change notification is raised for
-                // SelectedSmtpSettingsData or IsSmtpProviderVisible here.
-                m_selectedSmtpSettingsData = null;
+                SelectedSmtpSettingsData = null;
                 foreach (var emailProfile in emailProfiles)
                 {
                     emailProfile.SelectedSmtpSettings = m_selectedSmtpSettingsData;
