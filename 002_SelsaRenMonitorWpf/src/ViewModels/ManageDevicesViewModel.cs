@@ -40,7 +40,17 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         async void InitializeDeviceList()
         {
-            var devices = await m_configProxy.Invoke<IEnumerable<Crd.Api.PocoObjects.MonitorDevices>>("GetDevicesMachine", m_machineConfig.Id);
+            IEnumerable<Crd.Api.PocoObjects.MonitorDevices> devices;
+            try
+            {
+                devices = await m_configProxy.Invoke<IEnumerable<Crd.Api.PocoObjects.MonitorDevices>>("GetDevicesMachine", m_machineConfig.Id);
+            }
+            catch (Exception ex)
+            {
+                // Without a started connection the list stays as it was (none on first load).
+                Logger.Error("Error when trying to initialize device list: {0}", ex.Message);
+                return;
+            }
 
             // A new collection is built on every load, so the view is rebuilt and the property
             // change below rebinds it.
@@ -56,7 +66,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             CurrentDevicesView.SortDescriptions.Add(new SortDescription("DeviceType", ListSortDirection.Ascending));
             CurrentDevicesView.SortDescriptions.Add(new SortDescription("DeviceName", ListSortDirection.Ascending));
 
-            m_allDevices.AddRange(devices.Select(p => new MonitorDeviceUI(p)).ToList(), true);
+            var devicesUI = devices.Select(p => new MonitorDeviceUI(p)).ToList();
+            // A device enabled or disabled on its own changes the select-all state as well.
+            devicesUI.ForEach(d => d.PropertyChanged += (s, e) => { if (e.PropertyName == "Enabled") RaisePropertyChanged(() => SelectAll); });
+            m_allDevices.AddRange(devicesUI, true);
             RaisePropertyChanged(() => CurrentDevicesView);
             RaisePropertyChanged(() => SelectAll);
         }
@@ -82,7 +95,16 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         async void UpdateDeviceList()
         {
             // Only devices flagged Modified are sent; the list is then reloaded from the service.
-            var updateResult = await m_configProxy.Invoke<HubActionResult>("UpdateDevices", m_machineConfig.Id, m_allDevices.Where(p => p.Modified).Select(p => p.Data).ToList());
+            try
+            {
+                var updateResult = await m_configProxy.Invoke<HubActionResult>("UpdateDevices", m_machineConfig.Id, m_allDevices.Where(p => p.Modified).Select(p => p.Data).ToList());
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Error occurred while updating devices: {0}", ex.Message);
+                MessageBox.Show(ex.Message, Properties.GuiStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             InitializeDeviceList();
         }
@@ -112,8 +134,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
             set
             {
-                foreach (var device in m_allDevices)
-                    device.Enabled = value.HasValue ? value.Value : false;
+                if (m_allDevices != null)
+                    foreach (var device in m_allDevices)
+                        device.Enabled = value.HasValue ? value.Value : false;
 
                 RaisePropertyChanged(() => SelectAll);
             }
@@ -144,7 +167,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             catch (Exception ex)
             {
                 IsBusy = false;
-                Logger.Error("Problem when trying to initialize communication hubs inside the ManageDatabasesViewModel.", ex.Message);
+                Logger.Error("Problem when trying to initialize communication hubs inside the ManageDevicesViewModel: {0}", ex.Message);
             }
         }
 
