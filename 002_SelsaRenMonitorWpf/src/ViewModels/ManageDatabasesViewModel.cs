@@ -279,8 +279,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 HubActionResult result = await m_configProxy.Invoke<HubActionResult>
                     ("UpdateDatabaseConfigs", new object[] { m_serverConfig.Id, addedDatabases, removedDatabases });
 
-                // Only an Exception result is reported. The refresh and the Modified reset below
-                // still run after it.
+                // Only an Exception result is reported. The refresh below still runs after it, but
+                // the Modified flags are kept, so a later save sends the failed changes again.
                 if (result.ResultCode == HubActionResultCode.Exception)
                     CustomMessageBox.Show(result.Result.ToString(), PredefinedDialogLayout.Error, App.MainWindow);
 
@@ -288,18 +288,19 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 manageServersModel.RefreshConfiguration();
 
                 // Reset the Modified property
-                m_databaseList
-                    .Where(d => d.Modified == true)
-                    .Select(d => { d.Modified = false; return d; })
-                    .ToList();
+                if (result.ResultCode != HubActionResultCode.Exception)
+                    m_databaseList
+                        .Where(d => d.Modified == true)
+                        .Select(d => { d.Modified = false; return d; })
+                        .ToList();
 
-                // The ToList above is what runs the Select that clears Modified, so a repeated
-                // save sends only later edits.
+                // The ToList above is what runs the Select that clears Modified, so after a
+                // successful save a repeated save sends only later edits.
                 RaisePropertyChanged(() => DatabaseList);
             }
             catch (Exception e)
             {
-                Logger.Error("Error occurred while updating database configs: ", e.Message);
+                Logger.Error("Error occurred while updating database configs: {0}", e.Message);
                 System.Windows.MessageBox.Show(e.Message, GuiStrings.Error, System.Windows.MessageBoxButton.OK,
                     System.Windows.MessageBoxImage.Error);
             }
@@ -338,7 +339,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 // This clears the busy state so the view is not left waiting after a failed
                 // connection.
                 IsBusy = false;
-                Logger.Error("Problem when trying to initialize communication hubs inside the ManageDatabasesViewModel.",
+                Logger.Error("Problem when trying to initialize communication hubs inside the ManageDatabasesViewModel: {0}",
                     e.Message);
             }
 
