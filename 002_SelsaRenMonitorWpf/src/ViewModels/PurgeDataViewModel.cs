@@ -156,6 +156,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
             try
             {
+                // The connection of an earlier purge is stopped before it is replaced.
+                if (m_hubConnection != null)
+                    m_hubConnection.Stop();
+
                 m_hubConnection = GetNewHubConnection();
                 if (m_hubConnection == null)
                 {
@@ -176,7 +180,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             catch (Exception ex)
             {
                 // Only the message is logged, not the stack trace.
-                Logger.Error("Problem when trying to initialize communication hubs inside the PurgeDataViewModel.", ex.Message);
+                Logger.Error("Problem when trying to initialize communication hubs inside the PurgeDataViewModel: {0}", ex.Message);
             }
         }
 
