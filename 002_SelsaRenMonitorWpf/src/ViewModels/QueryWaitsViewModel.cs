@@ -246,12 +246,22 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 m_selectedQuery = value;
                 // Runs a synchronous server call on the setter's thread each time a non-null query
                 // is selected. A null selection leaves the old text in the field, but
-                // SelectedQueryText hides it.
+                // SelectedQueryText hides it. A failed call is logged and leaves no text.
                 if (null != m_selectedQuery)
-                    m_selectedQueryText = BaseCommunication<ClientCommunication>.Instance.Invoke.GetQueryText(
-                        m_selectedQuery.QueryTextId, 
-                        m_selectedQuery.StmOffsetStart, 
-                        m_selectedQuery.StmOffsetEnd);
+                {
+                    try
+                    {
+                        m_selectedQueryText = BaseCommunication<ClientCommunication>.Instance.Invoke.GetQueryText(
+                            m_selectedQuery.QueryTextId, 
+                            m_selectedQuery.StmOffsetStart, 
+                            m_selectedQuery.StmOffsetEnd);
+                    }
+                    catch (Exception ex)
+                    {
+                        m_selectedQueryText = null;
+                        Logger.Exception(ex);
+                    }
+                }
                 RaisePropertyChanged(() => SelectedQuery);
                 RaisePropertyChanged(() => SelectedQueryText);
             }
@@ -530,8 +540,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         public override void Cleanup()
         {
             // Clears the static reference so SelectionChange stops forwarding to a closed view
-            // model.
+            // model, and the lazy loaders so they no longer hold it.
             Model = null;
+            SelsaRen.Monitor.Crd.Api.PocoObjects.LazyObject.LoadSqlText = null;
+            SelsaRen.Monitor.Crd.Api.PocoObjects.LazyObject.LoadSingleWaits = null;
             base.Cleanup();
         }
         #endregion
