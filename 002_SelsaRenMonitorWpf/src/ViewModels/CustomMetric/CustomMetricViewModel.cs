@@ -447,7 +447,19 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
                 // under it; this is built before the call and does not depend on the result.
                 var enabledInstances = GetEnabledInstances(ViewModelLocator.Main.SelectedHierarchyItem);
 
-                var result = BaseCommunication<ClientCommunication>.Instance.Invoke.UpdateCustomMeasurements(addedMetrics, deletedMetrics, updatedMetrics, enabledInstances);
+                HubActionResult result;
+                try
+                {
+                    result = BaseCommunication<ClientCommunication>.Instance.Invoke.UpdateCustomMeasurements(addedMetrics, deletedMetrics, updatedMetrics, enabledInstances);
+                }
+                catch (Exception exc)
+                {
+                    // A failed call is shown and the dialog stays open with its edits.
+                    Logger.Error("Error when trying to save custom metrics: {0}", exc.Message);
+                    CustomMessageBox.Show(exc.Message, PredefinedDialogLayout.Error, App.MainWindow);
+                    IsBusy = false;
+                    return;
+                }
                 // On failure the error is shown but the dialog still closes, since base.OK runs in
                 // both cases.
                 if (result.ResultCode != HubActionResultCode.Ok)
