@@ -373,6 +373,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
             catch (Exception ex)
             {
+                // The databases of an earlier server are not left to choose from.
+                Databases = new ObservableCollection<MonitorDatabase>();
+                SelectedDatabase = null;
                 Logger.Error("Error appeared when tried to get databases for selected server in SelectServerViewModel: {0}", ex.Message);
             }
         }
