@@ -460,7 +460,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
                     IsBusy = false;
                     return;
                 }
-                // On failure the error is shown but the dialog still closes, since base.OK runs in
+                // On an error result it is shown but the dialog still closes, since base.OK runs in
                 // both cases.
                 if (result.ResultCode != HubActionResultCode.Ok)
                 {
