@@ -129,6 +129,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
               // Blocks the calling thread until the connection starts. If setup failed, the Invoke
               // below throws and its message is shown.
               InitializeSignalrHubs();
+              // Each purge opens its own connection, which is stopped once its call is done.
+              var hubConnection = m_hubConnection;
               try
               {
                  var hubResult = await m_databaseHubProxy.Invoke<HubActionResult>("PurgeDataFromDatabase",
@@ -146,6 +148,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
               {
                   cb.Show(exception.Message, PredefinedDialogLayout.Error, App.MainWindow);
               }
+              finally
+              {
+                  if (hubConnection != null)
+                      hubConnection.Stop();
+              }
       }
         #region Hub connection
 
@@ -156,10 +163,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         {
             try
             {
-                // The connection of an earlier purge is stopped before it is replaced.
-                if (m_hubConnection != null)
-                    m_hubConnection.Stop();
-
                 m_hubConnection = GetNewHubConnection();
                 if (m_hubConnection == null)
                 {
