@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.ServiceModel;
-using System.Threading;
 
 namespace SelsaRen.Monitor.Communication
 {
@@ -14,7 +13,7 @@ namespace SelsaRen.Monitor.Communication
     {
         #region Fields
 
-        const int DEFUALT_COMMUNICATION_TIMEOUT = 30;
+        const int DEFAULT_COMMUNICATION_TIMEOUT = 30;
 
         /// <summary>
         /// Defines maximum buffer size for message is 1000MB
@@ -95,10 +94,10 @@ namespace SelsaRen.Monitor.Communication
             result.ReaderQuotas.MaxArrayLength = int.MaxValue;
 
             // set timeouts to prevent endless waiting
-            var defualtTimeout = new TimeSpan(0, 0, DEFUALT_COMMUNICATION_TIMEOUT);
-            result.SendTimeout = defualtTimeout;
-            result.ReceiveTimeout = defualtTimeout;
-            result.OpenTimeout = defualtTimeout;
+            var defaultTimeout = new TimeSpan(0, 0, DEFAULT_COMMUNICATION_TIMEOUT);
+            result.SendTimeout = defaultTimeout;
+            result.ReceiveTimeout = defaultTimeout;
+            result.OpenTimeout = defaultTimeout;
 
             return result;
         }

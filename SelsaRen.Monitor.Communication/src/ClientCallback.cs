@@ -1,11 +1,9 @@
 using System;
 using System.Reflection;
 using System.ServiceModel;
-using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.DotNet;
-using SelsaRen.Common.Logging;
 
 namespace SelsaRen.Monitor.Communication
 {

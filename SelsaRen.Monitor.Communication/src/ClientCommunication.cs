@@ -1,16 +1,7 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
-using System.ServiceModel.PeerResolvers;
-using System.ServiceModel.Security;
-using System.ServiceModel.Security.Tokens;
 using System.Collections.Generic;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
@@ -278,8 +269,7 @@ namespace SelsaRen.Monitor.Communication
             // runs before the first call, SubscribeOnServer, opens it.
             foreach (var op in m_serviceClient.Endpoint.Contract.Operations)
             {
-                var dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                    as DataContractSerializerOperationBehavior;
+                var dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>();
                 if (dataContractBehavior != null)
                 {
                     // This lifts the serializer's item limit so large measurement or alert batches

@@ -6,7 +6,6 @@ using SelsaRen.Monitor.Crd.Api.PocoObjects;
 namespace SelsaRen.Monitor.Communication
 {
     using SelsaRen.Activation;
-    using SelsaRen.Common.Logging;
     using Shared;
     using Shared.Classes;
     using Crd.Api;

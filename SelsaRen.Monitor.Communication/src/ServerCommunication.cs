@@ -1,11 +1,7 @@
 using System;
 using System.ServiceModel;
-using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.DotNet;
-using SelsaRen.Monitor.Communication;
 using SelsaRen.Common.Logging;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
 
 namespace SelsaRen.Monitor.Communication
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.Reflection;
 using SelsaRen.Activation;
-using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.Classes;
@@ -302,8 +301,7 @@ namespace SelsaRen.Monitor.Communication
 					// The type given to DeserializeCompress must match what the service packed
 					// into the bytes. If either side changes the element type, the data will no
 					// longer unpack.
-					var measuredValymes = fetchedMeasuredValues.DeserializeCompress<IEnumerable<MonitorMeasuredValue>>();
-					return measuredValymes;
+					return fetchedMeasuredValues.DeserializeCompress<IEnumerable<MonitorMeasuredValue>>();
 				}
 				else
 				{
@@ -326,8 +324,7 @@ namespace SelsaRen.Monitor.Communication
 				// A null payload returns null and is never unpacked.
 				if (fetchedMeasuredValues != null)
 				{
-					var measuredValymes = fetchedMeasuredValues.DeserializeCompress<IEnumerable<MonitorMeasuredValue>>();
-					return measuredValymes;
+					return fetchedMeasuredValues.DeserializeCompress<IEnumerable<MonitorMeasuredValue>>();
 				}
 				else
 				{
@@ -619,8 +616,7 @@ namespace SelsaRen.Monitor.Communication
             var reportBytes = Channel.FetchDataAsDictionaries(sqlQuery, sqlParameterBytes, addRowNumber);
             // The result bytes are read back as List<Dictionary<string, object>>. This only works
             // if the service serialized exactly that type.
-            var result = reportBytes.Deserialize<List<Dictionary<string, object>>>();
-            return result;
+            return reportBytes.Deserialize<List<Dictionary<string, object>>>();
         }
         /// <summary>
         /// Same as FetchDataAsDictionaries, but each row comes back as an object array. When
@@ -635,8 +631,7 @@ namespace SelsaRen.Monitor.Communication
             var reportBytes = Channel.FetchData(sqlQuery, sqlParameterBytes, addHeaderRow);
             // The result bytes are read back as List<object[]>, which must match the type the
             // service serialized.
-            var result = reportBytes.Deserialize<List<object[]>>();
-            return result;
+            return reportBytes.Deserialize<List<object[]>>();
         }
 
 
