@@ -7,7 +7,7 @@ namespace SelsaRen.Monitor.Wpf.Helpers
   /// Converts between DateTimeOffset and DateTime by round-tripping through text; any parse
   /// failure, including a null value, yields null instead of throwing.
   /// </summary>
-  public class DateTimeToDateTimeOffsetConverter2 : IValueConverter
+  public class DateTimeToDateTimeOffsetConverter : IValueConverter
   {
     #region IValueConverter Members
 
