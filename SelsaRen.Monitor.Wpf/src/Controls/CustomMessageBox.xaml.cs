@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace SelsaRen.Monitor.Wpf.Controls
 {
 	/// <summary>

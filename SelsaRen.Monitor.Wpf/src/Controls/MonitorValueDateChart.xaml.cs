@@ -17,7 +17,6 @@ using GalaSoft.MvvmLight.Threading;
 using Telerik.Charting;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Legend;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Common.Logging;
 

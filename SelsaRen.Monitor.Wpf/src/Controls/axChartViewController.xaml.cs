@@ -13,9 +13,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.ChartView;
 using SelsaRen.Monitor.Wpf.Views.Data;
-using Telerik.Windows.Controls.Primitives;
 
 namespace SelsaRen.Monitor.Wpf.Controls
 {

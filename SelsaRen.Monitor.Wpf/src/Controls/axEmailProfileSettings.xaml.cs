@@ -1,10 +1,5 @@
-using SelsaRen.Monitor.Crd.Api.PocoObjects;
-using SelsaRen.Monitor.Shared.Classes;
-using SelsaRen.Monitor.Wpf.Options;
-using SelsaRen.Monitor.Wpf.Properties;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using Telerik.Windows.Controls;
 
 namespace SelsaRen.Monitor.Wpf.Controls

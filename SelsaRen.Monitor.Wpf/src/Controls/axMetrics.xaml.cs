@@ -1,16 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using Telerik.Windows;
-using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
-using System.Threading;
-using System.Web.Security;
 
 
 namespace SelsaRen.Monitor.Wpf.Controls

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
-using SelsaRen.Monitor.Wpf.Views.Data;
-using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
 namespace SelsaRen.Monitor.Wpf.Controls

@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Windows.Controls;
 using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.ViewModels;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
-using SelsaRen.Monitor.Wpf.Properties;
 
 namespace SelsaRen.Monitor.Wpf.Helpers
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SelsaRen.Monitor.Crd.Api;
-using SelsaRen.Monitor.Crd.Api.PocoObjects;
 
 namespace SelsaRen.Monitor.Wpf.Helpers
 {
