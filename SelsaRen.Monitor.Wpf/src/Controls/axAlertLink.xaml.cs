@@ -231,7 +231,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
                 // otherwise server name has value
                 if (this.ServerName == string.Empty)
                 {
-                    (ViewModelLocator.Main as MainViewModel).IsReviewAlertsItemSelected = true;
+                    ViewModelLocator.Main.IsReviewAlertsItemSelected = true;
                 }
                 else
                 {
@@ -245,7 +245,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
                         = m_serversList.Where(server => server.Header == ServerName).FirstOrDefault();
 
                     // Set IsReviewAlertsItemSelected to true to avoid redirection to some other window insted of alert link window
-                    (ViewModelLocator.Main as MainViewModel).IsReviewAlertsItemSelected = true;
+                    ViewModelLocator.Main.IsReviewAlertsItemSelected = true;
                 }
             }
         }

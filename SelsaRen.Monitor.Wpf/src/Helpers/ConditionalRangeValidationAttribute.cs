@@ -15,7 +15,7 @@ namespace SelsaRen.Monitor.Wpf.Helpers
             PropertyInfo TriggersAlertsProperty =
                 validationContext.ObjectType.GetProperty("TriggersAlerts");
             //ConsecutiveViolationsCount property is used only for the alerts, so it doesn't need to be set if alerts aren't selected
-            bool triggersAlerts = (bool)Convert.ToBoolean(TriggersAlertsProperty.GetValue(validationContext.ObjectInstance, null));
+            bool triggersAlerts = Convert.ToBoolean(TriggersAlertsProperty.GetValue(validationContext.ObjectInstance, null));
 
             // When alerts are off, any value passes, including null.
             if (triggersAlerts)
