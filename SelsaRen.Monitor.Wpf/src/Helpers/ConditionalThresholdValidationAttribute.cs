@@ -28,8 +28,8 @@ namespace SelsaRen.Monitor.Wpf.Helpers
         {
             // TriggersAlerts is looked up without a null check, so the validated type must declare
             // it.
-            PropertyInfo alertEnabledPropertyInfo = validationContext.ObjectType.GetProperty("TriggersAlerts");
-            bool triggerAlerts = Convert.ToBoolean(alertEnabledPropertyInfo.GetValue(validationContext.ObjectInstance, null));
+            PropertyInfo triggersAlertsPropertyInfo = validationContext.ObjectType.GetProperty("TriggersAlerts");
+            bool triggerAlerts = Convert.ToBoolean(triggersAlertsPropertyInfo.GetValue(validationContext.ObjectInstance, null));
 
             if(triggerAlerts)
             {
