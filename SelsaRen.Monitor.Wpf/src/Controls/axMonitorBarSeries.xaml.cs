@@ -62,7 +62,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
 			// The XAML sets the selection mode to Single, so at most one point is selected. When
 			// the selection is cleared, FirstOrDefault returns null and the view model is not
 			// notified.
-			Telerik.Charting.DataPoint point = barSeries.SelectedPoints.FirstOrDefault();
+			Telerik.Charting.DataPoint point = barChart.SelectedPoints.FirstOrDefault();
 			if (point != null)
 			{
 				// The view model receives null when the bound item is not a MonitorQueryWaits.
