@@ -31,7 +31,7 @@ namespace SelsaRen.Monitor.Wpf.Controls
 
 			// Setting the DataContext on the inner grid, not on the control, points the Header
 			// binding here while the control still inherits its host's DataContext.
-			verticalSeparator.DataContext = this;
+			horizontalSeparator.DataContext = this;
 		}
 	}
 }
