@@ -1,5 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
 using Telerik.Windows.Controls.GridView;
 

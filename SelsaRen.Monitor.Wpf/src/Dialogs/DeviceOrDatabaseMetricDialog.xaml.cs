@@ -1,9 +1,5 @@
-using System.Windows;
-using System.Windows.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
 using Telerik.Windows.Controls;
-
-using SelsaRen.Monitor.Shared;
 
 namespace SelsaRen.Monitor.Wpf.Dialogs
 {

@@ -1,5 +1,3 @@
-using System.Windows;
-using SelsaRen.Monitor.Wpf.ViewModels;
 using Telerik.Windows.Controls;
 
 namespace SelsaRen.Monitor.Wpf.Dialogs

@@ -1,5 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
 using Telerik.Windows.Controls;
 
 namespace SelsaRen.Monitor.Wpf.Dialogs

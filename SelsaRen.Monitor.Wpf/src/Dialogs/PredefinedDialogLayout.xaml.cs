@@ -1,9 +1,3 @@
-#region Using Directives
-using System;
-using System.Windows;
-using Telerik.Windows.Controls;
-#endregion
-
 namespace SelsaRen.Monitor.Wpf.Dialogs
 {
 	/// <summary>

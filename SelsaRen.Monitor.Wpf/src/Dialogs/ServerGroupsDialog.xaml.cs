@@ -8,11 +8,9 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
     using System.Windows.Input;
     using Telerik.Windows;
     using Telerik.Windows.Controls;
-    using SelsaRen.Monitor.Wpf.Views;
     using SelsaRen.Monitor.Wpf.Helpers;
     using SelsaRen.Monitor.Wpf.Controls;
     using System;
-    using System.Collections.ObjectModel;
 
     public partial class ServerGroupsDialog : RadWindow
     {

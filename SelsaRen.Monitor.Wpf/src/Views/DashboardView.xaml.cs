@@ -5,12 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using SelsaRen.Monitor.Wpf.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
 using SelsaRen.Monitor.Wpf.ViewModels.Dashboard.Data;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Data;
-using SelsaRen.Monitor.Shared;
 using System.Windows.Threading;
 using Label = System.Windows.Controls.Label;
 

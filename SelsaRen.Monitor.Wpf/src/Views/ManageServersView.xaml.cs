@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Input;
 using SelsaRen.Monitor.Wpf.Helpers;
 

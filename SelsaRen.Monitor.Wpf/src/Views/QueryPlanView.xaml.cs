@@ -1,8 +1,5 @@
 namespace SelsaRen.Monitor.Wpf.Views
 {
-    using System.Windows;
-    using System.Xml.XPath;
-    using Telerik.Windows.Controls;
     using QueryExecutionPlanViewer;
     using QueryExecutionPlanViewer.Configuration;
 

@@ -1,6 +1,4 @@
 using SelsaRen.Monitor.Wpf.ViewModels;
-using SelsaRen.Monitor.Wpf.Helpers;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using SelsaRen.Monitor.Wpf.Helpers;
-using Telerik.ReportViewer.Wpf;
 using Telerik.Windows.Controls;
 
 namespace SelsaRen.Monitor.Wpf.Views

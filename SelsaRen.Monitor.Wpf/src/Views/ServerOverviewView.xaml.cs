@@ -2,10 +2,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using System.Windows.Controls;
 using SelsaRen.Monitor.Wpf.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
-using SelsaRen.Monitor.Wpf.Views.Data;
 
 namespace SelsaRen.Monitor.Wpf.Views
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
-using System.Linq.Expressions;
 
 namespace SelsaRen.Monitor.Wpf.Views.Data
 {

@@ -1,8 +1,5 @@
-using System.Linq.Expressions;
 using System.Windows;
 using SelsaRen.Monitor.Shared.DotNet;
-using SelsaRen.Monitor.Crd.Api;
-using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
 
 namespace SelsaRen.Monitor.Wpf.Views.Data

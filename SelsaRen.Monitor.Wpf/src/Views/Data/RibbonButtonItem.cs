@@ -1,7 +1,5 @@
-using System;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
-using System.Linq.Expressions;
 
 namespace SelsaRen.Monitor.Wpf.Views.Data
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.CRD.Types;
-using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.ViewModels;
 

@@ -1,8 +1,6 @@
-using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
-using System.Linq.Expressions;
 
 namespace SelsaRen.Monitor.Wpf.Views.Data
 {

@@ -1,6 +1,5 @@
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Wpf.Helpers;
-using System.Linq.Expressions;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
 
 namespace SelsaRen.Monitor.Wpf.Views.Data
