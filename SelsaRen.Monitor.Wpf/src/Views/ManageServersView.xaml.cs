@@ -26,7 +26,7 @@ namespace SelsaRen.Monitor.Wpf.Views
         /// The tunnelling preview event lets wheel input be handed to the enclosing control before
         /// the tree handles it for its own scrolling.
         /// </summary>
-        private void trVV_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        private void configTreeView_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             // Fire scroll event on parent
             UserControlHelper.FireWheelEventOnParentControl(sender, e);
@@ -37,11 +37,11 @@ namespace SelsaRen.Monitor.Wpf.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void trVV_Selected(object sender, Telerik.Windows.RadRoutedEventArgs e)
+        private void configTreeView_Selected(object sender, Telerik.Windows.RadRoutedEventArgs e)
         {
             // When an item is selected, place the focus
             // on the treeview control.
-            trVV.Focus();               
+            configTreeView.Focus();               
         }
 
         #endregion
