@@ -37,11 +37,11 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
         /// </summary>
         private void axRenamingTextBlock_Loaded(object sender, RoutedEventArgs e)
         {
-            axRenamingTextBlock hierarchyItem = sender as axRenamingTextBlock;
-            hierarchyItem.Wrap = TextWrapping.NoWrap;
+            axRenamingTextBlock textBlock = sender as axRenamingTextBlock;
+            textBlock.Wrap = TextWrapping.NoWrap;
             // NaN lets the text block size itself to the group name instead of using a calculated
             // width.
-            hierarchyItem.CalculatedWidth = Double.NaN;
+            textBlock.CalculatedWidth = Double.NaN;
         }
 
         /// <summary>

@@ -207,11 +207,11 @@ namespace SelsaRen.Monitor.Wpf.Views
                 startArrow.ToolTip = "Jump to start";
                 startArrow.Style = Resources["ChartButtonItemTemplate"] as Style;
 
-                Image lastArrowImage = new Image();
-                lastArrowImage.Width = 16;
-                lastArrowImage.Height = 16;
-                lastArrowImage.Source = new BitmapImage(new Uri(@"..\Images\First.png", UriKind.Relative));
-                startArrow.Content = lastArrowImage;
+                Image startArrowImage = new Image();
+                startArrowImage.Width = 16;
+                startArrowImage.Height = 16;
+                startArrowImage.Source = new BitmapImage(new Uri(@"..\Images\First.png", UriKind.Relative));
+                startArrow.Content = startArrowImage;
 
                 startArrow.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(goToStart_PreviewMouseLeftButtonUp);
                 // Start shares the left arrow's visibility and end shares the right arrow's, so
