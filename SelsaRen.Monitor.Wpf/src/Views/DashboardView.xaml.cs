@@ -59,8 +59,8 @@ namespace SelsaRen.Monitor.Wpf.Views
             // highlight selected row
             Style style = new Style { TargetType = typeof(DataGridCell) };
             Trigger trigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)226, (byte)226, (byte)226))));
-            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0,(byte)0))));
+            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 226, 226))));
+            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0,0))));
             trigger.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
 
             style.Triggers.Add(trigger);
@@ -100,8 +100,8 @@ namespace SelsaRen.Monitor.Wpf.Views
                                     // effect only if at least one row is offline.
                                     Style styleHighOffline = new Style { TargetType = typeof(DataGridCell) };
                                     Trigger triggerHighOffline = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)240, (byte)240, (byte)240))));
-                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0, (byte)0))));
+                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(240, 240, 240))));
+                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0, 0))));
                                     triggerHighOffline.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
                                     styleHighOffline.Triggers.Add(triggerHighOffline);
                                     dashboardGridView.CellStyle = styleHighOffline;
@@ -174,8 +174,8 @@ namespace SelsaRen.Monitor.Wpf.Views
             // highlight selected row
             Style style = new Style { TargetType = typeof(DataGridCell) };
             Trigger trigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)226, (byte)226, (byte)226))));
-            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0, (byte)0))));
+            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 226, 226))));
+            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0, 0))));
             trigger.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
 
             style.Triggers.Add(trigger);
