@@ -5,12 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using SelsaRen.Monitor.Wpf.Controls;
 using SelsaRen.Monitor.Wpf.ViewModels;
 using SelsaRen.Monitor.Wpf.ViewModels.Dashboard.Data;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Data;
-using SelsaRen.Monitor.Shared;
 using System.Windows.Threading;
 using Label = System.Windows.Controls.Label;
 
@@ -62,8 +59,8 @@ namespace SelsaRen.Monitor.Wpf.Views
             // highlight selected row
             Style style = new Style { TargetType = typeof(DataGridCell) };
             Trigger trigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)226, (byte)226, (byte)226))));
-            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0,(byte)0))));
+            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 226, 226))));
+            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0,0))));
             trigger.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
 
             style.Triggers.Add(trigger);
@@ -103,8 +100,8 @@ namespace SelsaRen.Monitor.Wpf.Views
                                     // effect only if at least one row is offline.
                                     Style styleHighOffline = new Style { TargetType = typeof(DataGridCell) };
                                     Trigger triggerHighOffline = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)240, (byte)240, (byte)240))));
-                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0, (byte)0))));
+                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(240, 240, 240))));
+                                    triggerHighOffline.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0, 0))));
                                     triggerHighOffline.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
                                     styleHighOffline.Triggers.Add(triggerHighOffline);
                                     dashboardGridView.CellStyle = styleHighOffline;
@@ -177,8 +174,8 @@ namespace SelsaRen.Monitor.Wpf.Views
             // highlight selected row
             Style style = new Style { TargetType = typeof(DataGridCell) };
             Trigger trigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)226, (byte)226, (byte)226))));
-            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)0, (byte)0, (byte)0))));
+            trigger.Setters.Add(new Setter(DataGridCell.BackgroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 226, 226))));
+            trigger.Setters.Add(new Setter(DataGridCell.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0, 0))));
             trigger.Setters.Add(new Setter(DataGridCell.BorderThicknessProperty, new Thickness(0)));
 
             style.Triggers.Add(trigger);
