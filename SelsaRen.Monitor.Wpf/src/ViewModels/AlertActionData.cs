@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SelsaRen.Monitor.Shared.DotNet;
-using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.CRD.Types;
 using System.ComponentModel.DataAnnotations;
 using SelsaRen.Monitor.Wpf.Properties;

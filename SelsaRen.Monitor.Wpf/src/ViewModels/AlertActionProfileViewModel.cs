@@ -10,7 +10,6 @@ using System.Windows;
 using GalaSoft.MvvmLight.CommandWpf;
 
 using SelsaRen.Monitor.Communication;
-using SelsaRen.Monitor.Crd.Api;
 
 using SelsaRen.Monitor.Shared.CRD;
 using SelsaRen.Monitor.Shared.CRD.Types;

@@ -2,7 +2,6 @@ using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.Classes;
 using SelsaRen.Monitor.Shared.CRD.Types;
-using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Controls;
 using SelsaRen.Monitor.Wpf.Helpers;
@@ -13,7 +12,6 @@ using SelsaRen.Monitor.Wpf.ViewModels.Charts;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using SelsaRen.Common.Logging;
 using Microsoft.AspNet.SignalR.Client;
-using Microsoft.AspNet.SignalR.Client.Http;
 using Microsoft.AspNet.SignalR.Client.Transports;
 using System;
 using System.Collections.Generic;
@@ -22,7 +20,6 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using System.ComponentModel;
-using System.Windows.Interactivity;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {

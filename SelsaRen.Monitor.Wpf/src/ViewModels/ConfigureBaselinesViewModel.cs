@@ -1,14 +1,11 @@
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Shared.Classes;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using SelsaRen.Monitor.Wpf.Dialogs;
 using System;
-using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using System.Windows;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Communication;

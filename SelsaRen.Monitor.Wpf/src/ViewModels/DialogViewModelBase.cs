@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Windows;
 using GalaSoft.MvvmLight.CommandWpf;
-using GalaSoft.MvvmLight.Messaging;
 using Telerik.Windows.Controls;
 
 using SelsaRen.Monitor.Wpf.Properties;

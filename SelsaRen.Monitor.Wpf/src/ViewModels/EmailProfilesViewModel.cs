@@ -1,4 +1,3 @@
-using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.DotNet;

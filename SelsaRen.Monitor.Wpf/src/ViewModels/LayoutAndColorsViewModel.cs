@@ -1,14 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Telerik.Windows.Data;
-using Telerik.Windows.Controls;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Options;
-using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.Views;
 using SelsaRen.Monitor.Wpf.Views.Data;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;

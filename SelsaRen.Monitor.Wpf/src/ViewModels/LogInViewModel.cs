@@ -6,7 +6,6 @@ using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Options;
-using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using System.ComponentModel.DataAnnotations;

@@ -2,7 +2,6 @@ using Microsoft.AspNet.SignalR.Client;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Windows;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Shared;

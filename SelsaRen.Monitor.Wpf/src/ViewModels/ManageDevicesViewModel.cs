@@ -6,7 +6,6 @@ using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.ViewModels.Administration;
-using System.Threading;
 using System.Windows.Data;
 using SelsaRen.Monitor.Wpf.ViewModels.ManageDevices;
 using Microsoft.AspNet.SignalR.Client;

@@ -9,7 +9,6 @@ using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;

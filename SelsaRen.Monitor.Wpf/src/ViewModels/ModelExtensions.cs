@@ -1,4 +1,3 @@
-using System.Windows;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {

@@ -8,7 +8,6 @@ using System.Configuration;
 using System.Collections;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Threading;
 using System.Threading.Tasks;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Crd.Api;

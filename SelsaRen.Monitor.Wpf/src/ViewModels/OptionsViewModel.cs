@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Options;
-using SelsaRen.Monitor.Wpf.Properties;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.AspNet.SignalR.Client;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
 {

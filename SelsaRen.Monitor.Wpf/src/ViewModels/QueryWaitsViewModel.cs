@@ -6,7 +6,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
     using System.Windows;
     using System.Threading.Tasks;
     using System.Collections.Generic;
-    using System.Windows.Controls;
     using SelsaRen.Common.Logging;
     using SelsaRen.Monitor.Shared;
     using Crd.Api.PocoObjects;

@@ -8,13 +8,11 @@ using System.Windows.Controls;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Reporting.InputOutput;
-using SelsaRen.Monitor.Reporting.Model;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Communication;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Threading;
 using Telerik.Reporting;
 using ReportParameters = SelsaRen.Monitor.Reporting.Model.ReportParameters;
 

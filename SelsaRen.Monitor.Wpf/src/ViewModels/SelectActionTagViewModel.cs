@@ -18,7 +18,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 	using GalaSoft.MvvmLight.Command;
     using Telerik.Windows.Data;
     using Shared.Crd;
-	using ViewModels;
     using CustomMetric;
     #endregion
 

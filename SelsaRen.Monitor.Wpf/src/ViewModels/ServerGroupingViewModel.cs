@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Communication;
@@ -10,7 +9,6 @@ using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.Views.Data;
-using System.Windows;
 
 
 namespace SelsaRen.Monitor.Wpf.ViewModels

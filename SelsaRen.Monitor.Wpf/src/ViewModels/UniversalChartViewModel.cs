@@ -1,10 +1,8 @@
 #region Using Directives
 
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.Linq;
 using System.Windows;
 using SelsaRen.Common.Logging;
@@ -20,12 +18,10 @@ using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.ViewModels.Base;
 using SelsaRen.Monitor.Wpf.ViewModels.Charts;
 using SelsaRen.Monitor.Wpf.Views.Data.Enums;
-using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.AspNet.SignalR.Client;
-using Microsoft.AspNet.SignalR.Client.Http;
 using Telerik.Windows.Controls.Docking;
 using System.Net;
 #endregion

@@ -6,7 +6,6 @@ using System.Windows;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Shared.CRD;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared.CRD.Types;

@@ -1,9 +1,7 @@
-using System.Windows;
 
 using CommonServiceLocator;
 using Unity.ServiceLocation;
 
-using SelsaRen.Monitor.Shared.DI;
 using SelsaRen.Monitor.Shared;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
