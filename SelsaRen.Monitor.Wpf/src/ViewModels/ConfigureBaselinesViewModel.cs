@@ -45,7 +45,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 // range of the last seven days.
                 try
                 {
-                    var monitorBaselineConfig = ClientCommunication.Instance.Invoke.GetBaselineConfigForServer((Guid)monitorServer.Id);
+                    var monitorBaselineConfig = ClientCommunication.Instance.Invoke.GetBaselineConfigForServer(monitorServer.Id);
                     if (monitorBaselineConfig != null)
                         if (monitorBaselineConfig.FromDate != null && monitorBaselineConfig.ToDate != null)
                         {
@@ -151,7 +151,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     return InvokeLongRunningTaskOnService(() =>
                     {
-                        ClientCommunication.Instance.Invoke.AddBaselineValues((Guid)monitorServer.Id, dateFilter);
+                        ClientCommunication.Instance.Invoke.AddBaselineValues(monitorServer.Id, dateFilter);
                     }, 180);
                 });
 
@@ -191,7 +191,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 // Saving always turns AutomaticCalculation off for this server.
                 var monitorBaselineConfig = new MonitorBaselineConfig
                 {
-                    Id = (Guid)monitorServer.Id,
+                    Id = monitorServer.Id,
                     FromDate = m_startDateTime,
                     ToDate = m_endDateTime,
                     AutomaticCalculation = false

@@ -1765,7 +1765,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 archivedFileName, System.IO.FileMode.Create, 
                 System.IO.FileAccess.Write))
             {
-                memStream.Write(zippedLogsData, 0, Convert.ToInt32(zippedLogsData.Length));
+                memStream.Write(zippedLogsData, 0, zippedLogsData.Length);
             }
             return archivedFileName;
         }

@@ -404,7 +404,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         IsBusy = false;
                         return;
                     }
-                    ((ViewModelLocator.Main.ChildViewModel as ManageServersViewModel) as ManageServersViewModel).RefreshConfiguration();
+                    (ViewModelLocator.Main.ChildViewModel as ManageServersViewModel).RefreshConfiguration();
                     IsBusy = false;
                 });
             ViewModelLocator.Main.NotifyIfChangesAreMade(false);

@@ -131,7 +131,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                             // OrderByDescending is stable, so ties keep the server's order.
                             List<CategoricalDataPoint> topQueriesCpuDataPoints = result.OrderByDescending(x => x.AvgCPUTime).Take(5).Select(x =>
                             {
-                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = (double)x.AvgCPUTime };
+                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgCPUTime };
                                 return item;
                             }).ToList();
 
@@ -143,7 +143,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                             List<CategoricalDataPoint> topQueriesDurationDataPoints = result.OrderByDescending(x => x.AvgDuration).Take(5).Select(x =>
                             {
-                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = (double)x.AvgDuration };
+                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgDuration };
                                 return item;
                             }).ToList();
 
