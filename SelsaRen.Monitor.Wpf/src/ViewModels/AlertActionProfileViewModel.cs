@@ -424,16 +424,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private MonitorAlertActionProfile PopulateActionProfile(ActionProfileData actionProfileData)
         {
-            MonitorAlertActionProfile alertActionProfile = new MonitorAlertActionProfile() { Id = actionProfileData.Id, Name = actionProfileData.Name };
-
-            return alertActionProfile;
+            return new MonitorAlertActionProfile() { Id = actionProfileData.Id, Name = actionProfileData.Name };
         }
 
         private ActionProfileData PopulateActionProfileData(MonitorAlertActionProfile actionProfile)
         {
-            ActionProfileData actionProfileData = new ActionProfileData() { Id = actionProfile.Id, Name = actionProfile.Name, Modified = false };
-
-            return actionProfileData;
+            return new ActionProfileData() { Id = actionProfile.Id, Name = actionProfile.Name, Modified = false };
         }
 
         private void InitializeAlertActionsForSelectedProfile(ActionProfileData actionProfileData)
@@ -619,7 +615,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private AlertActionData PopulateAlertActionData(MonitorAlertAction alertAction)
         {
-            AlertActionData alertActionData = new AlertActionData()
+            return new AlertActionData()
             {
                 Id = alertAction.Id,
                 ActionType = alertAction.ActionType,
@@ -628,8 +624,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 Enabled = alertAction.Enabled,
                 Modified = false
             };
-
-            return alertActionData;
         }
 
         /// <summary>
@@ -642,7 +636,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 alertActionData = m_selectedAlertActionData;
             }
 
-            MonitorAlertAction alertAction = new MonitorAlertAction()
+            return new MonitorAlertAction()
             {
                 Id = alertActionData.Id,
                 ActionType = alertActionData.ActionType,
@@ -651,8 +645,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 Enabled = alertActionData.Enabled,
                 ProfileId = alertActionData.ProfileId
             };
-
-            return alertAction;
         }
         #endregion
 

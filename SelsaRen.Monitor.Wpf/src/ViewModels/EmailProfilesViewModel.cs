@@ -211,8 +211,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     if (!ValidateSmtpSettingsData(smtpProvider))
                     {
-                        result = false;
-                        return result;
+                        return false;
                     }
                     MonitorSmtpSettings monitorSmtpSettings = PopulateSmtpSettings(smtpProvider);
                     smtpSettingsListForSave.Add(monitorSmtpSettings);
@@ -227,8 +226,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 {
                     if (!ValidateEmailProfileData(emailProfileData))
                     {
-                        result = false;
-                        return result;
+                        return false;
                     }
                     MonitorEmailProfile monitorEmailProfile = PopulateEmailProfile(emailProfileData);
                     emailProfileListForSave.Add(monitorEmailProfile);
@@ -241,8 +239,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 if (hubActionResult.ResultCode != HubActionResultCode.Ok)
                 {
                     CustomMessageBox.Show(hubActionResult.Result.ToString(), PredefinedDialogLayout.Error, App.MainWindow);
-                    result = false;
-                    return result;
+                    return false;
                 }
                 return true;
             }
@@ -321,7 +318,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
         private MonitorEmailProfile PopulateEmailProfile(EmailProfileData emailProfileData)
         {
-            MonitorEmailProfile monitorEmailProfile = new MonitorEmailProfile
+            return new MonitorEmailProfile
             {
                 Id = emailProfileData.Id,
                 Name = emailProfileData.Name,
@@ -334,11 +331,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 EmailMediumAlerts = emailProfileData.EmailMediumAlerts,
                 EmailLowAlerts = emailProfileData.EmailLowAlerts
             };
-            return monitorEmailProfile;
         }
         private EmailProfileData PopulateEmailProfileData(MonitorEmailProfile emailProfile)
         {
-            EmailProfileData emailProfileData = new EmailProfileData
+            return new EmailProfileData
             {
                 Id = emailProfile.Id,
 
@@ -353,7 +349,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 EmailLowAlerts = emailProfile.EmailLowAlerts,
                 Modified = false
             };
-            return emailProfileData;
         }
         #endregion
 
@@ -529,7 +524,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         }
         private MonitorSmtpSettings PopulateSmtpSettings(SmtpSettingsData smtpSettingsData)
         {
-            MonitorSmtpSettings monitorSmtpSettings = new MonitorSmtpSettings()
+            return new MonitorSmtpSettings()
             {
                 Id = smtpSettingsData.Id,
                 Host = smtpSettingsData.Host,
@@ -538,11 +533,10 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 UserName = smtpSettingsData.UserName,
                 Password = smtpSettingsData.Password == null ? null : smtpSettingsData.Password.EncryptPassword()
             };
-            return monitorSmtpSettings;
         }
         private SmtpSettingsData PopulateSmtpSettingsData(MonitorSmtpSettings smtpSettings)
         {
-            SmtpSettingsData smtpSettingsData = new SmtpSettingsData
+            return new SmtpSettingsData
             {
                 Id = smtpSettings.Id,
                 Host = smtpSettings.Host,
@@ -551,7 +545,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 UserName = smtpSettings.UserName,
                 Password = smtpSettings.Password == null ? null : smtpSettings.Password.DecryptPassword()
             };
-            return smtpSettingsData;
         }
         #endregion
         #endregion

@@ -284,8 +284,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 //all servers selected
                 if (value is AllServersHierarchyItem)
                 {
-                    var dashboardViewModel = new DashboardViewModel(ServerDatabasesDictionary);
-                    return dashboardViewModel;
+                    return new DashboardViewModel(ServerDatabasesDictionary);
                 }
 
                 //get currently selected one tab server
@@ -302,36 +301,31 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                             // model.
                             if (ServerDatabasesDictionary.ContainsKey(server))
                             {
-                                var serverOverviewViewModel = new ServerOverviewViewModel(server, 
+                                return new ServerOverviewViewModel(server, 
                                     ServerDatabasesDictionary[server],
                                     ChartsData.OverviewList);
-                                return serverOverviewViewModel;
                             }
                             break;
                         // The SystemPerformance and ServerPerformance charts pass null for the
                         // database list because they show server-wide data only.
                         case MainControlTabType.SystemPerformance:
-                            var systemPerfViewModel = new UniversalChartViewModel(server, ChartsData.SysPerfList, null);
-                            return systemPerfViewModel;
+                            return new UniversalChartViewModel(server, ChartsData.SysPerfList, null);
                         case MainControlTabType.ServerPerformance:
-                            var serverPerfViewModel = new UniversalChartViewModel(server, ChartsData.ServerPerfList, null); 
-                            return serverPerfViewModel;
+                            return new UniversalChartViewModel(server, ChartsData.ServerPerfList, null); 
                         case MainControlTabType.DatabasePerformance:
                             if (!ServerDatabasesDictionary.ContainsKey(server))
                             {
                                 break;
                             }
-                            var dbPerfViewModel = new UniversalChartViewModel(server, ChartsData.DbPerfList,
+                            return new UniversalChartViewModel(server, ChartsData.DbPerfList,
                                 ServerDatabasesDictionary[server]);
-                            return dbPerfViewModel;
                         case MainControlTabType.QueryAnalyze:
                             if (!ServerDatabasesDictionary.ContainsKey(server))
                             {
                                 break;
                             }
-                            var queryAnylizeViewModel = new QueryAnylizeViewModel(server, 
+                            return new QueryAnylizeViewModel(server, 
                                 ServerDatabasesDictionary[server]);
-                            return queryAnylizeViewModel;
                         case MainControlTabType.Custom:
                             // A custom tab shows its saved charts, with the server's databases
                             // when one of them is a database performance chart and they are

@@ -443,8 +443,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             var result = m_databaseHubProxy.Invoke<IEnumerable<MonitorDatabase>>(
                 "GetAllDatabasesForServer", server);
 
-            var response = await result;
-            var serverDatabases = response;
+            var serverDatabases = await result;
 
             var result2 = m_measurementConfigHubProxy.
                 Invoke<IEnumerable<Guid>>("GetAllDatabasesFromMeasurementConfigsForServer",
@@ -1838,10 +1837,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             }
 
             //returns if the client and service are on the same machine
-            var result = await serverHubProxy.Invoke<bool>(
+            return await serverHubProxy.Invoke<bool>(
                 "IsLocalhost", serviceHost, Dns.GetHostName());
-
-            return result;
         }
 
         #endregion

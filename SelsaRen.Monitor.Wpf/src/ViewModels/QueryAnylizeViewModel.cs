@@ -131,8 +131,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                             // OrderByDescending is stable, so ties keep the server's order.
                             List<CategoricalDataPoint> topQueriesCpuDataPoints = result.OrderByDescending(x => x.AvgCPUTime).Take(5).Select(x =>
                             {
-                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgCPUTime };
-                                return item;
+                                return new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgCPUTime };
                             }).ToList();
 
                             // These collections are replaced rather than refilled. Bindings pick
@@ -143,8 +142,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                             List<CategoricalDataPoint> topQueriesDurationDataPoints = result.OrderByDescending(x => x.AvgDuration).Take(5).Select(x =>
                             {
-                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgDuration };
-                                return item;
+                                return new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgDuration };
                             }).ToList();
 
                             TopQueriesDuration = new ThreadSafeObservableCollection<CategoricalDataPoint>(topQueriesDurationDataPoints);
@@ -152,8 +150,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                             List<CategoricalDataPoint> topQueriesIODataPoints = result.OrderByDescending(x => x.AvgIO).Take(5).Select(x =>
                             {
-                                var item = new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgIO };
-                                return item;
+                                return new CategoricalDataPoint { Category = x.LocalId, Value = x.AvgIO };
                             }).ToList();
 
                             TopQueriesIO = new ThreadSafeObservableCollection<CategoricalDataPoint>(topQueriesIODataPoints);

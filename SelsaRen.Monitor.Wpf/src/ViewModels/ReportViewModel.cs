@@ -1357,8 +1357,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 var reportDocument = Generator.Generate(reportNode, parameters);
 
-                var source = new InstanceReportSource { ReportDocument = reportDocument };
-                return source;
+                return new InstanceReportSource { ReportDocument = reportDocument };
             }, TaskCreationOptions.LongRunning);
         }
 

@@ -791,9 +791,8 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         var dataSize = await m_measuredValueHubProxy.Invoke<MeasuredValue>
                             ("GetMeasuredValueForServerDatabaseAndMeasurement",
                             m_server.Id, databaseTableData.DatabaseId, MeasurementGuid.DbTotalSize);
-                        var dataSizeMV = dataSize;
                         // A missing size shows NA. Otherwise the value is shown in MB.
-                        databaseTableData.DataSize = dataSizeMV == null ? GuiStrings.NA : dataSizeMV.Value + " MB";
+                        databaseTableData.DataSize = dataSize == null ? GuiStrings.NA : dataSize.Value + " MB";
 
                         // Set database health
                         SetDatabaseHealth(databaseTableData);

@@ -888,8 +888,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 return ViewModelLocator.Main.InitialWidth;
             }
 
-            double newWidth = (ViewModelLocator.Main.InitialWidth + ApplicationOptions.Instance.LayoutOptions.ChartSize);
-            return newWidth;
+            return (ViewModelLocator.Main.InitialWidth + ApplicationOptions.Instance.LayoutOptions.ChartSize);
         }
 
         public double CalculateChartHeight()
@@ -901,8 +900,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             }
 
-            double newHeight = (ViewModelLocator.Main.InitialHeight + ApplicationOptions.Instance.LayoutOptions.ChartSize);
-            return newHeight;
+            return (ViewModelLocator.Main.InitialHeight + ApplicationOptions.Instance.LayoutOptions.ChartSize);
 
         }
 

@@ -135,7 +135,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 			// The stored (encrypted) password is kept as it is; no plain text is shown.
 			var password = user.Password;
 
-			var data = new UserData
+			return new UserData
 			{
 				Id = user.Id,
 				Username = user.Username,
@@ -146,7 +146,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 				SelectedUserRole = user.Role,
 				Modified = false
 			};
-			return data;
 		}
 
 		/// <summary>
