@@ -217,7 +217,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                                 {
                                     m_parent.SaveReportChanges();
                                     // Switches the parent back to its first tab after saving.
-                                    m_parent.ActiveTabIndex = 0;
+                                    m_parent.ActiveTabIndex = ReportViewModel.TabReportGeneration;
                                 },
                             () => string.IsNullOrEmpty(DefinitionValidationError)));
             }
