@@ -1760,11 +1760,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
             string archivedFileName = Path.Combine(FileSystem.MonitorLogTempFolderPath,
                 "EvvoNoServerLogs.zip");
 
-            using (var memStream = new FileStream(
+            using (var fileStream = new FileStream(
                 archivedFileName, System.IO.FileMode.Create, 
                 System.IO.FileAccess.Write))
             {
-                memStream.Write(zippedLogsData, 0, zippedLogsData.Length);
+                fileStream.Write(zippedLogsData, 0, zippedLogsData.Length);
             }
             return archivedFileName;
         }

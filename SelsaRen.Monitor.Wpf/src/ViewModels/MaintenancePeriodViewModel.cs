@@ -230,9 +230,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 var result = await m_maintenancePeriodProxy.Invoke<IEnumerable<Crd.Api.PocoObjects.MonitorMaintenancePeriod>>("GetAllMaintenancePeriodsForServer", m_serverId);
 
-                foreach (Crd.Api.PocoObjects.MonitorMaintenancePeriod alertUser in result)
+                foreach (Crd.Api.PocoObjects.MonitorMaintenancePeriod maintenancePeriod in result)
                 {
-                    MaintenancePeriods.Add(alertUser);
+                    MaintenancePeriods.Add(maintenancePeriod);
                 }
             }
             catch (Exception ex)

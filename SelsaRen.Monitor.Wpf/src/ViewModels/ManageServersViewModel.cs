@@ -280,7 +280,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
             try
             {
-                IEnumerable<MonitoredObjectsView> devices = await m_serverProxy.Invoke<IEnumerable<MonitoredObjectsView>>("GetAllObjects");
+                IEnumerable<MonitoredObjectsView> allObjects = await m_serverProxy.Invoke<IEnumerable<MonitoredObjectsView>>("GetAllObjects");
 
                 IEnumerable<MonitorMeasurementConfig> configuration = await m_configProxy.Invoke<IEnumerable<MonitorMeasurementConfig>>("GetAllMonitorMeasurementConfigs");
                 IEnumerable<MonitorMeasurement> measurements = await m_measureProxy.Invoke<IEnumerable<MonitorMeasurement>>("GetAllSupportedMeasurements");
@@ -293,7 +293,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 foreach (MonitorMeasurementConfig config in configuration)
                 {
-                    var configUi = new MonitorConfigUI(config, devices, measurements);
+                    var configUi = new MonitorConfigUI(config, allObjects, measurements);
                     // Items are added silently. A single notification is raised after the whole
                     // tree is built.
                     Configurations.AddNoNotify(configUi);

@@ -55,7 +55,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
         /// Collections are created before the hub and the fetch, so bindings never see null; the
         /// hub must be set up before GetQueryData because the worker uses its proxy.
         /// </summary>
-        public QueryAnylizeViewModel(MonitorServer server, ThreadSafeObservableCollection<MonitorDatabase> threadSafeObservableCollection)
+        public QueryAnylizeViewModel(MonitorServer server, ThreadSafeObservableCollection<MonitorDatabase> databases)
         {
             QueryData = new ThreadSafeObservableCollection<MonitorQueryValue>();
 

@@ -632,11 +632,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 #region Servers Update
                 foreach (var server in OriginalServersList)
                 {
-                    // oldGroupId holds the group from the edited tree and newGroupId the stored
+                    // newGroupId holds the group from the edited tree and oldGroupId the stored
                     // one. First throws if a stored server has no entry in ServersList, and that
                     // exception reaches the catch below.
-                    Guid oldGroupId = ServersList.Where(omg => omg.Id == server.Id).First().GroupId;
-                    Guid newGroupId = server.GroupId;
+                    Guid newGroupId = ServersList.Where(omg => omg.Id == server.Id).First().GroupId;
+                    Guid oldGroupId = server.GroupId;
                     // Only servers whose group differs are sent.
                     if (oldGroupId != newGroupId)
                     {
