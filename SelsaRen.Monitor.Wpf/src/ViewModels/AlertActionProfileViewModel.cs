@@ -10,7 +10,6 @@ using System.Windows;
 using GalaSoft.MvvmLight.CommandWpf;
 
 using SelsaRen.Monitor.Communication;
-using SelsaRen.Monitor.Crd.Api;
 
 using SelsaRen.Monitor.Shared.CRD;
 using SelsaRen.Monitor.Shared.CRD.Types;
@@ -425,16 +424,12 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private MonitorAlertActionProfile PopulateActionProfile(ActionProfileData actionProfileData)
         {
-            MonitorAlertActionProfile alertActionProfile = new MonitorAlertActionProfile() { Id = actionProfileData.Id, Name = actionProfileData.Name };
-
-            return alertActionProfile;
+            return new MonitorAlertActionProfile() { Id = actionProfileData.Id, Name = actionProfileData.Name };
         }
 
         private ActionProfileData PopulateActionProfileData(MonitorAlertActionProfile actionProfile)
         {
-            ActionProfileData actionProfileData = new ActionProfileData() { Id = actionProfile.Id, Name = actionProfile.Name, Modified = false };
-
-            return actionProfileData;
+            return new ActionProfileData() { Id = actionProfile.Id, Name = actionProfile.Name, Modified = false };
         }
 
         private void InitializeAlertActionsForSelectedProfile(ActionProfileData actionProfileData)
@@ -620,7 +615,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
         private AlertActionData PopulateAlertActionData(MonitorAlertAction alertAction)
         {
-            AlertActionData alertActionData = new AlertActionData()
+            return new AlertActionData()
             {
                 Id = alertAction.Id,
                 ActionType = alertAction.ActionType,
@@ -629,8 +624,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 Enabled = alertAction.Enabled,
                 Modified = false
             };
-
-            return alertActionData;
         }
 
         /// <summary>
@@ -643,7 +636,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 alertActionData = m_selectedAlertActionData;
             }
 
-            MonitorAlertAction alertAction = new MonitorAlertAction()
+            return new MonitorAlertAction()
             {
                 Id = alertActionData.Id,
                 ActionType = alertActionData.ActionType,
@@ -652,8 +645,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 Enabled = alertActionData.Enabled,
                 ProfileId = alertActionData.ProfileId
             };
-
-            return alertAction;
         }
         #endregion
 

@@ -2,7 +2,6 @@ using Microsoft.AspNet.SignalR.Client;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Windows;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Shared;
@@ -231,9 +230,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 var result = await m_maintenancePeriodProxy.Invoke<IEnumerable<Crd.Api.PocoObjects.MonitorMaintenancePeriod>>("GetAllMaintenancePeriodsForServer", m_serverId);
 
-                foreach (Crd.Api.PocoObjects.MonitorMaintenancePeriod alertUser in result)
+                foreach (Crd.Api.PocoObjects.MonitorMaintenancePeriod maintenancePeriod in result)
                 {
-                    MaintenancePeriods.Add(alertUser);
+                    MaintenancePeriods.Add(maintenancePeriod);
                 }
             }
             catch (Exception ex)

@@ -9,7 +9,6 @@ using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Shared.Scheduler;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
@@ -405,7 +404,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                         IsBusy = false;
                         return;
                     }
-                    ((ViewModelLocator.Main.ChildViewModel as ManageServersViewModel) as ManageServersViewModel).RefreshConfiguration();
+                    (ViewModelLocator.Main.ChildViewModel as ManageServersViewModel).RefreshConfiguration();
                     IsBusy = false;
                 });
             ViewModelLocator.Main.NotifyIfChangesAreMade(false);

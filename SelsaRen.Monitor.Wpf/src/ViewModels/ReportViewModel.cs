@@ -8,13 +8,11 @@ using System.Windows.Controls;
 using SelsaRen.Monitor.Crd.Api;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Reporting.InputOutput;
-using SelsaRen.Monitor.Reporting.Model;
 using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Communication;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Threading;
 using Telerik.Reporting;
 using ReportParameters = SelsaRen.Monitor.Reporting.Model.ReportParameters;
 
@@ -1359,8 +1357,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 
                 var reportDocument = Generator.Generate(reportNode, parameters);
 
-                var source = new InstanceReportSource { ReportDocument = reportDocument };
-                return source;
+                return new InstanceReportSource { ReportDocument = reportDocument };
             }, TaskCreationOptions.LongRunning);
         }
 

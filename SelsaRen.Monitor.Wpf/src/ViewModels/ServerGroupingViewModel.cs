@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Communication;
@@ -10,7 +9,6 @@ using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using SelsaRen.Monitor.Wpf.Views.Data;
-using System.Windows;
 
 
 namespace SelsaRen.Monitor.Wpf.ViewModels
@@ -634,11 +632,11 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
                 #region Servers Update
                 foreach (var server in OriginalServersList)
                 {
-                    // oldGroupId holds the group from the edited tree and newGroupId the stored
+                    // newGroupId holds the group from the edited tree and oldGroupId the stored
                     // one. First throws if a stored server has no entry in ServersList, and that
                     // exception reaches the catch below.
-                    Guid oldGroupId = ServersList.Where(omg => omg.Id == server.Id).First().GroupId;
-                    Guid newGroupId = server.GroupId;
+                    Guid newGroupId = ServersList.Where(omg => omg.Id == server.Id).First().GroupId;
+                    Guid oldGroupId = server.GroupId;
                     // Only servers whose group differs are sent.
                     if (oldGroupId != newGroupId)
                     {

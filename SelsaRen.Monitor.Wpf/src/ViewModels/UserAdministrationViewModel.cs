@@ -6,7 +6,6 @@ using System.Windows;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using GalaSoft.MvvmLight.Command;
 using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Shared.CRD;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Communication;
 using SelsaRen.Monitor.Shared.CRD.Types;
@@ -136,7 +135,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 			// The stored (encrypted) password is kept as it is; no plain text is shown.
 			var password = user.Password;
 
-			var data = new UserData
+			return new UserData
 			{
 				Id = user.Id,
 				Username = user.Username,
@@ -147,7 +146,6 @@ namespace SelsaRen.Monitor.Wpf.ViewModels
 				SelectedUserRole = user.Role,
 				Modified = false
 			};
-			return data;
 		}
 
 		/// <summary>
