@@ -1,4 +1,4 @@
-using SelsaRen.Monitor.Wpf.ViewModels.CustomMetric; using System; using Telerik.Windows.Controls.GridView; namespace SelsaRen.Monitor.Wpf.Dialogs {
+using SelsaRen.Monitor.Wpf.ViewModels.CustomMetric; using Telerik.Windows.Controls.GridView; namespace SelsaRen.Monitor.Wpf.Dialogs {
     /// <summary>
     /// Interaction logic for CustomMetricDialog.xaml
     /// </summary>

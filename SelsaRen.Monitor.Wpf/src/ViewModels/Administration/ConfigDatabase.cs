@@ -1,7 +1,6 @@
 #region
 
 using SelsaRen.Monitor.Shared.Scheduler;
-using SelsaRen.Monitor.Wpf.ViewModels.Administration.Data;
 
 
 #endregion

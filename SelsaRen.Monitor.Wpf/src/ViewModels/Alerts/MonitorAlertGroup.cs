@@ -1,6 +1,5 @@
 using System.Linq;
 using SelsaRen.Monitor.Wpf.Helpers;
-using SelsaRen.Monitor.Wpf.ViewModels;
 using System.ComponentModel;
 using SelsaRen.Monitor.Shared.DotNet;
 

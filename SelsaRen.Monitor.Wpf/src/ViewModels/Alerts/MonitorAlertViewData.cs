@@ -1,6 +1,4 @@
 using System;
-using System.Linq.Expressions;
-using System.Windows;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using GalaSoft.MvvmLight.Command;
 

@@ -2,22 +2,18 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Crd.Api;
-using SelsaRen.Monitor.Shared;
 using SelsaRen.Monitor.Shared.Classes;
 using SelsaRen.Monitor.Shared.DotNet;
 using SelsaRen.Monitor.Wpf.Communication;
-using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Options;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Telerik.Windows;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
 {

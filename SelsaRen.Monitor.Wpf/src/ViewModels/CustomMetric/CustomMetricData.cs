@@ -1,19 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using GalaSoft.MvvmLight.Command;
-using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Helpers;
-using System.Windows.Controls;
-using SelsaRen.Monitor.Communication;
-using SelsaRen.Monitor.Wpf.Options;
-using System.Windows.Markup;
-using Telerik.Windows.Controls;
-using SelsaRen.Monitor.Shared;
-using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.DotNet;
-using System.Windows;
-using SelsaRen.Common.Logging;
-using Telerik.Windows.Controls.GridView;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
 {

@@ -11,7 +11,6 @@ using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.Properties;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Win32;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared.CRD.Types;
 using SelsaRen.Monitor.Wpf.Views.Data;

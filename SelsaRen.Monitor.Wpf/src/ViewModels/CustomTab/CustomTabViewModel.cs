@@ -8,8 +8,6 @@ using SelsaRen.Monitor.Wpf.ViewModels.Charts;
 using SelsaRen.Monitor.Wpf.ViewModels.CustomTab.Data;
 using GalaSoft.MvvmLight.Command;
 using System.Collections;
-using GalaSoft.MvvmLight.Ioc;
-using SelsaRen.Monitor.Wpf.Views;
 using System.ComponentModel.DataAnnotations;
 using SelsaRen.Monitor.Shared.Scheduler;
 using System.Windows;

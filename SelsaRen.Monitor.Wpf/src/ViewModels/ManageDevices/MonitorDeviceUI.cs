@@ -1,6 +1,4 @@
 using System;
-using System.Linq.Expressions;
-using GalaSoft.MvvmLight;
 using SelsaRen.Monitor.Crd.Api.PocoObjects;
 using SelsaRen.Monitor.Shared.Classes;
 using SelsaRen.Monitor.Shared.DotNet;

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -10,8 +9,6 @@ using SelsaRen.Monitor.Wpf.Helpers;
 using SelsaRen.Monitor.Wpf.Properties;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
-using SelsaRen.Monitor.Crd;
-using SelsaRen.Monitor.Wpf.ViewModels;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
 {

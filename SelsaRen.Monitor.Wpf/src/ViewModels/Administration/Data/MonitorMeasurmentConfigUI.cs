@@ -11,10 +11,8 @@ using System.Linq.Expressions;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using System.Collections.Generic;
-using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.Properties;
 using System.Linq;
-using SelsaRen.Monitor.Wpf.ViewModels;
 
 namespace SelsaRen.Monitor.Wpf.ViewModels.Administration.Data
 {
