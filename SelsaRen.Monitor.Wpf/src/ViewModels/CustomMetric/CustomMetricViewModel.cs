@@ -310,7 +310,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
         /// </summary>
         public MonitorMeasurement CreateMeasurementFromData(CustomMetricData data)
         {
-            MonitorMeasurement measurement = new MonitorMeasurement
+            return new MonitorMeasurement
             {
                 Id = data.Id,
                 Type = data.SelectedPerformanceTypeEnum,
@@ -325,16 +325,15 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
                 AlertEnabled = data.TriggersAlerts,
                 AlertOperator = data.TriggersAlerts ? data.AlertOperator : '>',
                 AlertThresholdCounter = data.TriggersAlerts ? Convert.ToInt32(data.AlertPeriod) : 1,
-                AlertThresholdValueLow = data.TriggersAlerts ? data.AlertThresholdValueLow : (double?) null,
-                AlertThresholdValueMedium = data.TriggersAlerts ? data.AlertThresholdValueMedium : (double?)null,
-                AlertThresholdValueHigh = data.TriggersAlerts ? data.AlertThresholdValueHigh : (double?)null,
+                AlertThresholdValueLow = data.TriggersAlerts ? data.AlertThresholdValueLow : null,
+                AlertThresholdValueMedium = data.TriggersAlerts ? data.AlertThresholdValueMedium : null,
+                AlertThresholdValueHigh = data.TriggersAlerts ? data.AlertThresholdValueHigh : null,
                 DefaultPeriod = data.MetricPeriod,
                 ReturnType = MeasurementReturnType.SingleValueMeasurement,
                 Settings = data.CalculateMeasurementsSettings(),
                 IsCustom = true,
                 AlertUsingBaselines = false
             };
-            return measurement;
         }
 
         /// <summary>
