@@ -338,24 +338,23 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
 
         /// <summary>
         /// Returns true when every listed metric is valid; otherwise shows one error listing the
-        /// names of all invalid metrics and returns false. Despite its name, isInValid is true when
-        /// everything is valid.
+        /// names of all invalid metrics and returns false.
         /// </summary>
         public bool ValidateMetrics()
         {
             string invalidMetrics = string.Empty;
-            bool isInValid = true;
+            bool allValid = true;
 
             foreach (var metric in CustomMetrics)
             {
                 if (!metric.IsValid)
                 {
                     invalidMetrics += "\n-" + metric.MetricName;
-                    isInValid = false;
+                    allValid = false;
                 }
             }
 
-            if (isInValid)
+            if (allValid)
             {
                 return true;
             }
