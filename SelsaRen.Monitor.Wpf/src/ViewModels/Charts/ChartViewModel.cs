@@ -378,9 +378,9 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.Charts
                     // from the newest existing point; historic windows keep everything.
                     if (IsCurrentDataShown)
                     {
-                        var dataSourceCeration = serie.Data;
+                        var seriesData = serie.Data;
                         dataToRemove =
-                            dataSourceCeration.Where(
+                            seriesData.Where(
                                 mmv =>
                                     serie.Data.Last().MeasuredAt.Subtract(mmv.MeasuredAt) >= new TimeSpan(0,
                                        ApplicationOptions.Instance.LayoutOptions.ChartValuesLoadedInMinutes, 0)).ToList();
