@@ -11,7 +11,6 @@ using SelsaRen.Monitor.Wpf.Dialogs;
 using SelsaRen.Monitor.Wpf.Options;
 using SelsaRen.Monitor.Wpf.Properties;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Win32;
 using SelsaRen.Common.Logging;
 using SelsaRen.Monitor.Shared.CRD.Types;
 using SelsaRen.Monitor.Wpf.Views.Data;
@@ -311,7 +310,7 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
         /// </summary>
         public MonitorMeasurement CreateMeasurementFromData(CustomMetricData data)
         {
-            MonitorMeasurement measurement = new MonitorMeasurement
+            return new MonitorMeasurement
             {
                 Id = data.Id,
                 Type = data.SelectedPerformanceTypeEnum,
@@ -326,38 +325,36 @@ namespace SelsaRen.Monitor.Wpf.ViewModels.CustomMetric
                 AlertEnabled = data.TriggersAlerts,
                 AlertOperator = data.TriggersAlerts ? data.AlertOperator : '>',
                 AlertThresholdCounter = data.TriggersAlerts ? Convert.ToInt32(data.AlertPeriod) : 1,
-                AlertThresholdValueLow = data.TriggersAlerts ? data.AlertThresholdValueLow : (double?) null,
-                AlertThresholdValueMedium = data.TriggersAlerts ? data.AlertThresholdValueMedium : (double?)null,
-                AlertThresholdValueHigh = data.TriggersAlerts ? data.AlertThresholdValueHigh : (double?)null,
+                AlertThresholdValueLow = data.TriggersAlerts ? data.AlertThresholdValueLow : null,
+                AlertThresholdValueMedium = data.TriggersAlerts ? data.AlertThresholdValueMedium : null,
+                AlertThresholdValueHigh = data.TriggersAlerts ? data.AlertThresholdValueHigh : null,
                 DefaultPeriod = data.MetricPeriod,
                 ReturnType = MeasurementReturnType.SingleValueMeasurement,
                 Settings = data.CalculateMeasurementsSettings(),
                 IsCustom = true,
                 AlertUsingBaselines = false
             };
-            return measurement;
         }
 
         /// <summary>
         /// Returns true when every listed metric is valid; otherwise shows one error listing the
-        /// names of all invalid metrics and returns false. Despite its name, isInValid is true when
-        /// everything is valid.
+        /// names of all invalid metrics and returns false.
         /// </summary>
         public bool ValidateMetrics()
         {
             string invalidMetrics = string.Empty;
-            bool isInValid = true;
+            bool allValid = true;
 
             foreach (var metric in CustomMetrics)
             {
                 if (!metric.IsValid)
                 {
                     invalidMetrics += "\n-" + metric.MetricName;
-                    isInValid = false;
+                    allValid = false;
                 }
             }
 
-            if (isInValid)
+            if (allValid)
             {
                 return true;
             }
