@@ -196,7 +196,7 @@ namespace SelsaRen.Monitor.Wpf.Dialogs
             RadTreeViewItem rtvi = sender as RadTreeViewItem;
             // Only server items get the "Move to group..." menu here, and it is rebuilt on every
             // selection.
-            if (rtvi.Item as HierarchyItem is ServerHierarchyItem)
+            if (rtvi.Item is ServerHierarchyItem)
             {
                 SetContextMenuForTreeViewItem(rtvi);
             }

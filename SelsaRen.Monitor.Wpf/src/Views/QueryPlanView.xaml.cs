@@ -32,29 +32,29 @@ namespace SelsaRen.Monitor.Wpf.Views
         /// <summary>
         /// Gets the SQL Server version
         /// </summary>
-        /// <param name="p">Query plan version</param>
+        /// <param name="version">Query plan version</param>
         /// <returns></returns>
-        private ShowPlanXMLType GetVersion(string p)
+        private ShowPlanXMLType GetVersion(string version)
         {
             // Version strings must match exactly, so anything else, such as "1.4", maps to
             // Undefined.
-            if(p.Equals("1.0"))
+            if(version.Equals("1.0"))
             {
                 return ShowPlanXMLType.ManagedShowplan05;
             }
-            else if (p.Equals("1.02"))
+            else if (version.Equals("1.02"))
             {
                 return ShowPlanXMLType.ManagedShowplan08;
             }
-            else if (p.Equals("1.1"))
+            else if (version.Equals("1.1"))
             {
                 return ShowPlanXMLType.ManagedShowplan08R2;
             }
-            else if (p.Equals("1.2"))
+            else if (version.Equals("1.2"))
             {
                 return ShowPlanXMLType.ManagedShowplan12;
             }
-            else if (p.Equals("1.3"))
+            else if (version.Equals("1.3"))
             {
                 return ShowPlanXMLType.ManagedShowplan14;
             }
